@@ -2,7 +2,6 @@ using Priority_Queue;
 using System.Linq.Expressions;
 using System.Security.Cryptography.X509Certificates;
 using UnityEngine;
-using UnityEngine.Assertions;
 
 /// <summary>
 /// One tile of the map, and also a node in the priority queue. Its weight of 4096 marks a wall, and
@@ -10,6 +9,11 @@ using UnityEngine.Assertions;
 /// </summary>
 public class GridCell : FastPriorityQueueNode, IGridCell
 {
+    /// <summary>
+    /// The weight of a wall, as the map border and every search compare against.
+    /// </summary>
+    public const int MaxValue = 4096;
+
     bool hasSoldier;
     public int x;
     public int y;

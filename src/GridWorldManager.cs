@@ -1259,7 +1259,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
             {
                 // The per-cell visibility search runs only when an impassable cell lies inside the
                 // window; an open window marks every cell as seen.
-                if(!impassableNodeInFOV || IsInFOV(gridMap.GetCell(x,y), gridMap.GetCell(nX,nY)))
+                if(!impassableNodeInFOV || IsInFOV((GridCell)gridMap.GetCell(x,y), (GridCell)gridMap.GetCell(nX,nY)))
                 {
                     // Each guard that sees a cell doubles its weight, capped at 0x100000.
                     // Overlapping guards therefore give powers of two, which the red colour cases

@@ -4,7 +4,6 @@ using UnityEngine;
 using System.Diagnostics;
 using Debug = UnityEngine.Debug;
 using Priority_Queue;
-using Game.Pathfinding;
 
 public class JPS2011
 {

@@ -1,4 +1,3 @@
-using DS;
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -77,7 +76,7 @@ public class JPS2014 {
             {
                 PathUtil.totalWatch.Stop();
                 var resultPath = PathUtil.ReconstructPath(currentCell, gridMap);
-                PathUtil.result = (true, resultPath.cost, resultPath.path);
+                PathUtil.result = (true, resultPath.pathLength, resultPath.path);
                 yield break;
             }
             // The cell is closed before successors are scanned, so jump scans that reach it stop

@@ -1,4 +1,3 @@
-using Assets.Scripts.Simulation.SimComponents;
 using Priority_Queue;
 using System;
 using System.Collections;

@@ -48,7 +48,7 @@ public class LFWJPS
         // search.
         if (jp == null)
         {
-            InitJP();
+            jp = InitJP();
         }
         saveJPWatch.Reset();
         saveJPWatchY.Reset();
@@ -773,16 +773,17 @@ public class LFWJPS
     /// <summary>
     /// Allocates four empty direction slots for every cell of PathUtil.width by PathUtil.height.
     /// </summary>
-    static void InitJP()
+    internal static StoredJumpNode[][][] InitJP()
     {
-        jp = new StoredJumpNode[PathUtil.width][][];
+        var table = new StoredJumpNode[PathUtil.width][][];
         for (int x = 0; x < PathUtil.width; x++)
         {
-            jp[x] = new StoredJumpNode[PathUtil.height][];
+            table[x] = new StoredJumpNode[PathUtil.height][];
             for (int y = 0; y < PathUtil.height; y++)
             {
-                jp[x][y] = new StoredJumpNode[4];
+                table[x][y] = new StoredJumpNode[4];
             }
         }
+        return table;
     }
 }

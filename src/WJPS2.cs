@@ -102,7 +102,7 @@ public class WJPS2
                 UnityEngine.Debug.Log(PathUtil.distNumberAll);
 
                 var result = PathUtil.ReconstructPath(cell, gridMap);
-				PathUtil.result = (true, result.length, result.path);
+				PathUtil.result = (true, result.pathLength, result.path);
 				yield break;
 			}
 			PathUtil.SetClose(cell.x, cell.y);

@@ -110,7 +110,7 @@ public class WJPS3
                 // cell's g-score.
                 var path = PathUtil.ReconstructPath(currentCell, gridMap);
 
-                PathUtil.result = (true, path.distance, path.path);
+                PathUtil.result = (true, path.pathLength, path.path);
                 yield break; //Возвращяем результат
             }
 
@@ -179,7 +179,7 @@ public class WJPS3
 
         // (-2, 0) is only a placeholder when there is no parent. It is never used to index the
         // grid, because the null-parent branch skips that lookup.
-        var neighborMoveDirection = parentNode == null ? (-2, 0) : PathUtil.GetDxDy(parentNode, cell);
+        var neighborMoveDirection = parentNode == null ? (dx: -2, dy: 0) : PathUtil.GetDxDy(parentNode, cell);
 
         // The cell one step back along the travel direction acts as the "parent" for pruning, not
         // the real parent that may be many cells away. Example: parent (2,2) and cell (5,5) give a

@@ -24,9 +24,10 @@ public class WJPSPlus
     /// when the open queue empties. The start and target must hold cells whose neighbours at ±1
     /// exist in gridArrayXY, because the neighbour lookups below index without bounds checks.
     /// </summary>
-    public static IEnumerator FindPath(IGridMap GridMap, (int, int) start, (int, int) target, bool diagonalMoveAlowed = false, float weight = 2)
+    public static IEnumerator FindPath(IGridMap GridMap, (int, int) start, (int, int) target, bool diagonalMoveAlowed = false, float weight = 2, bool lazyJP = false)
     {
         //diagonalMoveAlowed is currently unused
+        lazy = lazyJP;
 
         //start timers
         myWatch.Reset();
@@ -872,6 +873,8 @@ public class WJPSPlus
     {
         PathUtil.scanedNodeStraight++;
         PathUtil.StraightScanWatch.Start();
+        // An LWJPS search reads its own table, in which the run ahead is saved the first time.
+        StoredJumpNode[][][] jp = lazy ? LWJPS.GetJP(cell, dx, dy) : WJPSPlus.jp;
         StoredJumpNode StoredNode;
         if (dx == -1)// --->
         {
@@ -1075,7 +1078,7 @@ public class WJPSPlus
     /// the blocked cell itself with weight 4096, which GetStraightJP later turns into no jump
     /// point.
     /// </summary>
-    private static (GridCell, float) JumpStraight(GridCell parentCell, GridCell cell, int dx, int dy)
+    internal static (GridCell, float) JumpStraight(GridCell parentCell, GridCell cell, int dx, int dy)
     {
         List<GridCell> neighbor = GetPrunedNeighbor(parentCell, cell, dx, dy);
         // More than one surviving neighbour means a forced branch, so the cell is a jump point.
@@ -1132,6 +1135,10 @@ public class WJPSPlus
     /// PreProcessGrid.
     /// </summary>
     public static StoredJumpNode[][][] jp = null;
+    /// <summary>
+    /// True while the search is LWJPS's, which fills LWJPS.jp lazily instead of reading jp.
+    /// </summary>
+    static bool lazy;
     /// <summary>
     /// This field holds the last jump found inside the IdentifySuccessor loop. It is overwritten on
     /// every iteration.

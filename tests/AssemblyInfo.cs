@@ -1,0 +1,2 @@
+// Searches share static state, so the tests run one at a time.
+[assembly: Xunit.CollectionBehavior(DisableTestParallelization = true)]
