@@ -19,7 +19,7 @@ public sealed class Scene : IDisposable
     /// more than the 0.2 seconds between its checks.
     /// </summary>
     private const int ManualWaitFrames = 15;
-    private const long MaxFrames = 10000000;
+    private const long MaxFrames = 1000000;
 
     private readonly List<GameObject> roots = new List<GameObject>();
     private readonly Dictionary<Text, string> shownTexts = new Dictionary<Text, string>();

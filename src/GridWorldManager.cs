@@ -724,6 +724,13 @@ public class GridWorldManager : Singleton<GridWorldManager>
             case SearchMethod.WAStar:
                 searchRoutine = StartCoroutine(WAStar.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
                 break;
+            case SearchMethod.AlnonexAlgorithm:
+                // Alnonex and Theta* return their result at once instead of running as coroutines.
+                PathUtil.result = AlnonexAlgorithm.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true);
+                break;
+            case SearchMethod.ThetaStar:
+                PathUtil.result = ThetaStar.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true);
+                break;
             case SearchMethod.JPS2014:
                 searchRoutine = StartCoroutine(JPS2014.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true));
                 break;
@@ -1228,7 +1235,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
         Singleton<WaitingPanelScriptP2D>.Instance.Hide();
         isBenchmarkMode = false;
-        ShowPathLine(PathUtil.result.Item3);
+        StartCoroutine(ShowPathLine(PathUtil.result.Item3));
     }
     #endregion
 
@@ -1640,6 +1647,17 @@ public class GridWorldManager : Singleton<GridWorldManager>
     }
     void DrawMap()
     {
+        float blockWidth = mapTextureSize / (float)worldSize;
+        float blockHeight = mapTextureSize / (float)worldSize;
+        for (int y = 0; y < worldSize; y++)
+        {
+            for (int x = 0; x < worldSize; x++)
+            {
+                // Walls are black; other cells take the colour of their weight, white for 1.
+                PaintBlock(x, y, gridMap.IsWalkable(x, y) ? GetRed((int)gridMap.GetCell(x, y).GetWeight()) : Color.black, blockWidth, blockHeight);
+            }
+        }
+        mapTexture.Apply();
     }
     #endregion
 

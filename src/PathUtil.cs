@@ -195,9 +195,9 @@ public class PathUtil
                 sum += curCell.weight;
                 continue;
             }
-            // The parent's coordinates are used here, not the previous step, so each term averages
-            // the square spanned from the start of the jump.
-            sum += GetDiagonalWeight(gridMap.gridArrayXY, parent.x, parent.y, curCell.x, curCell.y);
+            // Each term averages the square of the step just taken, from the previous cell to
+            // this one.
+            sum += GetDiagonalWeight(gridMap.gridArrayXY, curCell.x - dx, curCell.y - dy, curCell.x, curCell.y);
         } while (!curCell.IsEquals(cell));
 
         if (dx != 0 && dy != 0)

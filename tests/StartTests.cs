@@ -1,4 +1,3 @@
-using System.Linq;
 using Xunit;
 
 public class StartTests
@@ -8,13 +7,60 @@ public class StartTests
     {
         using (var scene = new Scene())
         {
-            scene.Execute("ChangeMethod 0");
-            string report = string.Join("\n", scene.Execute("StartFindPath"));
+            string report = Commands.Run(scene, "ChangeMethod 0", "StartFindPath");
 
             Assert.Contains("Search Method: WAStar", report);
-            Assert.Contains("Path Length  : 4.24263", report);
+            Assert.Equal(4.24263f, Commands.PathLength(report), 4);
             Assert.Contains("Expanded Node: ", report);
             Assert.Equal(4, scene.LineRenderer.Points.Length);
+        }
+    }
+
+    [Fact]
+    public void SearchToAWalledInTargetFindsNoPath()
+    {
+        using (var scene = new Scene())
+        {
+            string report = Commands.Run(scene, "ChangeSelectedCellType 1", "click 2 3", "click 3 2", "click 2 2", "ChangeMethod 8", "StartFindPath");
+
+            Assert.Contains("No Path found", report);
+            Assert.Empty(scene.LineRenderer.Points);
+        }
+    }
+
+    [Fact]
+    public void ManualSpeedRunsOneStepPerRequest()
+    {
+        using (var scene = new Scene())
+        {
+            try
+            {
+                Assert.EndsWith("[startSearchButtonText] Stop\n[stepSearchButtonText] Step: 1\n", Commands.Run(scene, "ChangeSearchSpeed 0", "StartFindPath"));
+                Assert.Equal("[stepSearchButtonText] Step: 2\n", Commands.Run(scene, "NextStepRequest"));
+
+                string report = Commands.Run(scene, "ChangeSearchSpeed 6");
+
+                Assert.Contains("[startSearchButtonText] Start", report);
+                Assert.Equal(4.24263f, Commands.PathLength(report), 4);
+            }
+            finally
+            {
+                scene.Execute("ChangeSearchSpeed 6");
+            }
+        }
+    }
+
+    [Fact]
+    public void DraggingWithTheButtonHeldPaintsEachCellEntered()
+    {
+        using (var scene = new Scene())
+        {
+            Commands.Run(scene, "ChangeSelectedCellType 1", "down 1 0", "enter 1 1", "enter 1 2", "up 1 2", "enter 2 2");
+
+            Assert.False(scene.Manager.gridMap.IsWalkable(1, 0));
+            Assert.False(scene.Manager.gridMap.IsWalkable(1, 1));
+            Assert.False(scene.Manager.gridMap.IsWalkable(1, 2));
+            Assert.True(scene.Manager.gridMap.IsWalkable(2, 2));
         }
     }
 }

@@ -1,0 +1,78 @@
+using System.Linq;
+using BigGustave;
+using Xunit;
+
+public class SearchScreenTests
+{
+    [Fact]
+    public void ThetaStarAndAlnonexRunAndReport()
+    {
+        using (var scene = new Scene())
+        {
+            string theta = Commands.Run(scene, "ChangeMethod 2", "StartFindPath");
+
+            Assert.Contains("Search Method: ThetaStar", theta);
+            Assert.Equal(4.2426f, Commands.PathLength(theta), 3);
+            Assert.Contains("[startSearchButtonText] Start", theta);
+
+            string alnonex = Commands.Run(scene, "ChangeMethod 1", "StartFindPath");
+
+            Assert.Contains("Search Method: AlnonexAlgorithm", alnonex);
+            Assert.NotEmpty(scene.LineRenderer.Points);
+        }
+    }
+
+    [Fact]
+    public void JumpPointMethodsReportTheWeightOfTheStepsTaken()
+    {
+        foreach (int method in new[] { 3, 6, 7, 9 })
+        {
+            using (var scene = new Scene())
+            {
+                string report = Commands.Run(scene, "ResetWorldSize 1", "ChangeSelectedCellType 1", "click 7 0", "ChangeMethod " + method, "StartFindPath");
+
+                Assert.Equal(7 * 1.41421f, Commands.PathLength(report), 3);
+            }
+        }
+    }
+
+    [Fact]
+    public void WorldsTooLargeForCellsArePaintedIntoTheMapImage()
+    {
+        using (var scene = new Scene())
+        {
+            Commands.Run(scene, "ChangeBlockPercentage 3", "ResetWorldSize 3");
+
+            Png png = Png.Open(((UnityEngine.Texture2D)scene.MapImage.texture).EncodeToPNG());
+            int walls = 0;
+            for (int y = 0; y < 64; y++)
+            {
+                for (int x = 0; x < 64; x++)
+                {
+                    // Each cell is a 32 x 32 block; the texture's rows count from the bottom.
+                    Pixel pixel = png.GetPixel(x * 32 + 16, y * 32 + 15);
+                    bool walkable = scene.Manager.gridMap.IsWalkable(x, y);
+                    walls += walkable ? 0 : 1;
+                    Assert.Equal(walkable ? (byte)255 : (byte)0, pixel.R);
+                    Assert.Equal(pixel.R, pixel.G);
+                }
+            }
+            Assert.InRange(walls, 1, 64 * 64 / 2);
+        }
+    }
+
+    [Fact]
+    public void BenchmarkRunsTheScenariosAndDrawsTheLastPath()
+    {
+        using (var scene = new Scene())
+        {
+            string report = Commands.Run(scene, "ChangeSecelctedMapIndex " + scene.MapOptions.IndexOf("Map1.map"), "ChangeTestNumber 1", "ChangeMethod 8", "BenchmarkRequested");
+
+            Assert.Contains("Start benchmark using WJPSPlus Method", report);
+            Assert.Contains("9-True-Time: ", report);
+            Assert.Contains("Blocked Path: 0", report);
+            Assert.Equal(PathUtil.result.path.Count, scene.LineRenderer.Points.Length);
+            Assert.True(scene.LineRenderer.Points.Length > 1);
+        }
+    }
+}
