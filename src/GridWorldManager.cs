@@ -186,6 +186,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         mapTexture = new Texture2D(mapTextureSize, mapTextureSize, TextureFormat.ARGB32, false);
         sobelTexture = new Texture2D(mapTextureSize, mapTextureSize, TextureFormat.ARGB32, false);
         mapImage.texture = mapTexture;
+        ReadTerrainData(Application.dataPath + "/Resources");
         ResetWorldSize(0);  // Reset world size
         ChangeTab(0);
         PathUtil.OnStepDoneEvent += Instance_OnStepDoneEvent;
@@ -360,6 +361,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 worldSize = 32;
                 break;
         }
+        mapWidth = mapHeight = worldSize;
 
         // The default target is the opposite corner from the default start at (0,0).
         short endPositionX = (short)(worldSize - 1);
@@ -1360,8 +1362,12 @@ public class GridWorldManager : Singleton<GridWorldManager>
         PathUtil.distNumber = 0;
         PathUtil.distNumberAll = 0;
         PathUtil.fScore.Clear();
-        // The search is bounded by twice the field of view.
+        // The search is bounded by twice the field of view. It is internal, so OnSearchDone skips
+        // it as it skips the data set's searches.
+        bool generating = isGenerateDatabaseMode;
+        isGenerateDatabaseMode = true;
         WAStarWeightless.FindPath(gridMap, (parent.x, parent.y), (target.x, target.y), SoldierFieldOfView * 2);
+        isGenerateDatabaseMode = generating;
         // A target counts as visible only if a path exists that is less than 1.1 times the
         // heuristic distance, which means nothing blocks the near-straight line between the two
         // cells.

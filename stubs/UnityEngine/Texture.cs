@@ -17,7 +17,8 @@ namespace UnityEngine
     public class Texture2D : Texture
     {
         /// <summary>
-        /// Blue, green, red and alpha bytes, row by row from the top row down, as a PNG stores them.
+        /// Red, green, blue and alpha bytes, row by row from the top row down, in the order that
+        /// BigGustave 1.0.6's FromBgra32Pixels reads them.
         /// </summary>
         private readonly byte[] pixels;
 
@@ -37,9 +38,9 @@ namespace UnityEngine
             x = ((x % width) + width) % width;
             y = ((y % height) + height) % height;
             int index = ((height - 1 - y) * width + x) * 4;
-            pixels[index] = ToByte(color.b);
+            pixels[index] = ToByte(color.r);
             pixels[index + 1] = ToByte(color.g);
-            pixels[index + 2] = ToByte(color.r);
+            pixels[index + 2] = ToByte(color.b);
             pixels[index + 3] = ToByte(color.a);
         }
 
