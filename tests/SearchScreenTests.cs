@@ -62,6 +62,35 @@ public class SearchScreenTests
     }
 
     [Fact]
+    public void PreprocessedJumpPointsAreCountedOnTheirCells()
+    {
+        using (var scene = new Scene())
+        {
+            string shown = Commands.Run(scene, "ResetWorldSize 1", "ChangeSelectedCellType 1", "click 3 3", "ChangeMethod 8", "ShowJumpPointChange true");
+
+            Assert.Matches(@"\[Cell \d,\d\] \d+", shown);
+            Assert.Contains(scene.Manager.transform.GetComponentsInChildren<UnityEngine.UI.Text>(), text => text.gameObject.activeSelf);
+
+            Commands.Run(scene, "ShowJumpPointChange false");
+
+            Assert.DoesNotContain(scene.Manager.transform.GetComponentsInChildren<UnityEngine.UI.Text>(), text => text.gameObject.activeSelf);
+        }
+    }
+
+    [Fact]
+    public void RandomScenarioOfMap1IsSearched()
+    {
+        using (var scene = new Scene())
+        {
+            string report = Commands.Run(scene, "ChangeSecelctedMapIndex " + scene.MapOptions.IndexOf("Map1.map"), "LoadMap", "ChangeMethod 0", "TestRandomScenario");
+
+            Assert.Matches(@"Find Scenario \d+ using WAStar Method", report);
+            Assert.Contains("0-True-Time: ", report);
+            Assert.Contains("Blocked Path: 0", report);
+        }
+    }
+
+    [Fact]
     public void BenchmarkRunsTheScenariosAndDrawsTheLastPath()
     {
         using (var scene = new Scene())

@@ -37,6 +37,7 @@ public class StartTests
             {
                 Assert.EndsWith("[startSearchButtonText] Stop\n[stepSearchButtonText] Step: 1\n", Commands.Run(scene, "ChangeSearchSpeed 0", "StartFindPath"));
                 Assert.Equal("[stepSearchButtonText] Step: 2\n", Commands.Run(scene, "NextStepRequest"));
+                Assert.Equal("[nodePosText] X:1     Y:1   \n[nodeGScoreText] G Score: 1.41\n[nodeFscoreText] F Score: 4.24\n", Commands.Run(scene, "enter 1 1"));
 
                 string report = Commands.Run(scene, "ChangeSearchSpeed 6");
 
