@@ -98,7 +98,7 @@ public sealed class Scene : IDisposable
             {
                 Debug.LogError(e.InnerException);
             }
-            catch (Exception e) when (e is ArgumentException || e is FormatException || e is InvalidOperationException)
+            catch (Exception e)
             {
                 Debug.LogError(e.Message);
             }
@@ -160,10 +160,11 @@ public sealed class Scene : IDisposable
                 cell.OnPointerEnter(new PointerEventData());
                 return;
             case "type":
-                InputField field = roots.SelectMany(root => root.transform.GetComponentsInChildren<InputField>()).FirstOrDefault(input => words.Length > 1 && input.gameObject.name == words[1])
-                    ?? throw new ArgumentException("No input field named " + (words.Length > 1 ? words[1] : "''"));
-                int start = command.IndexOf(words[1], command.IndexOf("type", StringComparison.Ordinal) + 4, StringComparison.Ordinal) + words[1].Length;
-                field.text = command.Substring(start).Trim();
+                // type Name text: the text is the rest of the line, spaces included.
+                string[] parts = command.Trim().Split((char[])null, 3, StringSplitOptions.RemoveEmptyEntries);
+                InputField field = roots.SelectMany(root => root.transform.GetComponentsInChildren<InputField>()).FirstOrDefault(input => parts.Length > 1 && input.gameObject.name == parts[1])
+                    ?? throw new ArgumentException("type takes the name of an input field");
+                field.text = parts.Length > 2 ? parts[2] : "";
                 return;
         }
 
