@@ -13,9 +13,6 @@ namespace UnityEngine
     {
         public HeaderAttribute(string header)
         {
-            this.header = header;
         }
-
-        public string header { get; }
     }
 }

@@ -18,10 +18,5 @@ namespace UnityEngine
         public static Color red => new Color(1f, 0f, 0f);
         public static Color green => new Color(0f, 1f, 0f);
         public static Color blue => new Color(0f, 0f, 1f);
-
-        public override string ToString()
-        {
-            return $"RGBA({r:F3}, {g:F3}, {b:F3}, {a:F3})";
-        }
     }
 }

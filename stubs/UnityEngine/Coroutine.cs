@@ -1,13 +1,9 @@
-// Stand-in for Unity's Coroutine and yield instructions.
+// Stand-in for Unity's Coroutine and WaitForSeconds.
 using System.Collections;
 
 namespace UnityEngine
 {
-    public class YieldInstruction
-    {
-    }
-
-    public sealed class Coroutine : YieldInstruction
+    public sealed class Coroutine
     {
         internal Coroutine(MonoBehaviour owner, IEnumerator routine)
         {
@@ -27,7 +23,7 @@ namespace UnityEngine
         internal bool stopped { get; set; }
     }
 
-    public sealed class WaitForSeconds : YieldInstruction
+    public sealed class WaitForSeconds
     {
         public WaitForSeconds(float seconds)
         {

@@ -10,13 +10,13 @@ namespace UnityEngine
 {
     public static class EngineLoop
     {
-        public const double FrameTime = 0.02;
+        private const double FrameTime = 0.02;
 
         private static readonly List<Coroutine> routines = new List<Coroutine>();
         private static readonly List<MonoBehaviour> toStart = new List<MonoBehaviour>();
         private static long frameCount;
 
-        public static double time => frameCount * FrameTime;
+        private static double time => frameCount * FrameTime;
 
         public static int routineCount => routines.Count;
 

@@ -33,10 +33,5 @@ namespace UnityEngine
             double cos = Math.Clamp((from.x * (double)to.x + from.y * (double)to.y) / lengths, -1.0, 1.0);
             return (float)(Math.Acos(cos) * 180.0 / Math.PI);
         }
-
-        public override string ToString()
-        {
-            return $"({x:F2}, {y:F2})";
-        }
     }
 }

@@ -1,38 +1,30 @@
 // Stand-in for Unity's event system: the event data and the handler interfaces that cells use.
 namespace UnityEngine.EventSystems
 {
-    public class BaseEventData
+    public class PointerEventData
     {
     }
 
-    public class PointerEventData : BaseEventData
+    public class AxisEventData
     {
     }
 
-    public class AxisEventData : BaseEventData
-    {
-    }
-
-    public interface IEventSystemHandler
-    {
-    }
-
-    public interface IPointerDownHandler : IEventSystemHandler
+    public interface IPointerDownHandler
     {
         void OnPointerDown(PointerEventData eventData);
     }
 
-    public interface IPointerUpHandler : IEventSystemHandler
+    public interface IPointerUpHandler
     {
         void OnPointerUp(PointerEventData eventData);
     }
 
-    public interface IPointerEnterHandler : IEventSystemHandler
+    public interface IPointerEnterHandler
     {
         void OnPointerEnter(PointerEventData eventData);
     }
 
-    public interface IMoveHandler : IEventSystemHandler
+    public interface IMoveHandler
     {
         void OnMove(AxisEventData eventData);
     }
