@@ -40,31 +40,32 @@ public sealed class Scene : IDisposable
         GameObject mapImagePanel = Root("mapImagePanel");
         MapImage = mapImagePanel.AddComponent<RawImage>();
         LineRenderer = Root("lineRenderer").AddComponent<UILineRenderer>();
-        GameObject weightlessDatasetAddress = Root("weightlessDatasetAddress");
-        MapOptions = Root("savedMapDropDown").AddComponent<Dropdown>().options;
+        var savedMapDropDown = Root("savedMapDropDown").AddComponent<Dropdown>();
+        MapOptions = savedMapDropDown.options;
+        Button stepSearchButton = Button(Root("stepSearchButton"), "Step");
+        stepSearchButton.gameObject.SetActive(false);
         string[] tabNames = { "Search", "Benchmark", "Guards" };
 
         Set(Manager,
             "tabButtons", tabNames.Select(name => Button(Child(tabs, name + "Tab"), name)).ToArray(),
             "tabPanels", tabNames.Select(name => Child(tabs, name + "Panel")).ToArray(),
             "startSearchButton", Button(Root("startSearchButton"), "Start"),
-            "stepSearchButton", Button(Root("stepSearchButton"), "Step"),
+            "stepSearchButton", stepSearchButton,
             "speedText", Label("speedText"),
             "nodePosText", Label("nodePosText"),
             "nodeGScoreText", Label("nodeGScoreText"),
             "nodeFscoreText", Label("nodeFscoreText"),
             "wText", Label("wText"),
             "dataPath", Label("dataPath"),
-            "savedMapDropDown", Roots("savedMapDropDown").GetComponent<Dropdown>(),
+            "savedMapDropDown", savedMapDropDown,
             "mapImage", MapImage,
             "myLayout", managerObject.AddComponent<GridLayoutGroup>(),
             "lineRenderer", LineRenderer,
             "cellInstance", CellPrefab(),
             "soldierPanel", Root("soldierPanel"),
             "mapImagePanel", mapImagePanel,
-            "weightlessDatasetAddress", weightlessDatasetAddress.AddComponent<InputField>(),
+            "weightlessDatasetAddress", Root("weightlessDatasetAddress").AddComponent<InputField>(),
             "guardDatasetAddress", Label("guardDatasetAddress"));
-        Roots("stepSearchButton").SetActive(false);
 
         EngineLoop.RunFrame();
         RunFrames();
@@ -253,11 +254,6 @@ public sealed class Scene : IDisposable
         var root = new GameObject(name);
         roots.Add(root);
         return root;
-    }
-
-    private GameObject Roots(string name)
-    {
-        return roots.First(root => root.name == name);
     }
 
     private Text Label(string name)

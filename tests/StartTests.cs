@@ -35,7 +35,9 @@ public class StartTests
         {
             try
             {
-                Assert.EndsWith("[startSearchButtonText] Stop\n[stepSearchButtonText] Step: 1\n", Commands.Run(scene, "ChangeSearchSpeed 0", "StartFindPath"));
+                string started = Commands.Run(scene, "ChangeSearchSpeed 0", "StartFindPath");
+
+                Assert.EndsWith("[stepSearchButtonText] Step: 1\n[startSearchButtonText] Stop\n", started);
                 Assert.Equal("[stepSearchButtonText] Step: 2\n", Commands.Run(scene, "NextStepRequest"));
                 Assert.Equal("[nodePosText] X:1     Y:1   \n[nodeGScoreText] G Score: 1.41\n[nodeFscoreText] F Score: 4.24\n", Commands.Run(scene, "enter 1 1"));
 
