@@ -10,12 +10,13 @@ namespace UnityEngine
 
     public class Texture : Object
     {
-        public int width { get; protected set; }
-        public int height { get; protected set; }
     }
 
     public class Texture2D : Texture
     {
+        private readonly int width;
+        private readonly int height;
+
         /// <summary>
         /// Red, green, blue and alpha bytes, row by row from the top row down, in the order that
         /// BigGustave 1.0.6's FromBgra32Pixels reads them.
