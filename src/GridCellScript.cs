@@ -79,8 +79,8 @@ public class GridCellScript : MonoBehaviour, IPointerDownHandler, IPointerUpHand
 
         string tmpG = "";
         string tmpH = "";
-        // A G of 4096 or an F of -1 leaves that line of the label blank.
-        if (g != 4096)
+        // An unreached cell's G or an F of -1 leaves that line of the label blank.
+        if (g != PathUtil.ImpassableCost)
         {
             tmpG = "G: " + g.ToString("F2");
         }

@@ -942,7 +942,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
             if (!hasCell)
                 nodeFscoreText.text = $"F Score: Max";
         }
-        if (PathUtil.GetGScore(cellcore.x, cellcore.y) != GridCell.MaxValue)
+        if (PathUtil.GetGScore(cellcore.x, cellcore.y) != PathUtil.ImpassableCost)
             nodeGScoreText.text = $"G Score: {PathUtil.GetGScore(cellcore.x, cellcore.y):f2}";
         else
             nodeGScoreText.text = $"G Score: Max";

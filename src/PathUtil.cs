@@ -6,8 +6,7 @@ using UnityEngine;
 public class PathUtil
 {
     /// <summary>
-    /// GridCell weight uses this value as the blocked marker in the diagonal checks and g-score
-    /// reset. JPSPlus compares against 4096 instead.
+    /// The G score of a cell that no search has reached yet, as ResetGScore fills it.
     /// </summary>
     public const int ImpassableCost = 16777216;
 
@@ -89,7 +88,7 @@ public class PathUtil
     {
         // A diagonal needs the target cell and both side cells passable, so moves never cut
         // corners.
-        if (gridArray[x2][y2].weight == ImpassableCost || gridArray[x2][y1].weight == ImpassableCost || gridArray[x1][y2].weight == ImpassableCost)
+        if (gridArray[x2][y2].weight == GridCell.MaxValue || gridArray[x2][y1].weight == GridCell.MaxValue || gridArray[x1][y2].weight == GridCell.MaxValue)
         {
             return false;
         }

@@ -10,10 +10,7 @@ using Debug = UnityEngine.Debug;
 /// </summary>
 public class WAStar
 {
-    /// <summary>
-    /// Impassable weight for this search, which differs from the 4096 used by ThetaStar.
-    /// </summary>
-    private const float infinityWeight = 16777216f;
+    private const float infinityWeight = GridCell.MaxValue;
 
     private static float w = 2;
     private static List<GridCell> neighborList = new List<GridCell>();

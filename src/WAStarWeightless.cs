@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class WAStarWeightless
 {
-    private const float infinityWeight = 16777216f;
+    private const float infinityWeight = GridCell.MaxValue;
 
     private static float w = 2;
     private static List<GridCell> neighborList = new List<GridCell>();

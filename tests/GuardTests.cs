@@ -54,6 +54,50 @@ public class GuardTests
     }
 
     [Fact]
+    public void WallsStopWAStarAndTheGuardsView()
+    {
+        using (Scene scene = FreshScene())
+        {
+            try
+            {
+                string[] wall = Enumerable.Range(0, 8).Select(y => "click 4 " + y).ToArray();
+                string report = Commands.Run(scene, new[] { "ResetWorldSize 1", "ChangeSelectedCellType 1" }.Concat(wall)
+                    .Concat(new[] { "ChangeMethod 0", "ChangeShowInfoOverCells true", "ChangeSearchSpeed 5", "StartFindPath", "enter 4 0" }).ToArray());
+
+                Assert.Contains("No Path found", report);
+                // Cells the search never reached, the wall among them, show no G score.
+                Assert.Contains("[Cell 0,0] G: 0.00", report);
+                Assert.DoesNotContain("G: 16777216", report);
+                Assert.Contains("[nodeGScoreText] G Score: Max", report);
+
+                // A field of view of 16 spans the whole 8 x 8 world, across the wall.
+                Commands.Run(scene, "ChangeSearchSpeed 6", "ChangeNumberOfSoldiers 1", "ChangeSoldierFieldOfView 16", "WeightedTerrain true");
+                int guardX = Enumerable.Range(0, 64).Single(i => scene.Manager.gridMap.GetCell(i % 8, i / 8).HasSoldier()) % 8;
+
+                for (int x = 0; x < 8; x++)
+                {
+                    for (int y = 0; y < 8; y++)
+                    {
+                        float weight = scene.Manager.gridMap.GetCell(x, y).GetWeight();
+                        if (x == 4 || (x < 4) != (guardX < 4))
+                        {
+                            Assert.Equal(x == 4 ? 4096 : 1, weight);
+                        }
+                        else if (x == guardX)
+                        {
+                            Assert.True(weight > 1);
+                        }
+                    }
+                }
+            }
+            finally
+            {
+                scene.Execute("ChangeSearchSpeed 6");
+            }
+        }
+    }
+
+    [Fact]
     public void SavedWorldKeepsItsDrawnWallsAndHasNoScenarios()
     {
         string saved = UnityEngine.Application.dataPath + "/Resources/savedMap.map";
