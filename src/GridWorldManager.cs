@@ -874,13 +874,14 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 Singleton<ConsoleScript>.Instance.AddLine("Laze jump point save time: " + LBFWJPS.saveJPWatch.Elapsed.TotalMilliseconds.ToString("F2") + " Milliseconds");
 
             // Calling StartFindPath while a search is running toggles it to the stopped state and
-            // resets the buttons before the path is drawn.
+            // resets the buttons before the path is drawn; a search that finds no path does the same.
             StartFindPath();
             ShowPath(PathUtil.result.Item3, SearchMethod.WAStar);   // Then Show stored path
         }
         else
         {
             Singleton<ConsoleScript>.Instance.AddLine("No Path found");
+            StartFindPath();
         }
     }
     #endregion

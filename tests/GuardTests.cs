@@ -89,6 +89,9 @@ public class GuardTests
                         }
                     }
                 }
+
+                // The search that found no path has ended, so the next Start runs a new one.
+                Assert.Contains("Search Method: WAStar", Commands.Run(scene, "ChangeSelectedCellType 0", "click 4 7", "StartFindPath"));
             }
             finally
             {
