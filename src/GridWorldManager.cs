@@ -679,7 +679,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
             oldCurrentNode = null;
             
             // If world size is small enough to show cells, reset all cells color
-            if (worldSize < MaxSupportedVisualSize)
+            if (worldSize <= MaxSupportedVisualSize)
             {
                 foreach(var cell in gridArray)
                     cell.ResetColor();
@@ -897,20 +897,20 @@ public class GridWorldManager : Singleton<GridWorldManager>
         // subtracting one.
         for (int i = 0; i < PathUtil.closeSet.Length - PathUtil.height; i++)
         {
-            // Index i maps to x = i / width and y = i % width, so row zero and the border columns
+            // Index i maps to x = i / height and y = i % height, so row zero and the border columns
             // are skipped. On a 6-wide bordered grid, i = 7 maps to gridArray[0, 0].
-            if (i / PathUtil.width == 0 || (i % PathUtil.width == 0 || i % PathUtil.width == PathUtil.width - 1))
+            if (i / PathUtil.height == 0 || (i % PathUtil.height == 0 || i % PathUtil.height == PathUtil.height - 1))
                 continue;
             if (PathUtil.closeSet[i])
-                gridArray[i / PathUtil.width - 1, i % PathUtil.width - 1].SetColor(ColorType.CloseList);
+                gridArray[i / PathUtil.height - 1, i % PathUtil.height - 1].SetColor(ColorType.CloseList);
         }
 
         for (int i = 0; i < PathUtil.openSet.Length - PathUtil.height; i++)
         {
-            if (i / PathUtil.width == 0 || (i % PathUtil.width == 0 || i % PathUtil.width == PathUtil.width - 1))
+            if (i / PathUtil.height == 0 || (i % PathUtil.height == 0 || i % PathUtil.height == PathUtil.height - 1))
                 continue;
             if (PathUtil.openSet[i])
-                gridArray[i / PathUtil.width - 1, i % PathUtil.width - 1].SetColor(ColorType.OpenList);
+                gridArray[i / PathUtil.height - 1, i % PathUtil.height - 1].SetColor(ColorType.OpenList);
         }
 
         // The front of the fScore queue is treated as the node being expanded; its parent is kept
@@ -1231,9 +1231,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
             }
 
             Singleton<ConsoleScript>.Instance.AddLine("Blocked Path: " + blockedPath);
-            // The mean divides the sum of all times by the number of successful searches only,
-            // although failed searches still add their time to the sum.
-            Singleton<ConsoleScript>.Instance.AddLine("Done with mean: " + sum / (scenarios.Count - blockedPath));
+            // The mean is taken over every search written to the file, failed ones included.
+            Singleton<ConsoleScript>.Instance.AddLine("Done with mean: " + sum / scenarios.Count);
         }
 
         Singleton<WaitingPanelScriptP2D>.Instance.Hide();
@@ -1419,6 +1418,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         {
             // read first line as header
             var line = reader.ReadLine();
+            bool exponentMap = line.Contains("exponent");
             if (line.Contains("alnonex"))
             {
                 alnonexTypeMap = true;
@@ -1437,9 +1437,9 @@ public class GridWorldManager : Singleton<GridWorldManager>
             float blockHeight = mapTextureSize / (float)mapHeight;
             reader.ReadLine();
 
-            // The world is made square from the width only, and cells are indexed as (column,
+            // The world is made square from the larger side, and cells are indexed as (column,
             // row).
-            worldSize = (short)mapWidth;
+            worldSize = (short)Math.Max(mapWidth, mapHeight);
 
             // first create a world regardless of we are in test mode and need to show path or not
             ResetWorld(true);
@@ -1457,7 +1457,15 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 }
                 for (int j = 0; j < mapWidth; j++)
                 {
-                    if (alnonexTypeMap)
+                    if (exponentMap)
+                    {
+                        // Saved maps hold each weight as the exponent of a power of two, digits
+                        // then letters, as Weight2Char writes it, and walls as '@'.
+                        float weight = line[j] == '@' ? GridCell.MaxValue : 1 << (char.IsDigit(line[j]) ? line[j] - '0' : line[j] - 'A' + 10);
+                        gridMap.UpdateCell(j, i, weight, line[j]);
+                        PaintBlock(j, i, line[j] == '@' ? Color.black : GetRed((int)weight), blockWidth, blockHeight);
+                    }
+                    else if (alnonexTypeMap)
                     {
                         if (line[j] == '@')
                         {
@@ -1635,9 +1643,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
         {
             for (int mapY = (int)(y * blockHeight); mapY < (int)((y + 1) * blockHeight); mapY++)
             {
-                // Texture rows count from the bottom, so y is flipped. For mapY = 0 this writes
-                // row mapTextureSize, one past the last row.
-                mapTexture.SetPixel(mapX, mapTextureSize - mapY, color);
+                // Texture rows count from the bottom, so y is flipped: mapY = 0 is the top row.
+                mapTexture.SetPixel(mapX, mapTextureSize - 1 - mapY, color);
             }
         }
     }
@@ -1648,7 +1655,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         {
             for (int mapY = (int)(y * blockHeight); mapY < (int)((y + 1) * blockHeight); mapY++)
             {
-                sobelTexture.SetPixel(mapX, mapTextureSize - mapY, color);
+                sobelTexture.SetPixel(mapX, mapTextureSize - 1 - mapY, color);
             }
         }
     }
@@ -1782,9 +1789,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
         Singleton<WaitingPanelScriptP2D>.Instance.Show();
         using (StreamWriter writer = new StreamWriter(path))
         {
-            // The header always says octile, so reloading a saved map takes the weighted branch of
-            // ReadSelectedMapFromFile.
-            writer.WriteLine("type " + "octile " );
+            // The header says exponent, so reloading a saved map decodes the weights written below.
+            writer.WriteLine("type " + "exponent");
             writer.WriteLine("height " + mapHeight);
             writer.WriteLine("width " + mapWidth);
             writer.WriteLine("map");
@@ -1814,7 +1820,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
     /// <summary>
     /// Only exact powers of two from 1 to 2097152 have a character; any other weight, such as 3 or
-    /// 6 from a weighted map, is written as '@'.
+    /// 6 from a weighted map, takes the character of the power of two below it, so a weight under
+    /// GridCell.MaxValue stays passable.
     /// </summary>
     private char Weight2Char(int weight)
     {
@@ -1865,7 +1872,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
             case 2097152:
                 return 'L';
             default:
-                return '@'; // Max Weight
+                return Weight2Char(1 << Math.Min(21, Math.Max(0, (int)Math.Log(weight, 2))));
         }
     }
 

@@ -16,8 +16,7 @@ public class PathUtil
     public static FastPriorityQueue<GridCell> fScore = new FastPriorityQueue<GridCell>(15000);//int maxNumberOfNodes 
 
     /// <summary>
-    /// Flat arrays are indexed as x * width + y. Because width is used as the stride, the layout is
-    /// only collision-free when height is no larger than width.
+    /// Flat arrays are indexed as x * height + y, one column of height cells after another.
     /// </summary>
     public static bool[] openSet, closeSet = null;
     public static float[] gScores;
@@ -319,12 +318,12 @@ public class PathUtil
     }
     public static GridCell GetParent(int x, int y)
     {
-        return parents[x * width + y];
+        return parents[x * height + y];
     }
 
     public static void SetParent(int x, int y, GridCell p)
     {
-        parents[x * width + y] = p;
+        parents[x * height + y] = p;
     }
 
     public static void ResetOpenSet()
@@ -345,12 +344,12 @@ public class PathUtil
 
     public static bool IsOpen(int x, int y)
     {
-        return openSet[x * width + y];
+        return openSet[x * height + y];
     }
 
     public static void SetOpen(int x, int y, bool value)
     {
-        openSet[x * width + y] = value;
+        openSet[x * height + y] = value;
     }
 
     public static void ResetGScore()
@@ -384,20 +383,20 @@ public class PathUtil
 
     public static bool IsClose(int x, int y)
     {
-        return closeSet[x * width + y];
+        return closeSet[x * height + y];
     }
     public static void SetClose(int x, int y)
     {
-        closeSet[x * width + y] = true;
+        closeSet[x * height + y] = true;
     }
 
     public static void SetGScore(int x, int y, float value)
     {
-        gScores[x * width + y] = value;
+        gScores[x * height + y] = value;
     }
     public static float GetGScore(int x, int y)
     {
-        return gScores[x * width + y];
+        return gScores[x * height + y];
     }
 
     public static bool IsInsideMap(int xIndex, int yIndex)

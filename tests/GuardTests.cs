@@ -106,11 +106,13 @@ public class GuardTests
         string saved = UnityEngine.Application.dataPath + "/Resources/savedMap.map";
         using (var scene = new Scene())
         {
-            Commands.Run(scene, "ResetWorldSize 1", "ChangeSelectedCellType 1", "click 2 3", "click 5 0", "SaveButtonClick");
+            Commands.Run(scene, "ResetWorldSize 1", "ChangeCellDefaultWeight 1", "click 1 1", "ChangeCellDefaultWeight 2", "click 2 1", "ChangeCellDefaultWeight 7", "click 3 1",
+                "ChangeSelectedCellType 1", "click 2 3", "click 5 0", "SaveButtonClick");
         }
 
+        // Weights are saved as exponents of two; a weight of 3 takes the power below it.
         string[] lines = File.ReadAllLines(saved);
-        Assert.Equal(new[] { "height 8", "width 8", "map", "00000@00", "00000000", "00000000", "00@00000" }, lines.Skip(1).Take(7));
+        Assert.Equal(new[] { "height 8", "width 8", "map", "00000@00", "01130000", "00000000", "00@00000" }, lines.Skip(1).Take(7));
         Assert.Equal(12, lines.Length);
 
         using (var scene = new Scene())
@@ -120,7 +122,30 @@ public class GuardTests
             Assert.False(scene.Manager.gridMap.IsWalkable(2, 3));
             Assert.False(scene.Manager.gridMap.IsWalkable(5, 0));
             Assert.True(scene.Manager.gridMap.IsWalkable(3, 2));
+            Assert.Equal(new[] { 2f, 2f, 8f }, Enumerable.Range(1, 3).Select(x => scene.Manager.gridMap.GetCell(x, 1).GetWeight()));
             Assert.Contains("This map hasn't any scenario", Commands.Run(scene, "BenchmarkRequested"));
+        }
+    }
+
+    [Fact]
+    public void MapTallerThanWideIsLoadedWhole()
+    {
+        string tall = UnityEngine.Application.dataPath + "/Resources/tall.map";
+        File.WriteAllLines(tall, new[] { "type uniform", "height 12", "width 6", "map" }.Concat(Enumerable.Range(0, 12).Select(y => y == 11 ? "..@@.." : "......")));
+        try
+        {
+            using (var scene = new Scene())
+            {
+                string report = Commands.Run(scene, "ChangeSecelctedMapIndex " + scene.MapOptions.IndexOf("tall.map"), "LoadMap", "ChangeEndX 5", "ChangeEndY 11", "ChangeMethod 0", "StartFindPath");
+
+                Assert.False(scene.Manager.gridMap.IsWalkable(2, 11));
+                Assert.True(scene.Manager.gridMap.IsWalkable(1, 11));
+                Assert.Contains("Search Method: WAStar", report);
+            }
+        }
+        finally
+        {
+            File.Delete(tall);
         }
     }
 
