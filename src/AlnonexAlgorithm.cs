@@ -268,7 +268,7 @@ public class AlnonexAlgorithm
         {
             angle = AngleBetweenVector2(new Vector2(nextCell.x, nextCell.y), new Vector2(targetCell.x, targetCell.y));
             nextCell = FindNextNeighbor(nextCell, angle, diagonalAllowd);
-        } while (!nextCell.IsEquals(targetCell) && nextCell.weight != maxWeight && nextCell.weight != maxWeight);
+        } while (nextCell != null && !nextCell.IsEquals(targetCell) && nextCell.weight != maxWeight && nextCell.weight != maxWeight);
 
         return nextCell;
     }
@@ -276,8 +276,7 @@ public class AlnonexAlgorithm
 
     /// <summary>
     /// The angle is first wrapped into -180 to 180 degrees. 0 means x+1, and positive angles move
-    /// toward y-1. The y bounds are checked against the outer array length, so the map is treated
-    /// as square.
+    /// toward y-1. It returns null where the step would leave the map.
     /// </summary>
     static GridCell FindNextNeighbor(GridCell currentCell, float angle, bool diagonal)
     {
@@ -302,7 +301,7 @@ public class AlnonexAlgorithm
             }
             if (angle < -45)
             {
-                if (currentCell.y < gridMap.gridArrayXY.Length - 1)
+                if (currentCell.y < gridMap.gridArrayXY[currentCell.x].Length - 1)
                     return gridMap.gridArrayXY[currentCell.x][currentCell.y + 1];
                 else
                     return null;
@@ -330,21 +329,21 @@ public class AlnonexAlgorithm
         }
         if (angle < -113)
         {
-            if (currentCell.y < gridMap.gridArrayXY.Length - 1 && currentCell.x > 0)
+            if (currentCell.y < gridMap.gridArrayXY[currentCell.x].Length - 1 && currentCell.x > 0)
                 return gridMap.gridArrayXY[currentCell.x - 1][currentCell.y + 1];
             else
                 return null;
         }
         if (angle < -68)
         {
-            if (currentCell.y < gridMap.gridArrayXY.Length - 1)
+            if (currentCell.y < gridMap.gridArrayXY[currentCell.x].Length - 1)
                 return gridMap.gridArrayXY[currentCell.x][currentCell.y + 1];
             else
                 return null;
         }
         if (angle < -23)
         {
-            if (currentCell.y < gridMap.gridArrayXY.Length - 1 && currentCell.x < gridMap.gridArrayXY.Length - 1)
+            if (currentCell.y < gridMap.gridArrayXY[currentCell.x].Length - 1 && currentCell.x < gridMap.gridArrayXY.Length - 1)
                 return gridMap.gridArrayXY[currentCell.x + 1][currentCell.y + 1];
             else
                 return null;

@@ -122,6 +122,11 @@ public class ArrowSearch : Singleton<ArrowSearch>
                 int dy = parent.y < current.y ? 1 : -1;
 
                 var arrow = SearchArrow(parent, dx, dy);
+                // Past the step cap the sweep gives up, and so does the search.
+                if (arrow == null)
+                {
+                    yield break;
+                }
                 // The sweep can stop beyond the popped cell, and expansion then carries on from
                 // where it stopped.
                 if (arrow != current)
@@ -362,7 +367,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
         gScore[cell] = gScore[parent] + Mathf.Min(dx, dy) * 1.41f * parent.weight + Mathf.Abs((dx - dy)) * parent.weight;
         if (dx != 0 && dy != 0)
         {
-            gScore[cell] = gScore[parent] + (dx - 1) * 1.41f * parent.weight + cell.weight * 1.41f;
+            gScore[cell] = gScore[parent] + (Mathf.Abs(dx) - 1) * 1.41f * parent.weight + cell.weight * 1.41f;
             if (Mathf.Abs(dx) != Mathf.Abs(dy))
             {
                 throw new Exception("xDiff != yDiff !!!!");
@@ -374,12 +379,9 @@ public class ArrowSearch : Singleton<ArrowSearch>
         }
     }
 
-    /// <summary>
-    /// Checks y against the first dimension's length as well, so it assumes a square grid.
-    /// </summary>
     static bool IsInsideMap(int xIndex, int yIndex)
     {
-        if (xIndex < 0 || xIndex >= gridMap.gridArrayXY.Length || yIndex < 0 || yIndex >= gridMap.gridArrayXY.Length)
+        if (xIndex < 0 || xIndex >= gridMap.gridArrayXY.Length || yIndex < 0 || yIndex >= gridMap.gridArrayXY[xIndex].Length)
         {
             return false;
         }

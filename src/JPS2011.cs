@@ -294,10 +294,9 @@ public class JPS2011
 
     static bool IsInsideMap(int xIndex, int yIndex)
     {
-        // Both bounds are checked against the outer array length, so this holds only for a square
-        // grid.
+        // y is checked against the length of column x.
         if (xIndex >= 0 && xIndex < gridMap.gridArrayXY.Length
-                        && yIndex >= 0 && yIndex < gridMap.gridArrayXY.Length)
+                        && yIndex >= 0 && yIndex < gridMap.gridArrayXY[xIndex].Length)
         {
             return true;
         }

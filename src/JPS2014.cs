@@ -321,7 +321,7 @@ public class JPS2014 {
 
     static bool IsInsideMap(int xIndex, int yIndex)
     {
-        if (xIndex >= 0 && xIndex < gridMap.gridArrayXY.Length && yIndex >= 0 && yIndex < gridMap.gridArrayXY.Length)
+        if (xIndex >= 0 && xIndex < gridMap.gridArrayXY.Length && yIndex >= 0 && yIndex < gridMap.gridArrayXY[xIndex].Length)
         {
             return true;
         }

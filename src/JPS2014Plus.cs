@@ -69,6 +69,7 @@ public class JPS2014Plus
             if (current.IsEquals(targetCell))
             {
                 PathUtil.totalWatch.Stop();
+                PathUtil.ExpandWatch.Stop();
                 (float, List<IGridCell>) path = PathUtil.ReconstructPath(current, gridMap);
                 PathUtil.result = (true, path.Item1, path.Item2);
                 yield break;
@@ -127,6 +128,7 @@ public class JPS2014Plus
         }
 
         // The open list emptied without reaching the target, so no path exists.
+        PathUtil.totalWatch.Stop();
         PathUtil.result = (false, 0, null);
     }
 

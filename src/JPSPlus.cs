@@ -86,6 +86,7 @@ public class JPSPlus
 			if (currentCell.IsEquals(targetCell))
 			{
 				PathUtil.totalWatch.Stop();
+				PathUtil.ExpandWatch.Stop();
 				var resultPath = PathUtil.ReconstructPath(currentCell, gridMap);
 
 				PathUtil.result = (true, resultPath.pathLength, resultPath.path);
@@ -126,14 +127,13 @@ public class JPSPlus
 
 					if (!PathUtil.IsOpen(neighborCell.x, neighborCell.y))
 					{
-						// The weight w taken by FindPath is not passed here, so the heuristic is
-						// the plain Euclidean distance.
-						PathUtil.fScore.Enqueue(neighborCell, tentativeGScore + PathUtil.HursticDistance(neighborCell, targetCell));
+						// The heuristic is the Euclidean distance weighted by the w taken by FindPath.
+						PathUtil.fScore.Enqueue(neighborCell, tentativeGScore + PathUtil.HursticDistance(neighborCell, targetCell, w));
 						PathUtil.SetOpen(neighborCell.x, neighborCell.y, true);
 					}
 					else
 					{	//It is inside the queue so we Update its priority
-						PathUtil.fScore.UpdatePriority(neighborCell, tentativeGScore + PathUtil.HursticDistance(neighborCell, targetCell));
+						PathUtil.fScore.UpdatePriority(neighborCell, tentativeGScore + PathUtil.HursticDistance(neighborCell, targetCell, w));
 					}
 				}
 			}
@@ -142,6 +142,7 @@ public class JPSPlus
 			#endregion
 		}
 
+		PathUtil.totalWatch.Stop();
 		PathUtil.result = (false, 0, null);
 
 	}

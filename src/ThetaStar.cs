@@ -104,7 +104,9 @@ public class ThetaStar
         {
             float tempGScore2 = CalcPathScore(pathbetween);
 
-            if (gScore[cameFrom[current]] + tempGScore2 <= tempGScore)
+            // The shortcut is taken only when it is no worse than the neighbor's own g score.
+            if (gScore[cameFrom[current]] + tempGScore2 <= tempGScore
+                && (!gScore.ContainsKey(neighbor) || gScore[cameFrom[current]] + tempGScore2 <= gScore[neighbor]))
             {
                 if (gScore.ContainsKey(neighbor))
                 {
@@ -283,9 +285,7 @@ public class ThetaStar
             }
             else if (angle < -45)
             {
-                // The bounds on y use gridArrayXY.Length, which holds only when the grid is
-                // square.
-                if (currentCell.y >= gridMap.gridArrayXY.Length - 1)
+                if (currentCell.y >= gridMap.gridArrayXY[currentCell.x].Length - 1)
                 {
                     return null;
                 }
@@ -320,7 +320,7 @@ public class ThetaStar
             }
             else if (angle < -(45 + 68))
             {
-                if (currentCell.y >= gridMap.gridArrayXY.Length - 1 || currentCell.x <= 0)
+                if (currentCell.y >= gridMap.gridArrayXY[currentCell.x].Length - 1 || currentCell.x <= 0)
                 {
                     return null;
                 }
@@ -328,7 +328,7 @@ public class ThetaStar
             }
             else if (angle < -68)
             {
-                if (currentCell.y >= gridMap.gridArrayXY.Length - 1)
+                if (currentCell.y >= gridMap.gridArrayXY[currentCell.x].Length - 1)
                 {
                     return null;
                 }
@@ -336,7 +336,7 @@ public class ThetaStar
             }
             else if (angle < -23)
             {
-                if (currentCell.y >= gridMap.gridArrayXY.Length - 1 || currentCell.x >= gridMap.gridArrayXY.Length - 1)
+                if (currentCell.y >= gridMap.gridArrayXY[currentCell.x].Length - 1 || currentCell.x >= gridMap.gridArrayXY.Length - 1)
                 {
                     return null;
                 }

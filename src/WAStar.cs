@@ -84,6 +84,7 @@ public class WAStar
             if (current.IsEquals(targetCell))
             {
                 PathUtil.totalWatch.Stop();
+                PathUtil.ExpandWatch.Stop();
                 (float distance, List<IGridCell> path) = PathUtil.ReconstructPath(current, gridMap);
 
                 PathUtil.result = (true, distance, path);
@@ -93,9 +94,7 @@ public class WAStar
 
             PathUtil.SetClose(current.x, current.y);
 
-            // Diagonal neighbors are always requested; the diagonalMoveAlowed parameter is not
-            // used.
-            neighborList = PathUtil.GetNeighbor(current, gridMap.gridArrayXY, true);
+            neighborList = PathUtil.GetNeighbor(current, gridMap.gridArrayXY, diagonalMoveAlowed);
             foreach (GridCell neighbor in neighborList)
             {
                 PathUtil.expandedNeighborNode++;

@@ -19,6 +19,12 @@ public class SearchScreenTests
 
             Assert.Contains("Search Method: AlnonexAlgorithm", alnonex);
             Assert.NotEmpty(scene.LineRenderer.Points);
+
+            // Around the target (5, 2, 2 on its corner cells) a cell reached cheaply keeps its g
+            // score when a dearer shortcut through its grandparent comes later.
+            string weighted = Commands.Run(scene, "ResetWorldSize 1", "ChangeCellDefaultWeight 4", "click 6 6", "ChangeCellDefaultWeight 1", "click 6 7", "click 7 6", "ChangeMethod 2", "StartFindPath");
+
+            Assert.Equal(10.0645f, Commands.PathLength(weighted), 3);
         }
     }
 
