@@ -88,6 +88,7 @@ public class JPS2011W
             if (currentCell.IsEquals(targetCell)) //exit condition
             {
                 PathUtil.totalWatch.Stop();
+                PathUtil.ExpandWatch.Stop();
                 (float totalWeight, List<IGridCell> solution) Solution = PathUtil.ReconstructPath(currentCell, gridMap);
                 PathUtil.result = (true, Solution.totalWeight, Solution.solution);
                 yield break;
@@ -512,7 +513,10 @@ public class JPS2011W
             if (DRdiag_prev != INFINITY && DLdiag_prev != INFINITY)
             {
                 fail_RU = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + DRdiag_prev + DLdiag_prev;
-                fail_LD = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + DRdiag_prev + DLdiag_prev;
+            }
+            if (LU_prev != INFINITY && DLdiag_prev != INFINITY)
+            {
+                fail_LD = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + LU_prev + DLdiag_prev;
             }
             float via_LU = INFINITY;
             if (LU_prev != INFINITY)
@@ -554,7 +558,7 @@ public class JPS2011W
                 }
                 else
                 {
-                    jumpWeightWe = Math.Min(fail_RU, via_LU);
+                    jumpWeightWe = Math.Min(fail_LD, via_DRDiag);
                 }
             }
             // Neighbour beside the cell ahead, reached behind the run. It is kept only if going
@@ -715,8 +719,8 @@ public class JPS2011W
             else
             {
                 #region Weighted
-                float N_LU_prev = BestPath(cell.x, cell.y, cell.x, cell.y + 1);
-                float S_LD_prev = BestPath(cell.x, cell.y, cell.x, cell.y - 1);
+                float N_LU_prev = BestPath(cell.x - dx, cell.y, cell.x, cell.y + 1);
+                float S_LD_prev = BestPath(cell.x - dx, cell.y, cell.x, cell.y - 1);
                 float E_RD_prev = BestPath(cell.x, cell.y - 1, cell.x + dx, cell.y);
                 float W_LD_prev = BestPath(cell.x, cell.y + 1, cell.x + dx, cell.y);
                 float parentDistW = dist(parentCell, cell);
@@ -864,8 +868,8 @@ public class JPS2011W
     }
     private static bool IsInsideMap(int xIndex, int yIndex)
     {
-        // Both indices are compared with the length of the outer array.
-        if (xIndex >= 0 && xIndex < gridMap.gridArrayXY.Length && yIndex >= 0 && yIndex < gridMap.gridArrayXY.Length)
+        // y is compared with the length of column x.
+        if (xIndex >= 0 && xIndex < gridMap.gridArrayXY.Length && yIndex >= 0 && yIndex < gridMap.gridArrayXY[xIndex].Length)
         {
             return true;
         }

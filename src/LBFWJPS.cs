@@ -525,10 +525,9 @@ public class LBFWJPS
             // it is not passed over.
             if (targetCell.y == cell.y && targetCell.x <= cell.x)
             {
-                // This overwrites the cell of the cached entry itself, so the change stays in the
-                // cache for later lookups.
+                // A copy ends at the target, so the cached entry keeps its own cell.
                 if (storedJP == null || targetCell.x > storedJP.cell.x)
-                    storedJP.cell = targetCell;
+                    storedJP = new EstimatedStoredJumpNode(targetCell, storedJP.averageWeight, storedJP.otherSideValue);
             }
 
             // Cost is the cached average weight times the cell count walked, both ends included;
@@ -548,7 +547,7 @@ public class LBFWJPS
             if (targetCell.y == cell.y && targetCell.x >= cell.x)
             { 
                 if (storedJP == null || targetCell.x < storedJP.cell.x)
-                    storedJP.cell = targetCell;
+                    storedJP = new EstimatedStoredJumpNode(targetCell, storedJP.averageWeight, storedJP.otherSideValue);
             }
 
             returnValue = new StoredJumpNode(storedJP.cell, storedJP.averageWeight * (storedJP.cell.x - cell.x + 1));
@@ -566,7 +565,7 @@ public class LBFWJPS
             if (targetCell.x == cell.x && targetCell.y <= cell.y)
             {
                 if (storedJP == null || targetCell.y > storedJP.cell.y)
-                    storedJP.cell = targetCell;
+                    storedJP = new EstimatedStoredJumpNode(targetCell, storedJP.averageWeight, storedJP.otherSideValue);
             }
 
             returnValue = new StoredJumpNode(storedJP.cell, storedJP.averageWeight * (cell.y - storedJP.cell.y + 1));
@@ -582,9 +581,15 @@ public class LBFWJPS
             if (targetCell.x == cell.x && targetCell.y >= cell.y)
             {
                 if (storedJP == null || targetCell.y < storedJP.cell.y)
-                    storedJP.cell = targetCell;
+                    storedJP = new EstimatedStoredJumpNode(targetCell, storedJP.averageWeight, storedJP.otherSideValue);
             }
             returnValue = new StoredJumpNode(storedJP.cell, storedJP.averageWeight * (storedJP.cell.y - cell.y + 1));
+        }
+        // A run that ends at a wall has no average weight, so the way to a target on it is summed
+        // cell by cell.
+        if (storedJP.averageWeight == -1 && storedJP.cell == targetCell)
+        {
+            returnValue = new StoredJumpNode(targetCell, PathUtil.GetWeightedDistance(gridMap.gridArrayXY[cell.x - dx][cell.y - dy], targetCell, gridMap));
         }
         PathUtil.StraightScanWatch.Stop();
 

@@ -370,7 +370,10 @@ public class WJPS
 			if (b2 != 4096 && b3 != 4096)
 			{
 				neighbor7 = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + b2 + b3;
-				neighbor5 = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + b2 + b3;
+			}
+			if (b1 != 4096 && b3 != 4096)
+			{
+				neighbor5 = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + b1 + b3;
 			}
 
 			//post-catesians
@@ -412,7 +415,7 @@ public class WJPS
 					postCatesianV = distanceToVertical;
 					ret.Add(gridMap.gridArrayXY[cell.x + dx][cell.y]);
 				}
-				else postCatesianV = Math.Min(neighbor7, prunedNeighbor4);
+				else postCatesianV = Math.Min(neighbor5, prunedNeighbor2);
 
 			}
 			else postCatesianV = 4096;

@@ -407,7 +407,10 @@ public class WJPS2
 				if (qqQ != WJPS2.WALL && rrR != WJPS2.WALL)
 				{
 					xxX = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + qqQ + rrR;
-					sss = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + qqQ + rrR;
+				}
+				if (ppP != WJPS2.WALL && rrR != WJPS2.WALL)
+				{
+					sss = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + ppP + rrR;
 				}
 
 				float vvV = WJPS2.WALL;
@@ -458,7 +461,7 @@ public class WJPS2
 					}
 					else
 					{
-						newCheckerX = System.Math.Min(xxX, vvV);
+						newCheckerX = System.Math.Min(sss, yyY);
 					}
 				}
 
@@ -641,8 +644,8 @@ public class WJPS2
 				{
 					// Horizontal case, mirroring the vertical one with the axes swapped. The
 					// parent lies at (x - dx, y).
-					float ppP = BestPath(cell.x, cell.y, cell.x, cell.y + 1);
-					float pPP = BestPath(cell.x, cell.y, cell.x, cell.y - 1);
+					float ppP = BestPath(cell.x - dx, cell.y, cell.x, cell.y + 1);
+					float pPP = BestPath(cell.x - dx, cell.y, cell.x, cell.y - 1);
 					float qqQ = BestPath(cell.x, cell.y - 1, cell.x + dx, cell.y);
 					float rrR = BestPath(cell.x, cell.y + 1, cell.x + dx, cell.y);
 

@@ -303,6 +303,8 @@ public class WJPS3
         // A blocked next diagonal cell ends the ray with no jump point.
         if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == 4096)
         {
+            PathUtil.uniformWatch.Stop();
+            PathUtil.weigtedWatch.Stop();
             return (null, 0);
         }
 
@@ -503,7 +505,10 @@ public class WJPS3
                 if (q3 != 4096 && q4 != 4096)
                 {
                     f5 = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + q3 + q4;
-                    f4 = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + q3 + q4;
+                }
+                if (q2 != 4096 && q4 != 4096)
+                {
+                    f4 = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + q2 + q4;
                 }
 
                 float f7 = 4096;
@@ -715,9 +720,9 @@ public class WJPS3
                 else
                 {
                     //0
-                    float q2 = BestPath(cell.x, cell.y, cell.x, cell.y + 1);
+                    float q2 = BestPath(cell.x - dx, cell.y, cell.x, cell.y + 1);
                     // Horizontal travel. This mirrors the vertical branch with x and y swapped.
-                    float q3 = BestPath(cell.x, cell.y, cell.x, cell.y - 1);
+                    float q3 = BestPath(cell.x - dx, cell.y, cell.x, cell.y - 1);
                     float q4 = BestPath(cell.x, cell.y - 1, cell.x + dx, cell.y);
                     float q5 = BestPath(cell.x, cell.y + 1, cell.x + dx, cell.y);
 
@@ -927,6 +932,11 @@ public class WJPS3
 
             parentCell_ = cell_;
             cell_ = gridMap.gridArrayXY[parentCell_.x + dx][parentCell_.y + dy];
+            // A blocked cell ahead ends the scan, as JumpStraight ends it.
+            if (!IsWalkable(cell_))
+            {
+                return;
+            }
         }
 
         if (jumpResult.cell != null)
@@ -946,6 +956,7 @@ public class WJPS3
         PathUtil.StraightScanWatch.Start();
         if (targetCell.IsEquals(cell))
         {
+            PathUtil.StraightScanWatch.Stop();
             return (cell, cell.weight);
         }
 

@@ -473,7 +473,10 @@ public class WJPSPlus
                 if (pathToSecond != 4096 && pathToThird != 4096)
                 {
                     bottomPath = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + pathToSecond + pathToThird;
-                    leftPath = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + pathToSecond + pathToThird;
+                }
+                if (pathToFirst != 4096 && pathToThird != 4096)
+                {
+                    leftPath = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + pathToFirst + pathToThird;
                 }
 
                 float HeightenedLeftPath = 4096;
@@ -521,7 +524,7 @@ public class WJPSPlus
                     {
                         // Like top, this keeps the cheapest alternative cost for the right-hand
                         // cell. The corner checks below use it.
-                        right = Math.Min(bottomPath, HeightenedLeftPath);
+                        right = Math.Min(leftPath, HeightenedBotPath);
                     }
                 }
 

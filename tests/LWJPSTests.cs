@@ -1,5 +1,7 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using System.Threading.Tasks;
 using Xunit;
 
 public class LWJPSTests
@@ -79,6 +81,26 @@ public class LWJPSTests
             Commands.Run(scene, "ChangeSelectedCellType 1", "click 30 30", "StartFindPath");
 
             Assert.NotSame(table, LWJPS.jp);
+        }
+    }
+
+    [Fact]
+    public void LBFWJPSSavesItsRunsForLaterTargets()
+    {
+        using (var scene = new Scene())
+        {
+            // The row y = 0 ends at the map's wall; the target stands on it.
+            string first = Commands.Run(scene, "ResetWorldSize 1", "ChangeMethod 13", "ChangeEndX 7", "ChangeEndY 0", "StartFindPath", "enter 7 0");
+
+            Assert.Contains("Search Method: LBFWJPS", first);
+            Assert.Contains("[nodeGScoreText] G Score: 7.00", first);
+
+            // Later targets read the runs saved by the first search, which must still end where
+            // they did.
+            Task<string> later = Task.Run(() => Commands.Run(scene, "ChangeEndX 6", "ChangeEndY 1", "StartFindPath", "ChangeEndX 5", "ChangeEndY 6", "StartFindPath"));
+
+            Assert.True(later.Wait(TimeSpan.FromSeconds(30)));
+            Assert.Equal(8.07105f, Commands.PathLength(later.Result), 4);
         }
     }
 }

@@ -40,6 +40,16 @@ public class SearchScreenTests
                 Assert.Equal(7 * 1.41421f, Commands.PathLength(report), 3);
             }
         }
+
+        // On weighted ground JPS2011W's straight scans along x weigh the detours behind the cell,
+        // and find the path that WAStar finds.
+        using (var scene = new Scene())
+        {
+            float[] lengths = new[] { 0, 5 }.Select(method => Commands.PathLength(Commands.Run(scene, "ResetWorldSize 1", "ChangeCellDefaultWeight 2", "click 1 1",
+                "ChangeCellDefaultWeight 1", "click 1 2", "click 1 3", "ChangeCellDefaultWeight 5", "click 2 1", "ChangeMethod " + method, "StartFindPath"))).ToArray();
+
+            Assert.Equal(lengths[0], lengths[1], 3);
+        }
     }
 
     [Fact]
