@@ -34,14 +34,14 @@ public class SHAStar : MonoBehaviour
     }
 
     /// <summary>
-    /// Layer k gets gridArrayXY.Length / (2*(k+1)) abstract cells per side, so with 64 rows layer 0
-    /// has 32, layer 1 has 16, layer 2 has 10 and layer 3 has 8.
+    /// Layer k gets gridArrayXY.Length / 2^(k+1) abstract cells per side, so with 64 rows layer 0
+    /// has 32, layer 1 has 16, layer 2 has 8 and layer 3 has 4.
     /// </summary>
     private static void InitMapLayer(int layerIndex)
     {
         // Integer division drops any remainder, so trailing rows that do not fill a whole abstract
         // cell are not covered.
-        int abstractNodeCount = gridMap.gridArrayXY.Length / (2*(layerIndex + 1));
+        int abstractNodeCount = gridMap.gridArrayXY.Length / (2 << layerIndex);
         mapLayers[layerIndex].abstractCells = new AbstractCell[abstractNodeCount][];
 
         for (int i = 0; i < abstractNodeCount; i++)
@@ -67,13 +67,13 @@ public class SHAStar : MonoBehaviour
         // direction keeps both values.
         if(layerIndex == 0)
         {
-            if (i < mapLayers[layerIndex].abstractCells.Length)
+            if (i < mapLayers[layerIndex].abstractCells.Length - 1)
             {
                 pathIndex = -1;
                 minWeight = infinityWeight;
 
                 // Candidates 0 and 1 start at grid cell (2i+1, 2j) and end at (2i+2, 2j) or (2i+2,
-                // 2j+1).
+                // 2j+1), so the last abstract row is skipped to stay inside the grid.
                 if (gridMap.gridArrayXY[(i * 2) + 1][j * 2].weight != infinityWeight)
                 {
                     if (gridMap.gridArrayXY[(i * 2) + 2][j * 2].weight != infinityWeight)
@@ -165,7 +165,7 @@ public class SHAStar : MonoBehaviour
 
             // Up-down candidates 0 to 7 are the combinations of start cell (2i+1 or 2i), middle
             // cell (column 2j+1), and end cell in column 2j+2.
-            if (j < mapLayers[layerIndex].abstractCells[i].Length)
+            if (j < mapLayers[layerIndex].abstractCells[i].Length - 1)
             {
                 pathIndex = -1;
                 minWeight = infinityWeight;
@@ -250,7 +250,7 @@ public class SHAStar : MonoBehaviour
 
             // Left-right candidates 0 to 7 are the combinations of start cell (column 2j or 2j+1),
             // middle cell (row 2i+1), and end cell in row 2i+2.
-            if (i < mapLayers[layerIndex].abstractCells.Length)
+            if (i < mapLayers[layerIndex].abstractCells.Length - 1)
             {
                 pathIndex = -1;
                 minWeight = infinityWeight;

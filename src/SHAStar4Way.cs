@@ -32,19 +32,19 @@ public class SHAStar4Way
     }
 
     /// <summary>
-    /// The divisor grows by 2 per layer, not by powers of two. With 64 rows this gives 32, 16, 10
-    /// and 8 cells per side for layers 0 to 3.
+    /// Each layer halves the one below. With 64 rows this gives 32, 16, 8 and 4 cells per side for
+    /// layers 0 to 3.
     /// </summary>
     private static void InitMapLayer(int layerIndex)
     {
-       int layerLen = gridMap.gridArrayXY.Length / (2 * (layerIndex + 1));
+       int layerLen = gridMap.gridArrayXY.Length / (2 << layerIndex);
         mapLayers[layerIndex].abstractCells = new AbstractCell4Way[layerLen][];
 
         for (int i = 0; i < layerLen; i++)
         {
+            mapLayers[layerIndex].abstractCells[i] = new AbstractCell4Way[layerLen];
             for (int j = 0; j < layerLen; j++)
             {
-                mapLayers[layerIndex].abstractCells[i] = new AbstractCell4Way[j];
                 InvestigateCellPath(layerIndex, i, j);
             }
         }
@@ -59,7 +59,7 @@ public class SHAStar4Way
     private static void InvestigateCellPath(int layerIndex,int i, int j)
     {
         int pathIndex;
-        if (i < mapLayers[layerIndex].abstractCells.Length)
+        if (i < mapLayers[layerIndex].abstractCells.Length - 1)
         {
             pathIndex = -1;
             // Both up2Right checks require layerIndex == 0, so on every higher layer up2Right
@@ -115,8 +115,9 @@ public class SHAStar4Way
             mapLayers[layerIndex].abstractCells[i][j].up2Left.pathIndex = pathIndex;
         }
         
-        // This direction reads column j*2+2, one column beyond the block.
-        if (j < mapLayers[layerIndex].abstractCells[i].Length)
+        // This direction reads column j*2+2, one column beyond the block, so it is skipped for
+        // the last column.
+        if (j < mapLayers[layerIndex].abstractCells[i].Length - 1)
         {
             pathIndex = -1;
             if (gridMap.gridArrayXY[i * 2][j * 2].weight != maxWeight &&
@@ -155,7 +156,7 @@ public class SHAStar4Way
         }
         
 
-        if (j > 0)
+        if (j > 0 && j < mapLayers[layerIndex].abstractCells[i].Length - 1)
         {
             pathIndex = -1;
             if (gridMap.gridArrayXY[i * 2][j * 2+1].weight != maxWeight &&
@@ -174,7 +175,7 @@ public class SHAStar4Way
         }
         
 
-        if (i < mapLayers[layerIndex].abstractCells.Length)
+        if (i < mapLayers[layerIndex].abstractCells.Length - 1)
         {
             pathIndex = -1;
             if (gridMap.gridArrayXY[i * 2][j * 2].weight != maxWeight &&
@@ -193,7 +194,7 @@ public class SHAStar4Way
         }
         
 
-        if (i < mapLayers[layerIndex].abstractCells.Length)
+        if (i < mapLayers[layerIndex].abstractCells.Length - 1)
         {
             pathIndex = -1;
             if (gridMap.gridArrayXY[i * 2 + 1][j * 2 + 1].weight != maxWeight &&
@@ -232,22 +233,24 @@ public class SHAStar4Way
         }
         
 
-        if (i < mapLayers[layerIndex].abstractCells.Length)
+        // This direction reads column j*2-1, so it is skipped for the first column, as up2Down
+        // is for the last.
+        if (j > 0)
         {
             pathIndex = -1;
-            if (gridMap.gridArrayXY[i * 2 + 1][j * 2 + 1].weight != maxWeight &&
-               gridMap.gridArrayXY[i * 2 + 2][j * 2 + 1].weight != maxWeight)
+            if (gridMap.gridArrayXY[i * 2][j * 2 + 1].weight != maxWeight &&
+               gridMap.gridArrayXY[i * 2][j * 2].weight != maxWeight &&
+               gridMap.gridArrayXY[i * 2][j * 2 - 1].weight != maxWeight)
             {
                 pathIndex = 0;
             }
-            else if (gridMap.gridArrayXY[i * 2][j * 2 + 1].weight != maxWeight &&
-                    gridMap.gridArrayXY[i * 2][j * 2].weight != maxWeight &&
+            else if (gridMap.gridArrayXY[i * 2 + 1][j * 2 + 1].weight != maxWeight &&
                     gridMap.gridArrayXY[i * 2 + 1][j * 2].weight != maxWeight &&
-                    gridMap.gridArrayXY[i * 2 + 2][j * 2].weight != maxWeight)
+                    gridMap.gridArrayXY[i * 2 + 1][j * 2 - 1].weight != maxWeight)
             {
                 pathIndex = 1;
             }
-            mapLayers[layerIndex].abstractCells[i][j].down2Right.pathIndex = pathIndex;
+            mapLayers[layerIndex].abstractCells[i][j].down2Up.pathIndex = pathIndex;
         }
         
 
@@ -269,7 +272,7 @@ public class SHAStar4Way
             mapLayers[layerIndex].abstractCells[i][j].right2Up.pathIndex = pathIndex;
         }
         
-        if (j > 0)
+        if (j < mapLayers[layerIndex].abstractCells[i].Length - 1)
         {
             pathIndex = -1;
             if (gridMap.gridArrayXY[i * 2 + 1][j * 2 + 1].weight != maxWeight &&
