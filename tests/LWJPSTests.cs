@@ -85,7 +85,7 @@ public class LWJPSTests
     }
 
     [Fact]
-    public void LBFWJPSSavesItsRunsForLaterTargets()
+    public async Task LBFWJPSSavesItsRunsForLaterTargets()
     {
         using (var scene = new Scene())
         {
@@ -99,8 +99,8 @@ public class LWJPSTests
             // they did.
             Task<string> later = Task.Run(() => Commands.Run(scene, "ChangeEndX 6", "ChangeEndY 1", "StartFindPath", "ChangeEndX 5", "ChangeEndY 6", "StartFindPath"));
 
-            Assert.True(later.Wait(TimeSpan.FromSeconds(30)));
-            Assert.Equal(8.07105f, Commands.PathLength(later.Result), 4);
+            Assert.Same(later, await Task.WhenAny(later, Task.Delay(TimeSpan.FromSeconds(30))));
+            Assert.Equal(8.07105f, Commands.PathLength(await later), 4);
         }
     }
 }
