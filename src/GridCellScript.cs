@@ -50,14 +50,14 @@ public class GridCellScript : MonoBehaviour, IPointerDownHandler, IPointerUpHand
                 break;
             case CellType.Way:
                 float w = GridWorldManager.Instance.gridMap.GetCell(position.Item1, position.Item2).GetWeight();
-                float tmp = 0;
-                // Weight 1 gives white (tmp 1) and weight 8 or more gives pure red. For example,
-                // weight 4.5 gives tmp 0.5.
+                float lightness = 0;
+                // Weight 1 gives white (lightness 1) and weight 8 or more gives pure red. For
+                // example, weight 4.5 gives lightness 0.5.
                 if (w < 8)
                 {
-                    tmp = (8f - w) / 7f;
+                    lightness = (8f - w) / 7f;
                 }
-                myImage.color = new Color(1f, tmp, tmp);
+                myImage.color = new Color(1f, lightness, lightness);
                 break;
             case CellType.Wall:
                 myImage.color = wallColor;
@@ -75,20 +75,20 @@ public class GridCellScript : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         myText.gameObject.SetActive(true);
         // Scores are looked up with both coordinates offset by one from this cell's position.
         float g = PathUtil.GetGScore(position.Item1 + 1, position.Item2 + 1);
-        float h = PathUtil.GetFScore(position.Item1 + 1, position.Item2 + 1);
+        float f = PathUtil.GetFScore(position.Item1 + 1, position.Item2 + 1);
 
-        string tmpG = "";
-        string tmpH = "";
+        string gLine = "";
+        string fLine = "";
         // An unreached cell's G or an F of -1 leaves that line of the label blank.
         if (g != PathUtil.ImpassableCost)
         {
-            tmpG = "G: " + g.ToString("F2");
+            gLine = "G: " + g.ToString("F2");
         }
-        if (h != -1f)
+        if (f != -1f)
         {
-            tmpH = "F: " + h.ToString("F2");
+            fLine = "F: " + f.ToString("F2");
         }
-        myText.text = tmpG + "\n" + tmpH;
+        myText.text = gLine + "\n" + fLine;
     }
 
     public void ShowJPColor()
@@ -100,11 +100,11 @@ public class GridCellScript : MonoBehaviour, IPointerDownHandler, IPointerUpHand
         }
         // Uses the natural log of the count. A count of 1 gives white, and counts of about 149
         // (e^5) or more give pure green.
-        float tmp = Mathf.Log(jumpPointNumber);
+        float logCount = Mathf.Log(jumpPointNumber);
         float value = 0;
-        if (tmp < 5)
+        if (logCount < 5)
         {
-            value =  (5f - tmp ) / 5f;
+            value =  (5f - logCount ) / 5f;
         }
         myImage.color = new Color(value, 1f, value);
         myText.gameObject.SetActive(true);

@@ -1,6 +1,4 @@
 using Priority_Queue;
-using System.Linq.Expressions;
-using System.Security.Cryptography.X509Certificates;
 using UnityEngine;
 
 /// <summary>
@@ -122,14 +120,14 @@ public class GridMap : IGridMap
         // Rings the XY array with walls on every side.
         for (int y = 0; y < gridArrayXY.Length; y++)
         {
-            gridArrayXY[y][0].SetWeight(4096);
-            gridArrayXY[y][gridArrayXY[0].Length - 1].SetWeight(4096);
+            gridArrayXY[y][0].SetWeight(GridCell.MaxValue);
+            gridArrayXY[y][gridArrayXY[0].Length - 1].SetWeight(GridCell.MaxValue);
         }
 
         for (int x = 0; x < gridArrayXY[0].Length; x++)
         {
-            gridArrayXY[0][x].SetWeight(4096);
-            gridArrayXY[gridArrayXY.Length - 1][x].SetWeight(4096);
+            gridArrayXY[0][x].SetWeight(GridCell.MaxValue);
+            gridArrayXY[gridArrayXY.Length - 1][x].SetWeight(GridCell.MaxValue);
         }
 
         //Init GridArrayYX
@@ -147,14 +145,14 @@ public class GridMap : IGridMap
 
         for (int y = 0; y < gridArrayYX.Length; y++)
         {
-            gridArrayYX[y][0].SetWeight(4096);
-            gridArrayYX[y][gridArrayYX[0].Length - 1].SetWeight(4096);
+            gridArrayYX[y][0].SetWeight(GridCell.MaxValue);
+            gridArrayYX[y][gridArrayYX[0].Length - 1].SetWeight(GridCell.MaxValue);
         }
 
         for (int x = 0; x < gridArrayYX[0].Length; x++)
         {
-            gridArrayYX[0][x].SetWeight(4096);
-            gridArrayYX[gridArrayYX.Length - 1][x].SetWeight(4096);
+            gridArrayYX[0][x].SetWeight(GridCell.MaxValue);
+            gridArrayYX[gridArrayYX.Length - 1][x].SetWeight(GridCell.MaxValue);
         }
 
     }
@@ -202,7 +200,7 @@ public class GridMap : IGridMap
 
     public bool IsWalkable(int x, int y)
     {
-        return gridArrayXY[x+1][y+1].weight != 4096;
+        return gridArrayXY[x+1][y+1].weight != GridCell.MaxValue;
     }
 
     public  IGridCell GetCell(int x, int y)

@@ -103,8 +103,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
     GridCell oldParentNode = null;
     GridCell oldCurrentNode = null;
 
-    private int lastSolderX;
-    private int lastSolderY;
+    private int lastSoldierX;
+    private int lastSoldierY;
 
     #endregion
 
@@ -364,9 +364,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         mapWidth = mapHeight = worldSize;
 
         // The default target is the opposite corner from the default start at (0,0).
-        short endPositionX = (short)(worldSize - 1);
-        short endPositionY = (short)(worldSize - 1);
-        targetPosition = (endPositionX, endPositionY);  // Set default end position
+        targetPosition = (worldSize - 1, worldSize - 1);  // Set default end position
         // The 1280-unit panel is divided evenly, so 32 cells get 40 units each; the value is only
         // used when cells are instantiated at or below MaxSupportedVisualSize.
         var cellsize = 1280 / worldSize;
@@ -448,19 +446,19 @@ public class GridWorldManager : Singleton<GridWorldManager>
         {
             for (short x = 0; x < worldSize; x++)
             {
-                GridCellScript temp = null;
+                GridCellScript cellScript = null;
                 if (resetView)
                 {
                     if (worldSize <= MaxSupportedVisualSize)
                     {
                         GameObject cell = Instantiate(cellInstance, transform);
-                        temp = cell.GetComponent<GridCellScript>();
-                        temp.transform.SetParent(transform);
+                        cellScript = cell.GetComponent<GridCellScript>();
+                        cellScript.transform.SetParent(transform);
                     }
                 }
 
-                CreateRandomWorld(x, y, temp);
-                gridArray[x, y] = temp;
+                CreateRandomWorld(x, y, cellScript);
+                gridArray[x, y] = cellScript;
             }
         }
 
@@ -483,29 +481,29 @@ public class GridWorldManager : Singleton<GridWorldManager>
         lineRenderer.SetAllDirty();
     }
 
-    private void CreateRandomWorld(short x, short y, GridCellScript temp)
+    private void CreateRandomWorld(short x, short y, GridCellScript cellScript)
     {
         if (x == startPosition.Item1 && y == startPosition.Item2)
         {
-            temp?.SetType((x, y), CellType.Start);
+            cellScript?.SetType((x, y), CellType.Start);
             gridMap.UpdateCell(x, y, 1, '.');
         }
         else if (x == targetPosition.Item1 && y == targetPosition.Item2)
         {
-            temp?.SetType((x, y), CellType.Target);
+            cellScript?.SetType((x, y), CellType.Target);
             gridMap.UpdateCell(x, y, 1, '.');
         }
         else
         {
             if (Random.Range(0f, 1f) < blockPercent && !IsInForceWayPos(x, y))
             {
-                temp?.SetType((x, y), CellType.Wall);
+                cellScript?.SetType((x, y), CellType.Wall);
                 gridMap.UpdateCell(x, y, GridCell.MaxValue, '@');
 
             }
             else
             {
-                temp?.SetType((x, y), CellType.Way);
+                cellScript?.SetType((x, y), CellType.Way);
                 gridMap.UpdateCell(x, y, 1, '.');
             }
         }
@@ -556,7 +554,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 {
                     gridArray[startPosition.Item1, startPosition.Item2].ChangeType(CellType.Way);
                 }
-                startPosition = ((int)clickedCell.position.Item1, (int)clickedCell.position.Item2);
+                startPosition = (clickedCell.position.Item1, clickedCell.position.Item2);
                 gridMap.UpdateCell(clickedCell.position.Item1, clickedCell.position.Item2, 1, '.');
                 break;
             }
@@ -566,7 +564,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 {
                     gridArray[targetPosition.Item1, targetPosition.Item2].ChangeType(CellType.Way);
                 }
-                targetPosition = ((int)clickedCell.position.Item1, (int)clickedCell.position.Item2);
+                targetPosition = (clickedCell.position.Item1, clickedCell.position.Item2);
                 gridMap.UpdateCell(clickedCell.position.Item1, clickedCell.position.Item2, 1, '.');
                 break;
             }
@@ -850,9 +848,9 @@ public class GridWorldManager : Singleton<GridWorldManager>
             Singleton<ConsoleScript>.Instance.AddLine("Search Method: " + searchMethod);
             Singleton<ConsoleScript>.Instance.AddLine("Search Time  : " + PathUtil.totalWatch.Elapsed.TotalMilliseconds + " Milliseconds");
             Singleton<ConsoleScript>.Instance.AddLine("Path Length  : " + PathUtil.result.Item2);
-            Singleton<ConsoleScript>.Instance.AddLine("Expanded Node: " + PathUtil.expandedNode + "  Time: " + PathUtil.ExpandWatch.Elapsed.TotalMilliseconds.ToString("F2")+ "  Per Node(us): " + (PathUtil.ExpandWatch.Elapsed.TotalMilliseconds  / (float)PathUtil.expandedNode * 1000).ToString("F2"));
+            Singleton<ConsoleScript>.Instance.AddLine("Expanded Node: " + PathUtil.expandedNode + "  Time: " + PathUtil.ExpandWatch.Elapsed.TotalMilliseconds.ToString("F2")+ "  Per Node(us): " + (PathUtil.ExpandWatch.Elapsed.TotalMilliseconds  / PathUtil.expandedNode * 1000).ToString("F2"));
             Singleton<ConsoleScript>.Instance.AddLine("Expanded Neighbor: " + PathUtil.expandedNeighborNode);
-            Singleton<ConsoleScript>.Instance.AddLine("Scanned Node : " + (PathUtil.scanedNodeDiagonal + PathUtil.scanedNodeStraight) + "  Time: " + PathUtil.ScanWatch.Elapsed.TotalMilliseconds.ToString("F2")  + "  Per Node(us): " + (PathUtil.ScanWatch.Elapsed.TotalMilliseconds / (float)(PathUtil.scanedNodeDiagonal + PathUtil.scanedNodeStraight) * 1000).ToString("F2"));
+            Singleton<ConsoleScript>.Instance.AddLine("Scanned Node : " + (PathUtil.scanedNodeDiagonal + PathUtil.scanedNodeStraight) + "  Time: " + PathUtil.ScanWatch.Elapsed.TotalMilliseconds.ToString("F2")  + "  Per Node(us): " + (PathUtil.ScanWatch.Elapsed.TotalMilliseconds / (PathUtil.scanedNodeDiagonal + PathUtil.scanedNodeStraight) * 1000).ToString("F2"));
             Singleton<ConsoleScript>.Instance.AddLine("Scanned Node Diagonal: " + PathUtil.scanedNodeDiagonal);
             Singleton<ConsoleScript>.Instance.AddLine("Scanned Node Straight: " + PathUtil.scanedNodeStraight + "  Time: " + PathUtil.StraightScanWatch.Elapsed.TotalMilliseconds.ToString("F2") + "   Time Per Node(us): " + (PathUtil.StraightScanWatch.Elapsed.TotalMilliseconds / PathUtil.scanedNodeStraight * 1000).ToString("F2"));
             Singleton<ConsoleScript>.Instance.AddLine("OpenList max length: " + PathUtil.maxOpenListLength);
@@ -1030,8 +1028,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 // guard; all other attempts pick uniformly over the map.
                 if (attempt > 8000 && attempt < 9000)
                 {
-                    x = Random.Range(Mathf.Max(1, lastSolderX - 32), Mathf.Min(lastSolderX + 32, mapWidth - 1));
-                    y = Random.Range(Mathf.Max(1, lastSolderY - 32), Mathf.Min(lastSolderY + 32, mapHeight - 1));
+                    x = Random.Range(Mathf.Max(1, lastSoldierX - 32), Mathf.Min(lastSoldierX + 32, mapWidth - 1));
+                    y = Random.Range(Mathf.Max(1, lastSoldierY - 32), Mathf.Min(lastSoldierY + 32, mapHeight - 1));
                 }
                 else
                 {
@@ -1046,8 +1044,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
                     i--;
                     continue;
                 }
-                lastSolderX = x;
-                lastSolderY = y;
+                lastSoldierX = x;
+                lastSoldierY = y;
                 gridMap.GetCell(x,y).SetSoldier(true);
 
                 UpdateMapWeight4Soldier(x,y, resetView);
@@ -1244,11 +1242,11 @@ public class GridWorldManager : Singleton<GridWorldManager>
     #region Map Methods
     private void UpdateMapWeight4Soldier(int x,int y, bool resetView)
     {
-        char newValue = gridMap.GetCell(x, y).GetChar();
+        char terrain = gridMap.GetCell(x, y).GetChar();
         // The visible radius is half of the terrain's FOV multiplier times SoldierFieldOfView.
         // With a multiplier of 1 and a field of view of 16, the guard affects cells within 8 of it
         // in each axis.
-        int visibility = (int)((terrainData[(int)newValue].FOVMultiplyer * SoldierFieldOfView) / 2);
+        int visibility = (int)((terrainData[terrain].FOVMultiplyer * SoldierFieldOfView) / 2);
         int minX = Mathf.Max(0, x - visibility);
         // The upper bounds are exclusive and are clamped to worldSize, so the scanned window is [x
         // - visibility, x + visibility).
@@ -1273,13 +1271,13 @@ public class GridWorldManager : Singleton<GridWorldManager>
                     // Each guard that sees a cell doubles its weight, capped at 0x100000.
                     // Overlapping guards therefore give powers of two, which the red colour cases
                     // below depend on.
-                    var cellWeight = (float)System.Math.Min(0x100000, gridMap.GetCell(nX,nY).GetWeight() * 2);
+                    var cellWeight = Math.Min(0x100000, gridMap.GetCell(nX,nY).GetWeight() * 2);
                     gridMap.UpdateCell(nX,nY, cellWeight, '~');
                     if (worldSize <= MaxSupportedVisualSize & resetView)
                     {
                         gridArray[nX, nY].ResetColor();
                     }
-                    else if (gridMap.GetCell(nX, nY).GetWeight() == terrainData[(int)gridMap.GetCell(nX, nY).GetChar()].weight)
+                    else if (gridMap.GetCell(nX, nY).GetWeight() == terrainData[gridMap.GetCell(nX, nY).GetChar()].weight)
                     {
                         PaintBlock(nX, nY, terrainData[gridMap.GetCell(nX, nY).GetChar()].color, blockWidth, blockHeight);
                     }
@@ -1477,8 +1475,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
                             // In alnonex maps a digit gives the weight directly as its value,
                             // while the colour is chosen from 2 raised to that digit, so '3' gets
                             // weight 3 but the colour for 8.
-                            gridMap.UpdateCell(j, i, line[j] - (int)'0', line[j]);
-                            PaintBlock(j, i, GetRed((int)Mathf.Pow(2,line[j] - (int)'0')), blockWidth, blockHeight);
+                            gridMap.UpdateCell(j, i, line[j] - '0', line[j]);
+                            PaintBlock(j, i, GetRed((int)Mathf.Pow(2,line[j] - '0')), blockWidth, blockHeight);
                         }
                     }
                     else if (!weightedMap)
@@ -1761,11 +1759,11 @@ public class GridWorldManager : Singleton<GridWorldManager>
         
         // The chosen scenario is one of the first 250 after the header line; the file must have at
         // least that many lines.
-        int senarioIndex = Random.Range(0, 250);
+        int scenarioIndex = Random.Range(0, 250);
         using (StreamReader reader = new StreamReader(scenarioName))
         {
             reader.ReadLine();
-            for (int i = 0; i < senarioIndex; i++)
+            for (int i = 0; i < scenarioIndex; i++)
             {
                 reader.ReadLine();
             }
@@ -1775,7 +1773,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
             reader.Close();
         }
-        Singleton<ConsoleScript>.Instance.AddLine("Find Scenario " + senarioIndex + " using " + searchMethod + " Method");
+        Singleton<ConsoleScript>.Instance.AddLine("Find Scenario " + scenarioIndex + " using " + searchMethod + " Method");
         StartCoroutine(DoBenchmarkTest(scenarios));
     }
     
@@ -1797,22 +1795,22 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
             for (int i = 0; i < mapHeight; i++)
             {
-                string tempString = "";
+                string row = "";
                 for (int j = 0; j < mapWidth; j++)
                 {
                     // Impassable cells are written as '@'; other weights are stored as the
                     // exponent of a power of two, digits then letters.
-                    if (gridMap.GetCell(j,i).GetWeight() == (float)GridCell.MaxValue)
+                    if (gridMap.GetCell(j,i).GetWeight() == GridCell.MaxValue)
                     {
-                        tempString += "@";
+                        row += "@";
                     }
                     else
                     {
-                        tempString += Weight2Char((int)gridMap.GetCell(j, i).GetWeight());
+                        row += Weight2Char((int)gridMap.GetCell(j, i).GetWeight());
                     }
                 }
 
-                writer.WriteLine(tempString);
+                writer.WriteLine(row);
             }
         }
         Singleton<WaitingPanelScriptP2D>.Instance.Hide();
@@ -1907,7 +1905,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         // Create folders
         Directory.CreateDirectory(folderName + "/Guards/");
         ReadTerrainData(folderName);
-        StartCoroutine(GenerateMapsWithGurds(folderName, mapFiles));
+        StartCoroutine(GenerateMapsWithGuards(folderName, mapFiles));
     }
 
     private void ReadTerrainData(string path)
@@ -1951,7 +1949,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         }
     }
 
-    private IEnumerator GenerateMapsWithGurds(string folderName, FileInfo[] info)
+    private IEnumerator GenerateMapsWithGuards(string folderName, FileInfo[] info)
     {
         Singleton<WaitingPanelScriptP2D>.Instance.Show("Reading Maps",WaitingIcon.WIFI,true);
         isGenerateDatabaseMode = true;
@@ -1978,8 +1976,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 ResetSoldierOverMap(false);
                 DrawTexture();
 
-                byte[] bytes;
-                bytes = mapTexture.EncodeToPNG();
+                byte[] bytes = mapTexture.EncodeToPNG();
                 File.WriteAllBytes(folderName + "/Guards/" + mapName + "/" + nextMapName + ".png", bytes);
                 SaveMap(folderName + "/Guards/" + mapName + "/" + nextMapName + ".map");
                 CalculateSobelEdges();
@@ -2025,8 +2022,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
         foreach (var subdir in subdirs)
         {
             var directory = new DirectoryInfo(subdir);
-            var gurdMapfiles = directory.GetFiles("*.map");
-            foreach (var file in gurdMapfiles)
+            var guardMapFiles = directory.GetFiles("*.map");
+            foreach (var file in guardMapFiles)
             {
                 ReadGuardMapFromFile(directory.FullName + "\\" + file.Name);
                 Singleton<WaitingPanelScriptP2D>.Instance.Show($"Updating {file.Name} ", WaitingIcon.WIFI, true);
@@ -2058,7 +2055,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
     {
         float pixelCount = 0;
         int numberOfEdges = 0;
-        float sopbelSum = 0;
+        float sobelSum = 0;
         sobelMap = new float[worldSize, worldSize];
         // The border cells are excluded because the filter reads all eight neighbours.
         for (short i = 1; i < worldSize - 1; i++)
@@ -2069,7 +2066,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 {
                     pixelCount++;
                     sobelMap[j,i] = CalculateSobelFilter(j, i);
-                    sopbelSum += sobelMap[j, i];
+                    sobelSum += sobelMap[j, i];
                     if (HasNeighborWithOtherWeight(j,i))
                         numberOfEdges++;
                 }
@@ -2079,7 +2076,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         // WCF is the share of passable inner cells that have a neighbour of different weight, and
         // SJD is their mean filter value. If no passable inner cells exist, both divide by zero.
         WCF = numberOfEdges / pixelCount;
-        SJD = sopbelSum / pixelCount;
+        SJD = sobelSum / pixelCount;
 
         float blockWidth = mapTextureSize / (float)mapWidth;
         float blockHeight = mapTextureSize / (float)mapHeight;
@@ -2179,8 +2176,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
             mapHeight = int.Parse(reader.ReadLine().Split(' ')[1]);
             mapWidth = int.Parse(reader.ReadLine().Split(' ')[1]);
-            float blockWidth = 2048 / (float)mapWidth;
-            float blockHeight = 2048 / (float)mapHeight;
+            float blockWidth = mapTextureSize / (float)mapWidth;
+            float blockHeight = mapTextureSize / (float)mapHeight;
             reader.ReadLine();
 
             // The world is sized to the larger side so that non-square maps fit; cells beyond the
@@ -2228,8 +2225,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
             reader.ReadLine();
             mapHeight = int.Parse(reader.ReadLine().Split(' ')[1]);
             mapWidth = int.Parse(reader.ReadLine().Split(' ')[1]);
-            float blockWidth = 2048 / (float)mapWidth;
-            float blockHeight = 2048 / (float)mapHeight;
+            float blockWidth = mapTextureSize / (float)mapWidth;
+            float blockHeight = mapTextureSize / (float)mapHeight;
             reader.ReadLine();
 
             worldSize = (short)Math.Max(mapWidth, mapHeight);
@@ -2264,8 +2261,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
     public void DrawTexture()
     {
-        float blockWidth = 2048 / (float)mapWidth;
-        float blockHeight = 2048 / (float)mapHeight;
+        float blockWidth = mapTextureSize / (float)mapWidth;
+        float blockHeight = mapTextureSize / (float)mapHeight;
 
         for (int i = 0; i < mapHeight; i++)
         {

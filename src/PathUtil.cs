@@ -44,7 +44,7 @@ public class PathUtil
     public static WaitForSeconds stepDelayWait = null;
 
     public static event OnStepDone OnStepDoneEvent;
-    public static event OnStepDone OnSearchDoneEvent;
+    public static event OnSearchDone OnSearchDoneEvent;
     private static float _stepDelay = 0;
 
     /// <summary>
@@ -356,7 +356,7 @@ public class PathUtil
     {
         int blockSize = 32, copyLength = 0, startPos = 0;
         while (startPos < blockSize && startPos < gScores.Length)
-            gScores[startPos++] = PathUtil.ImpassableCost;
+            gScores[startPos++] = ImpassableCost;
 
         copyLength = gScores.Length;
         while (startPos < copyLength)
