@@ -162,8 +162,8 @@ public class GridMap : IGridMap
         gridArrayXY[x+1][y+1].ResetCellWeight();
         gridArrayYX[y+1][x+1].ResetCellWeight();
         // Any change to a weight marks both preprocessed data sets as stale.
-        Singleton<GridWorldManager>.Instance.isPreprocessJPSValid = false;
-        Singleton<GridWorldManager>.Instance.isPreprocessWJPSValid = false;
+        GridWorldManager.Instance.isPreprocessJPSValid = false;
+        GridWorldManager.Instance.isPreprocessWJPSValid = false;
     }
     public void UpdateCell(int x,int y,float weight,char ch)
     {
@@ -174,8 +174,8 @@ public class GridMap : IGridMap
         }
         gridArrayXY[x+1][y+1].UpdateCell(weight,ch);
         gridArrayYX[y+1][x+1].UpdateCell(weight,ch);
-        Singleton<GridWorldManager>.Instance.isPreprocessJPSValid = false;
-        Singleton<GridWorldManager>.Instance.isPreprocessWJPSValid = false;
+        GridWorldManager.Instance.isPreprocessJPSValid = false;
+        GridWorldManager.Instance.isPreprocessWJPSValid = false;
     }
 
     /// <summary>

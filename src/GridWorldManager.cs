@@ -233,8 +233,8 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 }
             }
 
-            Singleton<ConsoleScript>.Instance.AddLine("Scanned Node Diagonal: " + PathUtil.scanedNodeDiagonal);
-            Singleton<ConsoleScript>.Instance.AddLine("Scanned Node Straight: " + PathUtil.scanedNodeStraight);
+            ConsoleScript.Instance.AddLine("Scanned Node Diagonal: " + PathUtil.scanedNodeDiagonal);
+            ConsoleScript.Instance.AddLine("Scanned Node Straight: " + PathUtil.scanedNodeStraight);
         }
     }
 
@@ -842,34 +842,34 @@ public class GridWorldManager : Singleton<GridWorldManager>
             return;
         }
 
-        Singleton<ConsoleScript>.Instance.AddLine("******************************************");
+        ConsoleScript.Instance.AddLine("******************************************");
         if (PathUtil.result.Item1)
         {
-            Singleton<ConsoleScript>.Instance.AddLine("Search Method: " + searchMethod);
-            Singleton<ConsoleScript>.Instance.AddLine("Search Time  : " + PathUtil.totalWatch.Elapsed.TotalMilliseconds + " Milliseconds");
-            Singleton<ConsoleScript>.Instance.AddLine("Path Length  : " + PathUtil.result.Item2);
-            Singleton<ConsoleScript>.Instance.AddLine("Expanded Node: " + PathUtil.expandedNode + "  Time: " + PathUtil.ExpandWatch.Elapsed.TotalMilliseconds.ToString("F2")+ "  Per Node(us): " + (PathUtil.ExpandWatch.Elapsed.TotalMilliseconds  / PathUtil.expandedNode * 1000).ToString("F2"));
-            Singleton<ConsoleScript>.Instance.AddLine("Expanded Neighbor: " + PathUtil.expandedNeighborNode);
-            Singleton<ConsoleScript>.Instance.AddLine("Scanned Node : " + (PathUtil.scanedNodeDiagonal + PathUtil.scanedNodeStraight) + "  Time: " + PathUtil.ScanWatch.Elapsed.TotalMilliseconds.ToString("F2")  + "  Per Node(us): " + (PathUtil.ScanWatch.Elapsed.TotalMilliseconds / (PathUtil.scanedNodeDiagonal + PathUtil.scanedNodeStraight) * 1000).ToString("F2"));
-            Singleton<ConsoleScript>.Instance.AddLine("Scanned Node Diagonal: " + PathUtil.scanedNodeDiagonal);
-            Singleton<ConsoleScript>.Instance.AddLine("Scanned Node Straight: " + PathUtil.scanedNodeStraight + "  Time: " + PathUtil.StraightScanWatch.Elapsed.TotalMilliseconds.ToString("F2") + "   Time Per Node(us): " + (PathUtil.StraightScanWatch.Elapsed.TotalMilliseconds / PathUtil.scanedNodeStraight * 1000).ToString("F2"));
-            Singleton<ConsoleScript>.Instance.AddLine("OpenList max length: " + PathUtil.maxOpenListLength);
+            ConsoleScript.Instance.AddLine("Search Method: " + searchMethod);
+            ConsoleScript.Instance.AddLine("Search Time  : " + PathUtil.totalWatch.Elapsed.TotalMilliseconds + " Milliseconds");
+            ConsoleScript.Instance.AddLine("Path Length  : " + PathUtil.result.Item2);
+            ConsoleScript.Instance.AddLine("Expanded Node: " + PathUtil.expandedNode + "  Time: " + PathUtil.ExpandWatch.Elapsed.TotalMilliseconds.ToString("F2")+ "  Per Node(us): " + (PathUtil.ExpandWatch.Elapsed.TotalMilliseconds  / PathUtil.expandedNode * 1000).ToString("F2"));
+            ConsoleScript.Instance.AddLine("Expanded Neighbor: " + PathUtil.expandedNeighborNode);
+            ConsoleScript.Instance.AddLine("Scanned Node : " + (PathUtil.scanedNodeDiagonal + PathUtil.scanedNodeStraight) + "  Time: " + PathUtil.ScanWatch.Elapsed.TotalMilliseconds.ToString("F2")  + "  Per Node(us): " + (PathUtil.ScanWatch.Elapsed.TotalMilliseconds / (PathUtil.scanedNodeDiagonal + PathUtil.scanedNodeStraight) * 1000).ToString("F2"));
+            ConsoleScript.Instance.AddLine("Scanned Node Diagonal: " + PathUtil.scanedNodeDiagonal);
+            ConsoleScript.Instance.AddLine("Scanned Node Straight: " + PathUtil.scanedNodeStraight + "  Time: " + PathUtil.StraightScanWatch.Elapsed.TotalMilliseconds.ToString("F2") + "   Time Per Node(us): " + (PathUtil.StraightScanWatch.Elapsed.TotalMilliseconds / PathUtil.scanedNodeStraight * 1000).ToString("F2"));
+            ConsoleScript.Instance.AddLine("OpenList max length: " + PathUtil.maxOpenListLength);
 
             // Weighted based method
             if(searchMethod == SearchMethod.WJPSPlus || searchMethod == SearchMethod.JPS2011W || searchMethod == SearchMethod.WJPS)
             {
-                Singleton<ConsoleScript>.Instance.AddLine("Scanned Node Uniform: " + PathUtil.scanedNodeUniform + "   Time Per Node(us): " + (PathUtil.uniformWatch.Elapsed.TotalMilliseconds / PathUtil.scanedNodeUniform * 1000).ToString("F2") );
-                Singleton<ConsoleScript>.Instance.AddLine("Scanned Node Weighted: " + PathUtil.scanedNodeWeighted  + "   Time Per Node(us): " + (PathUtil.weigtedWatch.Elapsed.TotalMilliseconds / PathUtil.scanedNodeWeighted * 1000).ToString("F2"));
+                ConsoleScript.Instance.AddLine("Scanned Node Uniform: " + PathUtil.scanedNodeUniform + "   Time Per Node(us): " + (PathUtil.uniformWatch.Elapsed.TotalMilliseconds / PathUtil.scanedNodeUniform * 1000).ToString("F2") );
+                ConsoleScript.Instance.AddLine("Scanned Node Weighted: " + PathUtil.scanedNodeWeighted  + "   Time Per Node(us): " + (PathUtil.weigtedWatch.Elapsed.TotalMilliseconds / PathUtil.scanedNodeWeighted * 1000).ToString("F2"));
             }
 
             if (searchMethod == SearchMethod.LWJPS)
-                Singleton<ConsoleScript>.Instance.AddLine("Laze jump point save time: " + LWJPS.saveJPWatch.Elapsed.TotalMilliseconds.ToString("F2") + " Milliseconds");
+                ConsoleScript.Instance.AddLine("Laze jump point save time: " + LWJPS.saveJPWatch.Elapsed.TotalMilliseconds.ToString("F2") + " Milliseconds");
 
             if (searchMethod == SearchMethod.LFWJPS)
-                Singleton<ConsoleScript>.Instance.AddLine("Laze jump point save time: " + LFWJPS.saveJPWatch.Elapsed.TotalMilliseconds.ToString("F2") + " Milliseconds");
+                ConsoleScript.Instance.AddLine("Laze jump point save time: " + LFWJPS.saveJPWatch.Elapsed.TotalMilliseconds.ToString("F2") + " Milliseconds");
 
             if (searchMethod == SearchMethod.LBFWJPS)
-                Singleton<ConsoleScript>.Instance.AddLine("Laze jump point save time: " + LBFWJPS.saveJPWatch.Elapsed.TotalMilliseconds.ToString("F2") + " Milliseconds");
+                ConsoleScript.Instance.AddLine("Laze jump point save time: " + LBFWJPS.saveJPWatch.Elapsed.TotalMilliseconds.ToString("F2") + " Milliseconds");
 
             // Calling StartFindPath while a search is running toggles it to the stopped state and
             // resets the buttons before the path is drawn; a search that finds no path does the same.
@@ -878,7 +878,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         }
         else
         {
-            Singleton<ConsoleScript>.Instance.AddLine("No Path found");
+            ConsoleScript.Instance.AddLine("No Path found");
             StartFindPath();
         }
     }
@@ -1149,7 +1149,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         int blockedPath = 0;
         for (int j = 0; j < scenarios.Count; j++)
         {
-            Singleton<WaitingPanelScriptP2D>.Instance.UpdateText("Benchmark " + (j + 1) + "/" + scenarios.Count +
+            WaitingPanelScriptP2D.Instance.UpdateText("Benchmark " + (j + 1) + "/" + scenarios.Count +
                                                     " Scenarioes\n" + ((float)(j * 100) / scenarios.Count).ToString("f1") + "%");
             isBenchmarkPathFindingDone = false;
             // This branch runs only when scenarios.Count is zero, but then the loop body never
@@ -1210,7 +1210,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 blockedPath++;
             }
             yield return new WaitForSeconds(.01f);
-            Singleton<ConsoleScript>.Instance.AddLine(j + "-" + PathUtil.result.Item1 + "-Time: " + PathUtil.totalWatch.Elapsed.TotalMilliseconds.ToString("f3") + "   Length: " + PathUtil.result.Item2);
+            ConsoleScript.Instance.AddLine(j + "-" + PathUtil.result.Item1 + "-Time: " + PathUtil.totalWatch.Elapsed.TotalMilliseconds.ToString("f3") + "   Length: " + PathUtil.result.Item2);
             benchResult[j] = (float)PathUtil.totalWatch.Elapsed.TotalMilliseconds;
 
         }
@@ -1228,12 +1228,12 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 sum += benchResult[i];
             }
 
-            Singleton<ConsoleScript>.Instance.AddLine("Blocked Path: " + blockedPath);
+            ConsoleScript.Instance.AddLine("Blocked Path: " + blockedPath);
             // The mean is taken over every search written to the file, failed ones included.
-            Singleton<ConsoleScript>.Instance.AddLine("Done with mean: " + sum / scenarios.Count);
+            ConsoleScript.Instance.AddLine("Done with mean: " + sum / scenarios.Count);
         }
 
-        Singleton<WaitingPanelScriptP2D>.Instance.Hide();
+        WaitingPanelScriptP2D.Instance.Hide();
         isBenchmarkMode = false;
         StartCoroutine(ShowPathLine(PathUtil.result.Item3));
     }
@@ -1406,7 +1406,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
     {
         weightedMap = false;
         alnonexTypeMap = false;
-        Singleton<WaitingPanelScriptP2D>.Instance.Show("Load map",WaitingIcon.WIFI,true);
+        WaitingPanelScriptP2D.Instance.Show("Load map",WaitingIcon.WIFI,true);
 
         var mapName = mapNames[benchmarkMapIndex];
 
@@ -1449,7 +1449,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 // yields so the waiting panel can redraw.
                 if (i % 128 == 0)
                 {
-                    Singleton<WaitingPanelScriptP2D>.Instance.Show("Loading map...\n" + ((float)i / mapHeight * 100).ToString("f1") + "%",WaitingIcon.WIFI,true);
+                    WaitingPanelScriptP2D.Instance.Show("Loading map...\n" + ((float)i / mapHeight * 100).ToString("f1") + "%",WaitingIcon.WIFI,true);
                     mapTexture.Apply();
                     yield return new WaitForSeconds(.05f);
                 }
@@ -1585,7 +1585,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
         mapTexture.Apply();
         mapImagePanel.SetActive(true);
-        Singleton<WaitingPanelScriptP2D>.Instance.Hide();
+        WaitingPanelScriptP2D.Instance.Hide();
         isMapLoaded = true;
     }
 
@@ -1676,18 +1676,18 @@ public class GridWorldManager : Singleton<GridWorldManager>
     #region All Tests Methods
     private IEnumerator BenchmarkScenarios()
     {
-        Singleton<WaitingPanelScriptP2D>.Instance.Show("Start Benchmark",WaitingIcon.WIFI , true);
+        WaitingPanelScriptP2D.Instance.Show("Start Benchmark",WaitingIcon.WIFI , true);
 
         var scenarioName = mapNames[benchmarkMapIndex] + ".scen";
 
         if (!File.Exists(Application.dataPath + "/Resources/" + scenarioName))
         {
-            Singleton<ConsoleScript>.Instance.AddLine("This map hasn't any scenario");
-            Singleton<WaitingPanelScriptP2D>.Instance.Hide();
+            ConsoleScript.Instance.AddLine("This map hasn't any scenario");
+            WaitingPanelScriptP2D.Instance.Hide();
             yield break;
         }
 
-        Singleton<WaitingPanelScriptP2D>.Instance.UpdateText("Read scenarios");
+        WaitingPanelScriptP2D.Instance.UpdateText("Read scenarios");
         yield return new WaitForSeconds(.1f);
 
         var numberOfTest = GetTestNumbers();
@@ -1715,13 +1715,13 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 reader.Close();
             }
 
-            Singleton<ConsoleScript>.Instance.AddLine("Start benchmark using "+ searchMethod + " Method");
+            ConsoleScript.Instance.AddLine("Start benchmark using "+ searchMethod + " Method");
             StartCoroutine(DoBenchmarkTest(scenarios));
         }
         catch (Exception e)
         {
             Debug.LogError(e.Message);
-            Singleton<WaitingPanelScriptP2D>.Instance.Hide();
+            WaitingPanelScriptP2D.Instance.Hide();
         }
     }
 
@@ -1773,7 +1773,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
             reader.Close();
         }
-        Singleton<ConsoleScript>.Instance.AddLine("Find Scenario " + scenarioIndex + " using " + searchMethod + " Method");
+        ConsoleScript.Instance.AddLine("Find Scenario " + scenarioIndex + " using " + searchMethod + " Method");
         StartCoroutine(DoBenchmarkTest(scenarios));
     }
     
@@ -1784,7 +1784,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
     public void SaveMap(string path)
     {
-        Singleton<WaitingPanelScriptP2D>.Instance.Show();
+        WaitingPanelScriptP2D.Instance.Show();
         using (StreamWriter writer = new StreamWriter(path))
         {
             // The header says exponent, so reloading a saved map decodes the weights written below.
@@ -1813,7 +1813,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 writer.WriteLine(row);
             }
         }
-        Singleton<WaitingPanelScriptP2D>.Instance.Hide();
+        WaitingPanelScriptP2D.Instance.Hide();
     }
 
     /// <summary>
@@ -1933,7 +1933,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 }
                 else if (!ColorUtility.TryParseHtmlString(data[3], out color))
                 {
-                    Singleton<ConsoleScript>.Instance.AddLine("ERROR: Failed to read color from " + data[3]);
+                    ConsoleScript.Instance.AddLine("ERROR: Failed to read color from " + data[3]);
                 }
 
 
@@ -1951,7 +1951,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
 
     private IEnumerator GenerateMapsWithGuards(string folderName, FileInfo[] info)
     {
-        Singleton<WaitingPanelScriptP2D>.Instance.Show("Reading Maps",WaitingIcon.WIFI,true);
+        WaitingPanelScriptP2D.Instance.Show("Reading Maps",WaitingIcon.WIFI,true);
         isGenerateDatabaseMode = true;
         foreach (var file in info)
         {
@@ -1967,7 +1967,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
             {
                 var nextMapName = $"{mapName}_{SoldierFieldOfView}_{guardsNumbers[guardNumber]}";
 
-                Singleton<WaitingPanelScriptP2D>.Instance.Show($"Generating {nextMapName} map with {guardsNumbers[guardNumber]} Guards", WaitingIcon.WIFI, true);
+                WaitingPanelScriptP2D.Instance.Show($"Generating {nextMapName} map with {guardsNumbers[guardNumber]} Guards", WaitingIcon.WIFI, true);
                 
                 yield return new WaitForSeconds(.1f);
                 numberOfSoldiers = guardsNumbers[guardNumber];
@@ -2002,7 +2002,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         }
 
         isGenerateDatabaseMode = false;
-        Singleton<WaitingPanelScriptP2D>.Instance.Hide();
+        WaitingPanelScriptP2D.Instance.Hide();
     }
 
     public void UpdateGuardsMapsWCF()
@@ -2014,7 +2014,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
     private IEnumerator UpdateGuardsMapWCF()
     {
 
-        Singleton<WaitingPanelScriptP2D>.Instance.Show("Reading Maps", WaitingIcon.WIFI, true);
+        WaitingPanelScriptP2D.Instance.Show("Reading Maps", WaitingIcon.WIFI, true);
         isGenerateDatabaseMode = true;
 
         string[] subdirs = Directory.GetDirectories("E:\\WeightlessMaps\\Starcraft");
@@ -2026,7 +2026,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
             foreach (var file in guardMapFiles)
             {
                 ReadGuardMapFromFile(directory.FullName + "\\" + file.Name);
-                Singleton<WaitingPanelScriptP2D>.Instance.Show($"Updating {file.Name} ", WaitingIcon.WIFI, true);
+                WaitingPanelScriptP2D.Instance.Show($"Updating {file.Name} ", WaitingIcon.WIFI, true);
                 yield return new WaitForSeconds(.1f);
                 CalculateSobelEdges();
 
@@ -2039,7 +2039,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
         }
 
         isGenerateDatabaseMode = false;
-        Singleton<WaitingPanelScriptP2D>.Instance.Hide();
+        WaitingPanelScriptP2D.Instance.Hide();
     }
 
     public void RemoveExtraData()
