@@ -2290,5 +2290,5 @@ public class GridWorldManager : Singleton<GridWorldManager>
     }
 
     #endregion
+    #endregion
 }
-#endregion
