@@ -214,8 +214,8 @@ public class WJPS
 			// cell behind the diagonal is walkable but the orthogonal cell beside it is blocked,
 			// so neighborCell must become a jump point.
 			if (
-			((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != 4096 && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == 4096)) ||
-			((gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != 4096 && gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == 4096)))
+			((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == GridCell.MaxValue)) ||
+			((gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == GridCell.MaxValue)))
 			{
 				PathUtil.uniformWatch.Stop();
 				return (neighborCell, neighborCell.weight);
@@ -271,7 +271,7 @@ public class WJPS
 
 		// When the next diagonal cell is blocked the run ends with no jump point; that cell must
 		// be checked before recursing, because the recursion indexes its neighbours.
-		if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == 4096)
+		if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == GridCell.MaxValue)
 			return (null, 0);
 
 		//we didn't find anything , continue to jumpt
@@ -285,14 +285,14 @@ public class WJPS
 	//All neighbor has same weight as cell except blocked ones
 	private static bool AllNeighborHasSameWeight(GridCell cell)
 	{
-		if (gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + 1].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y - 1].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + 1].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y - 1].weight != cell.weight) return false;
 		return true;
 	}
 	
@@ -302,11 +302,11 @@ public class WJPS
 	/// </summary>
 	private static bool AllNewDiagonalNeighborHasSameWeight(GridCell cell, int dx, int dy)
 	{
-		if (gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != cell.weight) return false;
-		if (gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != cell.weight) return false;
+		if (gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != cell.weight) return false;
 		return true;
 	}
 
@@ -363,29 +363,29 @@ public class WJPS
 			float parentDistance = dist(parentCell, cell);
 			var parentPostDistance = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]);
 			//back bestPaths
-			float neighbor5 = 4096;
-			float neighbor7 = 4096;
+			float neighbor5 = GridCell.MaxValue;
+			float neighbor7 = GridCell.MaxValue;
 			// The path behind the cell only exists when both back links are open; otherwise it
 			// stays at 4096 so it never beats a real route.
-			if (b2 != 4096 && b3 != 4096)
+			if (b2 != GridCell.MaxValue && b3 != GridCell.MaxValue)
 			{
 				neighbor7 = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + b2 + b3;
 			}
-			if (b1 != 4096 && b3 != 4096)
+			if (b1 != GridCell.MaxValue && b3 != GridCell.MaxValue)
 			{
 				neighbor5 = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + b1 + b3;
 			}
 
 			//post-catesians
-			float prunedNeighbor4 = 4096;
-			if (b1 != 4096)
+			float prunedNeighbor4 = GridCell.MaxValue;
+			if (b1 != GridCell.MaxValue)
 			{
 				prunedNeighbor4 = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + b1;
 			}
 
 
-			float prunedNeighbor2 = 4096;
-			if (b2 != 4096)
+			float prunedNeighbor2 = GridCell.MaxValue;
+			if (b2 != GridCell.MaxValue)
 			{
 				prunedNeighbor2 = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + b2;
 			}
@@ -404,7 +404,7 @@ public class WJPS
 				else preCatesianV = Math.Min(neighbor7, prunedNeighbor4);
 
 			}
-			else preCatesianV = 4096;
+			else preCatesianV = GridCell.MaxValue;
 
 			float postCatesianV;
 			if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y]))
@@ -418,14 +418,14 @@ public class WJPS
 				else postCatesianV = Math.Min(neighbor5, prunedNeighbor2);
 
 			}
-			else postCatesianV = 4096;
+			else postCatesianV = GridCell.MaxValue;
 
 			if (IsWalkable(gridMap.gridArrayXY[cell.x - dx][cell.y + dy]))
 			{
 				var distanceToDiagonal = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
 				//cause of float shenanigans sometimes +4096 can make number negative or same
-				var iMeanDistanceToDiagonal = preCatesianV == 4096 ? 4096 : preCatesianV + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
-				var businessDistanceToDiagonal = parentPreDistance == 4096 ? 4096 : parentPreDistance + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
+				var iMeanDistanceToDiagonal = preCatesianV == GridCell.MaxValue ? GridCell.MaxValue : preCatesianV + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
+				var businessDistanceToDiagonal = parentPreDistance == GridCell.MaxValue ? GridCell.MaxValue : parentPreDistance + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
 				if (distanceToDiagonal <= businessDistanceToDiagonal && distanceToDiagonal <= iMeanDistanceToDiagonal)
 					ret.Add(gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
 			}
@@ -434,8 +434,8 @@ public class WJPS
 			{
 				var distanceToDiagonal = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
 				//cause of float shenanigans sometimes +4096 can make number negative or same
-				var iMeanDistanceToDiagonal = postCatesianV == 4096 ? 4096 : postCatesianV + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
-				var businessDistanceToDiagonal = parentPostDistance == 4096 ? 4096 : parentPostDistance + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
+				var iMeanDistanceToDiagonal = postCatesianV == GridCell.MaxValue ? GridCell.MaxValue : postCatesianV + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
+				var businessDistanceToDiagonal = parentPostDistance == GridCell.MaxValue ? GridCell.MaxValue : parentPostDistance + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
 
 				if (distanceToDiagonal <= iMeanDistanceToDiagonal && distanceToDiagonal <= businessDistanceToDiagonal)
 					ret.Add(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
@@ -444,8 +444,8 @@ public class WJPS
 			if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]))
 			{
 				var distanceToDiagonal = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-				var iMeanDistanceToDiagonal = postCatesianV == 4096 ? 4096 : postCatesianV + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-				var businessDistanceToDiagonal = preCatesianV == 4096 ? 4096 : preCatesianV + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
+				var iMeanDistanceToDiagonal = postCatesianV == GridCell.MaxValue ? GridCell.MaxValue : postCatesianV + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
+				var businessDistanceToDiagonal = preCatesianV == GridCell.MaxValue ? GridCell.MaxValue : preCatesianV + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
 				if (distanceToDiagonal <= iMeanDistanceToDiagonal && distanceToDiagonal <= businessDistanceToDiagonal)
 					ret.Add(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
 			}
@@ -464,12 +464,12 @@ public class WJPS
 				var n21 = BestPath(cell.x, cell.y + dy, cell.x + 1, cell.y);
 
 				var parentDistance = dist(parentCell, cell);
-				var neighbor2 = gridMap.gridArrayXY[cell.x][cell.y + dy].weight == 4096 ? 4096 : parentDistance + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
+				var neighbor2 = gridMap.gridArrayXY[cell.x][cell.y + dy].weight == GridCell.MaxValue ? GridCell.MaxValue : parentDistance + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
 
-				var prunedNeighbor4 = 4096f;
-				var prunedNeighbor2 = 4096f;
+				float prunedNeighbor4 = GridCell.MaxValue;
+				float prunedNeighbor2 = GridCell.MaxValue;
 				//back bestPaths
-				if (n43 != 4096 && n41 != 4096 && n31 != 4096 && n21 != 4096)
+				if (n43 != GridCell.MaxValue && n41 != GridCell.MaxValue && n31 != GridCell.MaxValue && n21 != GridCell.MaxValue)
 				{
 					// The detours around cell through the back cells are only counted when all
 					// four corner links exist.
@@ -481,7 +481,7 @@ public class WJPS
 				if (IsWalkable(gridMap.gridArrayXY[cell.x + 1][cell.y]))
 				{
 					var toPlus1 = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + 1][cell.y]);
-					var neighbor3Distance = gridMap.gridArrayXY[cell.x + 1][cell.y - dy].weight == 4096 ? 4096 : dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x + 1][cell.y - dy], gridMap.gridArrayXY[cell.x + 1][cell.y]);
+					var neighbor3Distance = gridMap.gridArrayXY[cell.x + 1][cell.y - dy].weight == GridCell.MaxValue ? GridCell.MaxValue : dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x + 1][cell.y - dy], gridMap.gridArrayXY[cell.x + 1][cell.y]);
 					var basicPlus1 = dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y]);
 					// A side neighbour is kept only when going through cell is strictly cheaper
 					// than going straight from the parent, through the cell diagonally behind it,
@@ -493,7 +493,7 @@ public class WJPS
 				{
 					var toMines1 = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x - 1][cell.y]);
 					//cause of float shenanigans sometimes +4096 can make number negative or same
-					var neighbor5Distance = gridMap.gridArrayXY[cell.x - 1][cell.y - dy].weight == 4096 ? 4096 : dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x - 1][cell.y - dy], gridMap.gridArrayXY[cell.x - 1][cell.y]);
+					var neighbor5Distance = gridMap.gridArrayXY[cell.x - 1][cell.y - dy].weight == GridCell.MaxValue ? GridCell.MaxValue : dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x - 1][cell.y - dy], gridMap.gridArrayXY[cell.x - 1][cell.y]);
 					var basicMines1 = dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y]);
 					if (toMines1 < basicMines1 && toMines1 < neighbor5Distance && toMines1 < prunedNeighbor2)
 						ret.Add(gridMap.gridArrayXY[cell.x - 1][cell.y]);
@@ -502,13 +502,13 @@ public class WJPS
 				float toPlus1Plusdy;
 				if (IsWalkable(gridMap.gridArrayXY[cell.x + 1][cell.y + dy]))
 				{
-					var iMeanToPlus1Plusdy = n31 == 4096 ? 4096 : n31 + dist(gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
+					var iMeanToPlus1Plusdy = n31 == GridCell.MaxValue ? GridCell.MaxValue : n31 + dist(gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
 					var toPlus1Plusdy1 = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
 					//cause of float shenanigans sometimes +4096 can make number negative or same
 					var neighbor2Distanceplus1d = dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
-					var neighbor2Plus1d = neighbor2 == 4096 || neighbor2Distanceplus1d == 4096 ? 4096 : neighbor2 + neighbor2Distanceplus1d;
-					var backToPlus1Plusdy = 4096f;
-					if (n43 != 4096 && n41 != 4096 && neighbor2Distanceplus1d != 4096)
+					var neighbor2Plus1d = neighbor2 == GridCell.MaxValue || neighbor2Distanceplus1d == GridCell.MaxValue ? GridCell.MaxValue : neighbor2 + neighbor2Distanceplus1d;
+					float backToPlus1Plusdy = GridCell.MaxValue;
+					if (n43 != GridCell.MaxValue && n41 != GridCell.MaxValue && neighbor2Distanceplus1d != GridCell.MaxValue)
 						backToPlus1Plusdy = n43 + n41 + neighbor2Distanceplus1d;
 
 					//3 pruned neighbor catesian
@@ -519,19 +519,19 @@ public class WJPS
 					}
 					else toPlus1Plusdy = Math.Min(iMeanToPlus1Plusdy, Math.Min(neighbor2Plus1d, backToPlus1Plusdy));
 				}
-				else toPlus1Plusdy = 4096;
+				else toPlus1Plusdy = GridCell.MaxValue;
 
 				float toMines1Plusdy;
 				if (IsWalkable(gridMap.gridArrayXY[cell.x - 1][cell.y + dy]))
 				{
 
-					var mineDistanceToMines1d = n43 == 4096 ? 4096 : n43 + dist(gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
+					var mineDistanceToMines1d = n43 == GridCell.MaxValue ? GridCell.MaxValue : n43 + dist(gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
 					var toMines1Plusdy1 = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
 					//cause of float shenanigans sometimes +4096 can make number negative or same
 					var neighbor2DistanceMines1d = dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
-					var neighbor2Mines1d = neighbor2 == 4096 || neighbor2DistanceMines1d == 4096 ? 4096 : neighbor2 + neighbor2DistanceMines1d;
-					var backToMines1Plusdy = 4096f;
-					if (n31 != 4096 && n21 != 4096 && neighbor2DistanceMines1d != 4096)
+					var neighbor2Mines1d = neighbor2 == GridCell.MaxValue || neighbor2DistanceMines1d == GridCell.MaxValue ? GridCell.MaxValue : neighbor2 + neighbor2DistanceMines1d;
+					float backToMines1Plusdy = GridCell.MaxValue;
+					if (n31 != GridCell.MaxValue && n21 != GridCell.MaxValue && neighbor2DistanceMines1d != GridCell.MaxValue)
 						backToMines1Plusdy = n31 + n21 + neighbor2DistanceMines1d;
 
 					if (toMines1Plusdy1 < mineDistanceToMines1d && toMines1Plusdy1 < neighbor2Mines1d && toMines1Plusdy1 < backToMines1Plusdy)
@@ -541,12 +541,12 @@ public class WJPS
 					}
 					else toMines1Plusdy = Math.Min(mineDistanceToMines1d, Math.Min(neighbor2Mines1d, backToMines1Plusdy));
 				}
-				else toMines1Plusdy = 4096;
+				else toMines1Plusdy = GridCell.MaxValue;
 
 				if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + dy]))
 				{
-					var minePlus1d = toMines1Plusdy == 4096 ? 4096 : toMines1Plusdy + dist(gridMap.gridArrayXY[cell.x - 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
-					var plus1Plus1d = toPlus1Plusdy == 4096 ? 4096 : toPlus1Plusdy + dist(gridMap.gridArrayXY[cell.x + 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
+					var minePlus1d = toMines1Plusdy == GridCell.MaxValue ? GridCell.MaxValue : toMines1Plusdy + dist(gridMap.gridArrayXY[cell.x - 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
+					var plus1Plus1d = toPlus1Plusdy == GridCell.MaxValue ? GridCell.MaxValue : toPlus1Plusdy + dist(gridMap.gridArrayXY[cell.x + 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
 					// The cell straight ahead is kept only when it beats both routes through the
 					// front diagonals worked out above, which hold 4096 when those cells are
 					// blocked.
@@ -564,10 +564,10 @@ public class WJPS
 				var n21 = BestPath(cell.x, cell.y + 1, cell.x + dx, cell.y);//(1, 0)
 
 				var parentDistance = dist(parentCell, cell);
-				var neighbor2 = gridMap.gridArrayXY[cell.x + dx][cell.y].weight == 4096 ? 4096 : parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
-				float prunedNeighbor4 = 4096f;
-				float prunedNeighbor2 = 4096f;
-				if (n43 != 4096 && n41 != 4096 && n31 != 4096 && n21 != 4096)
+				var neighbor2 = gridMap.gridArrayXY[cell.x + dx][cell.y].weight == GridCell.MaxValue ? GridCell.MaxValue : parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
+				float prunedNeighbor4 = GridCell.MaxValue;
+				float prunedNeighbor2 = GridCell.MaxValue;
+				if (n43 != GridCell.MaxValue && n41 != GridCell.MaxValue && n31 != GridCell.MaxValue && n21 != GridCell.MaxValue)
 				{
 					// Here the sums are n43+n31+n21 and n41+n21+n31, unlike the dx==0 branch where
 					// the first is n43+n41+n21, so the vertical and horizontal cases do not match
@@ -579,7 +579,7 @@ public class WJPS
 				if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + 1]))
 				{
 					var toPlustd = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + 1]);
-					var neighbor3Distance = gridMap.gridArrayXY[cell.x - dx][cell.y + 1].weight == 4096 ? 4096 : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y + 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1]);
+					var neighbor3Distance = gridMap.gridArrayXY[cell.x - dx][cell.y + 1].weight == GridCell.MaxValue ? GridCell.MaxValue : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y + 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1]);
 					var basicPlusTd = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y + 1]);
 					if (toPlustd < basicPlusTd && toPlustd < neighbor3Distance && toPlustd < prunedNeighbor4)
 						ret.Add(gridMap.gridArrayXY[cell.x][cell.y + 1]);
@@ -589,7 +589,7 @@ public class WJPS
 
 					var toMinestd = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x][cell.y - 1]);
 					//cause of float shenanigans sometimes +4096 can make number negative or same
-					var neighbor5Distance = gridMap.gridArrayXY[cell.x - dx][cell.y - 1].weight == 4096 ? 4096 : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y - 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1]);
+					var neighbor5Distance = gridMap.gridArrayXY[cell.x - dx][cell.y - 1].weight == GridCell.MaxValue ? GridCell.MaxValue : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y - 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1]);
 					var basicMinestd = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - 1]);
 					if (toMinestd < basicMinestd && toMinestd < neighbor5Distance && toMinestd < prunedNeighbor2)
 						ret.Add(gridMap.gridArrayXY[cell.x][cell.y - 1]);
@@ -599,13 +599,13 @@ public class WJPS
 				float toPlusdxPlus1;
 				if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y + 1]))
 				{
-					var iMeanToPlusdxPlus1 = n41 == 4096 ? 4096 : n41 + dist(gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
+					var iMeanToPlusdxPlus1 = n41 == GridCell.MaxValue ? GridCell.MaxValue : n41 + dist(gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
 					var toPlusdxPlus1t1 = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
 					//cause of float shenanigans sometimes +4096 can make number negative or same
 					var neighbor2Distanceplusdx1 = dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
-					var neighbor2Plusdx1 = neighbor2 == 4096 || neighbor2Distanceplusdx1 == 4096 ? 4096 : neighbor2 + neighbor2Distanceplusdx1;
-					var backToPlusdxPlus1 = 4096f;
-					if (n43 != 4096 && n31 != 4096 && neighbor2Distanceplusdx1 != 4096)
+					var neighbor2Plusdx1 = neighbor2 == GridCell.MaxValue || neighbor2Distanceplusdx1 == GridCell.MaxValue ? GridCell.MaxValue : neighbor2 + neighbor2Distanceplusdx1;
+					float backToPlusdxPlus1 = GridCell.MaxValue;
+					if (n43 != GridCell.MaxValue && n31 != GridCell.MaxValue && neighbor2Distanceplusdx1 != GridCell.MaxValue)
 						backToPlusdxPlus1 = n43 + n31 + neighbor2Distanceplusdx1;
 					//3 pruned neighbor catesian
 					if (toPlusdxPlus1t1 < iMeanToPlusdxPlus1 && toPlusdxPlus1t1 < neighbor2Plusdx1 && toPlusdxPlus1t1 < backToPlusdxPlus1)
@@ -615,19 +615,19 @@ public class WJPS
 					}
 					else toPlusdxPlus1 = Math.Min(iMeanToPlusdxPlus1, Math.Min(neighbor2Plusdx1, backToPlusdxPlus1));
 				}
-				else toPlusdxPlus1 = 4096;
+				else toPlusdxPlus1 = GridCell.MaxValue;
 
 				float toPlusdxMinus1;
 				if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y - 1]))
 				{
 
-					var minusdxDistancetodx1 = n43 == 4096 ? 4096 : n43 + dist(gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
+					var minusdxDistancetodx1 = n43 == GridCell.MaxValue ? GridCell.MaxValue : n43 + dist(gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
 					var toPlusdxMinustd1 = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
 					//cause of float shenanigans sometimes +4096 can make number negative or same
 					var neighbor2Distanceplusdx1 = dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
-					var neighbor2Plusdx1 = neighbor2 == 4096 || neighbor2Distanceplusdx1 == 4096 ? 4096 : neighbor2 + neighbor2Distanceplusdx1;
-					var backToPlusdxMinus1 = 4096f;
-					if (n41 != 4096 && n21 != 4096 && neighbor2Distanceplusdx1 != 4096)
+					var neighbor2Plusdx1 = neighbor2 == GridCell.MaxValue || neighbor2Distanceplusdx1 == GridCell.MaxValue ? GridCell.MaxValue : neighbor2 + neighbor2Distanceplusdx1;
+					float backToPlusdxMinus1 = GridCell.MaxValue;
+					if (n41 != GridCell.MaxValue && n21 != GridCell.MaxValue && neighbor2Distanceplusdx1 != GridCell.MaxValue)
 						backToPlusdxMinus1 = n41 + n21 + neighbor2Distanceplusdx1;
 
 
@@ -638,12 +638,12 @@ public class WJPS
 					}
 					else toPlusdxMinus1 = Math.Min(minusdxDistancetodx1, Math.Min(neighbor2Plusdx1, backToPlusdxMinus1));
 				}
-				else toPlusdxMinus1 = 4096;
+				else toPlusdxMinus1 = GridCell.MaxValue;
 
 				if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y]))
 				{
-					var neighbor3ToDx = toPlusdxPlus1 == 4096 ? 4096 : toPlusdxPlus1 + dist(gridMap.gridArrayXY[cell.x + dx][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
-					var neighbor5ToDx = toPlusdxMinus1 == 4096 ? 4096 : toPlusdxMinus1 + dist(gridMap.gridArrayXY[cell.x + dx][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
+					var neighbor3ToDx = toPlusdxPlus1 == GridCell.MaxValue ? GridCell.MaxValue : toPlusdxPlus1 + dist(gridMap.gridArrayXY[cell.x + dx][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
+					var neighbor5ToDx = toPlusdxMinus1 == GridCell.MaxValue ? GridCell.MaxValue : toPlusdxMinus1 + dist(gridMap.gridArrayXY[cell.x + dx][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
 					if (neighbor2 < neighbor5ToDx && neighbor2 < neighbor3ToDx)
 						ret.Add(gridMap.gridArrayXY[cell.x + dx][cell.y]);
 				}
@@ -674,20 +674,20 @@ public class WJPS
 	private static float BestPath(int x1, int y1, int x2, int y2)
 	{
 		if (!IsWalkable(gridMap.gridArrayXY[x1][y1]) || !IsWalkable(gridMap.gridArrayXY[x2][y2]))
-			return 4096;
+			return GridCell.MaxValue;
 
 		var cCorner = (gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y2].weight) * 1.41421f;
 		// The middle cell is counted twice because two steps touch it; a blocked middle cell makes
 		// that route 4096.
-		var p1 = gridMap.gridArrayXY[x1][y2].weight == 4096 ? 4096 : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x1][y2].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
-		var p2 = gridMap.gridArrayXY[x2][y1].weight == 4096 ? 4096 : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y1].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
+		var p1 = gridMap.gridArrayXY[x1][y2].weight == GridCell.MaxValue ? GridCell.MaxValue : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x1][y2].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
+		var p2 = gridMap.gridArrayXY[x2][y1].weight == GridCell.MaxValue ? GridCell.MaxValue : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y1].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
 		if (p1 < cCorner) cCorner = p1;
 		if (p2 < cCorner) cCorner = p2;
 		return cCorner;
 	}
 	private static bool IsWalkable(GridCell cell)
 	{
-		if (cell.weight == 4096)
+		if (cell.weight == GridCell.MaxValue)
 			return false;
 		return true;
 	}
@@ -699,15 +699,15 @@ public class WJPS
 	{
 		if (dx != 0)
 		{
-			if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight) return false;
-			if (gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != cell.weight) return false;
-			if (gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != cell.weight) return false;
+			if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight) return false;
+			if (gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != cell.weight) return false;
+			if (gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != cell.weight) return false;
 		}
 		else
 		{
-			if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight) return false;
-			if (gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != cell.weight) return false;
-			if (gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != cell.weight) return false;
+			if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight) return false;
+			if (gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != cell.weight) return false;
+			if (gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != cell.weight) return false;
 		}
 		return true;
 	}
@@ -735,8 +735,8 @@ public class WJPS
 			if (dx != 0)
 			{
 				if (
-				((gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + 1].weight == 4096)) ||
-				((gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y - 1].weight == 4096)))
+				((gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + 1].weight == GridCell.MaxValue)) ||
+				((gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y - 1].weight == GridCell.MaxValue)))
 				{
 					PathUtil.uniformWatch.Stop();
 					PathUtil.StraightScanWatch.Stop();
@@ -748,8 +748,8 @@ public class WJPS
 			{
 
 				if (
-				((gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y].weight == 4096)) ||
-				((gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y].weight == 4096)))
+				((gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y].weight == GridCell.MaxValue)) ||
+				((gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y].weight == GridCell.MaxValue)))
 				{
 					PathUtil.uniformWatch.Stop();
 					PathUtil.StraightScanWatch.Stop();

@@ -401,34 +401,34 @@ public class WJPS2
 				float distP = dist(parentCell, cell);
 				float distQQ = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]);
 
-                float sss = WJPS2.WALL;
-                float xxX = WJPS2.WALL;
+                float sss = WALL;
+                float xxX = WALL;
 
-				if (qqQ != WJPS2.WALL && rrR != WJPS2.WALL)
+				if (qqQ != WALL && rrR != WALL)
 				{
 					xxX = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + qqQ + rrR;
 				}
-				if (ppP != WJPS2.WALL && rrR != WJPS2.WALL)
+				if (ppP != WALL && rrR != WALL)
 				{
 					sss = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + ppP + rrR;
 				}
 
-				float vvV = WJPS2.WALL;
+				float vvV = WALL;
 
-                if (ppP != WJPS2.WALL)
+                if (ppP != WALL)
 				{
 					vvV = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + ppP;
 				}
 
-				float yyY = WJPS2.WALL;
+				float yyY = WALL;
 
-                if (qqQ != WJPS2.WALL)
+                if (qqQ != WALL)
 				{
 					yyY = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + qqQ;
 				}
 
 
-                float newCheckerPlus = WJPS2.WALL;
+                float newCheckerPlus = WALL;
 
                 if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + dy]))
 				{
@@ -449,7 +449,7 @@ public class WJPS2
 					}
 				}
 
-                float newCheckerX = WJPS2.WALL;
+                float newCheckerX = WALL;
 
                 if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y]))
 				{
@@ -473,8 +473,8 @@ public class WJPS2
 					float distPRR = distP + dist(cell, gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
 					// Alternative costs are chained from the newChecker values, so each later
 					// candidate is compared with routes through the cells handled before it.
-					float a = newCheckerPlus == WJPS2.WALL ? WJPS2.WALL : newCheckerPlus + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
-					float c = distPP == WJPS2.WALL ? WJPS2.WALL : distPP + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
+					float a = newCheckerPlus == WALL ? WALL : newCheckerPlus + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
+					float c = distPP == WALL ? WALL : distPP + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
 
 					if (distPRR <= c && distPRR <= a)
 					{
@@ -485,8 +485,8 @@ public class WJPS2
 				if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]))
 				{
 					float distPQQ = distP + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
-					float e = newCheckerX == WJPS2.WALL ? WJPS2.WALL : newCheckerX + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
-					float a = distQQ == WJPS2.WALL ? WJPS2.WALL : distQQ + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
+					float e = newCheckerX == WALL ? WALL : newCheckerX + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
+					float a = distQQ == WALL ? WALL : distQQ + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
 
 					if (distPQQ <= e && distPQQ <= a)
 					{
@@ -496,8 +496,8 @@ public class WJPS2
 				if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]))
 				{
 					float distPRQ = distP + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-					float f = newCheckerX == WJPS2.WALL ? WJPS2.WALL : newCheckerX + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-					float g = newCheckerPlus == WJPS2.WALL ? WJPS2.WALL : newCheckerPlus + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
+					float f = newCheckerX == WALL ? WALL : newCheckerX + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
+					float g = newCheckerPlus == WALL ? WALL : newCheckerPlus + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
 
 					if (distPRQ <= f && distPRQ <= g)
 					{
@@ -522,15 +522,15 @@ public class WJPS2
 					float rrR = BestPath(cell.x, cell.y + dy, cell.x + 1, cell.y);
 
 					float distP = dist(parentCell, cell);
-					float distR = gridMap.gridArrayXY[cell.x][cell.y + dy].weight == WJPS2.WALL ? WJPS2.WALL : distP + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
+					float distR = gridMap.gridArrayXY[cell.x][cell.y + dy].weight == WALL ? WALL : distP + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
 
-					float xxX = WJPS2.WALL;
-					float sss = WJPS2.WALL;
+					float xxX = WALL;
+					float sss = WALL;
 
-					if (pPP != WJPS2.WALL &&
-						ppP != WJPS2.WALL &&
-						qqQ != WJPS2.WALL &&
-						rrR != WJPS2.WALL)
+					if (pPP != WALL &&
+						ppP != WALL &&
+						qqQ != WALL &&
+						rrR != WALL)
 
 					{
 						sss = pPP + ppP + rrR;
@@ -540,7 +540,7 @@ public class WJPS2
 					if (IsWalkable(gridMap.gridArrayXY[cell.x + 1][cell.y]))
 					{
 						float distPQ = distP + dist(cell, gridMap.gridArrayXY[cell.x + 1][cell.y]);
-						float distQq = gridMap.gridArrayXY[cell.x + 1][cell.y - dy].weight == WJPS2.WALL ? WJPS2.WALL : dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x + 1][cell.y - dy], gridMap.gridArrayXY[cell.x + 1][cell.y]);
+						float distQq = gridMap.gridArrayXY[cell.x + 1][cell.y - dy].weight == WALL ? WALL : dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x + 1][cell.y - dy], gridMap.gridArrayXY[cell.x + 1][cell.y]);
 						float distPq = dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y]);
 
 						// In the straight cases the comparisons are strict, so a tie prunes the
@@ -555,7 +555,7 @@ public class WJPS2
 					if (IsWalkable(gridMap.gridArrayXY[cell.x - 1][cell.y]))
 					{
 						float distPLL = distP + dist(cell, gridMap.gridArrayXY[cell.x - 1][cell.y]);
-						float distLI = gridMap.gridArrayXY[cell.x - 1][cell.y - dy].weight == WJPS2.WALL ? WJPS2.WALL : dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x - 1][cell.y - dy], gridMap.gridArrayXY[cell.x - 1][cell.y]);
+						float distLI = gridMap.gridArrayXY[cell.x - 1][cell.y - dy].weight == WALL ? WALL : dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x - 1][cell.y - dy], gridMap.gridArrayXY[cell.x - 1][cell.y]);
 						float distPLI = dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y]);
 
 						if (distPLL < distPLI && distPLL < distLI && distPLL < xxX)
@@ -564,22 +564,22 @@ public class WJPS2
 						}
 					}
 
-					float newChecker = WJPS2.WALL;
+					float newChecker = WALL;
 
 					if (IsWalkable(gridMap.gridArrayXY[cell.x + 1][cell.y + dy]))
 					{
 						// If qqQ is WALL the route through it does not exist, and the total stays
 						// WALL instead of growing past the sentinel.
-						float distQR = qqQ == WJPS2.WALL ? WJPS2.WALL : qqQ + dist(gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);  //if(qqQ is exist and not infinity) else infinity
+						float distQR = qqQ == WALL ? WALL : qqQ + dist(gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);  //if(qqQ is exist and not infinity) else infinity
 						float distPQR = distP + dist(cell, gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
 						float distRQ = dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
-						float distPR = distR == WJPS2.WALL || distRQ == WJPS2.WALL ? WJPS2.WALL : distR + distRQ;
+						float distPR = distR == WALL || distRQ == WALL ? WALL : distR + distRQ;
 
-						float distPMQ = WJPS2.WALL;
+						float distPMQ = WALL;
 
-						if (pPP != WJPS2.WALL &&
-							ppP != WJPS2.WALL &&
-							distRQ != WJPS2.WALL)
+						if (pPP != WALL &&
+							ppP != WALL &&
+							distRQ != WALL)
 
 						{
 							distPMQ = pPP + ppP + distRQ;
@@ -597,20 +597,20 @@ public class WJPS2
 					}
 
 
-					float newCheckerPlus = WJPS2.WALL;
+					float newCheckerPlus = WALL;
 
 					if (IsWalkable(gridMap.gridArrayXY[cell.x - 1][cell.y + dy]))
 					{
-						float distLR = pPP == WJPS2.WALL ? WJPS2.WALL : pPP + dist(gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);   //if(pPP is exist and not infinity) else infinity
+						float distLR = pPP == WALL ? WALL : pPP + dist(gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);   //if(pPP is exist and not infinity) else infinity
 						float distPLR = distP + dist(cell, gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
 						float distRLL = dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
-						float distPR = distR == WJPS2.WALL || distRLL == WJPS2.WALL ? WJPS2.WALL : distR + distRLL;
+						float distPR = distR == WALL || distRLL == WALL ? WALL : distR + distRLL;
 
-						float distPMLR = WJPS2.WALL;
+						float distPMLR = WALL;
 
-						if (qqQ != WJPS2.WALL &&
-							rrR != WJPS2.WALL &&
-							distRLL != WJPS2.WALL)
+						if (qqQ != WALL &&
+							rrR != WALL &&
+							distRLL != WALL)
 
 						{
 							distPMLR = qqQ + rrR + distRLL;
@@ -630,8 +630,8 @@ public class WJPS2
 					// newChecker and newCheckerPlus computed above.
 					if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + dy]))
 					{
-						float distLRr = newChecker == WJPS2.WALL ? WJPS2.WALL : newChecker + dist(gridMap.gridArrayXY[cell.x + 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
-						float distLRRrr = newCheckerPlus == WJPS2.WALL ? WJPS2.WALL : newCheckerPlus + dist(gridMap.gridArrayXY[cell.x - 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
+						float distLRr = newChecker == WALL ? WALL : newChecker + dist(gridMap.gridArrayXY[cell.x + 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
+						float distLRRrr = newCheckerPlus == WALL ? WALL : newCheckerPlus + dist(gridMap.gridArrayXY[cell.x - 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
 
 
 						if (distR < distLRr && distR < distLRRrr)
@@ -650,15 +650,15 @@ public class WJPS2
 					float rrR = BestPath(cell.x, cell.y + 1, cell.x + dx, cell.y);
 
 					float distP = dist(parentCell, cell);
-					float distR = gridMap.gridArrayXY[cell.x + dx][cell.y].weight == WJPS2.WALL ? WJPS2.WALL : distP + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
+					float distR = gridMap.gridArrayXY[cell.x + dx][cell.y].weight == WALL ? WALL : distP + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
 
-					float xxX = WJPS2.WALL;
-					float sss = WJPS2.WALL;
+					float xxX = WALL;
+					float sss = WALL;
 
-					if (pPP != WJPS2.WALL &&
-						ppP != WJPS2.WALL &&
-						qqQ != WJPS2.WALL &&
-						rrR != WJPS2.WALL)
+					if (pPP != WALL &&
+						ppP != WALL &&
+						qqQ != WALL &&
+						rrR != WALL)
 
 					{
 						sss = pPP + qqQ + rrR;
@@ -668,7 +668,7 @@ public class WJPS2
 					if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + 1]))
 					{
 						float distPQ = distP + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + 1]);
-						float distQq = gridMap.gridArrayXY[cell.x - dx][cell.y + 1].weight == WJPS2.WALL ? WJPS2.WALL : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y + 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1]);
+						float distQq = gridMap.gridArrayXY[cell.x - dx][cell.y + 1].weight == WALL ? WALL : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y + 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1]);
 						float distPq = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y + 1]);
 
 						if (distPQ < distPq && distPQ < distQq && distPQ < sss)
@@ -680,7 +680,7 @@ public class WJPS2
 					if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y - 1]))
 					{
 						float distPLL = distP + dist(cell, gridMap.gridArrayXY[cell.x][cell.y - 1]);
-						float distLi = gridMap.gridArrayXY[cell.x - dx][cell.y - 1].weight == WJPS2.WALL ? WJPS2.WALL : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y - 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1]);
+						float distLi = gridMap.gridArrayXY[cell.x - dx][cell.y - 1].weight == WALL ? WALL : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y - 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1]);
 						float distPLI = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - 1]);
 
 						if (distPLL < distPLI && distPLL < distLi && distPLL < xxX)
@@ -689,21 +689,21 @@ public class WJPS2
 						}
 					}
 
-					float newChecker = WJPS2.WALL;
+					float newChecker = WALL;
 
 					if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y + 1]))
 					{
-						float distQR = ppP == WJPS2.WALL ? WJPS2.WALL : ppP + dist(gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
+						float distQR = ppP == WALL ? WALL : ppP + dist(gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
 						float distPQR = distP + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
 						float distRQ = dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
 
-						float distPR = distR == WJPS2.WALL || distRQ == WJPS2.WALL ? WJPS2.WALL : distR + distRQ;
+						float distPR = distR == WALL || distRQ == WALL ? WALL : distR + distRQ;
 
-						float distPMQ = WJPS2.WALL;
+						float distPMQ = WALL;
 
-						if (pPP != WJPS2.WALL &&
-							qqQ != WJPS2.WALL &&
-							distRQ != WJPS2.WALL)
+						if (pPP != WALL &&
+							qqQ != WALL &&
+							distRQ != WALL)
 
 						{
 							distPMQ = pPP + qqQ + distRQ;
@@ -720,20 +720,20 @@ public class WJPS2
 						}
 					}
 
-					float newCheckerX = WJPS2.WALL;
+					float newCheckerX = WALL;
 
 					if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y - 1]))
 					{
-						float distLR = pPP == WJPS2.WALL ? WJPS2.WALL : pPP + dist(gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
+						float distLR = pPP == WALL ? WALL : pPP + dist(gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
 						float distPLR = distP + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
 						float distRLR = dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
-						float distPR = distR == WJPS2.WALL || distRLR == WJPS2.WALL ? WJPS2.WALL : distR + distRLR;
+						float distPR = distR == WALL || distRLR == WALL ? WALL : distR + distRLR;
 
-						float distPMLR = WJPS2.WALL;
+						float distPMLR = WALL;
 
-						if (ppP != WJPS2.WALL &&
-							rrR != WJPS2.WALL &&
-							distRLR != WJPS2.WALL)
+						if (ppP != WALL &&
+							rrR != WALL &&
+							distRLR != WALL)
 
 						{
 							distPMLR = ppP + rrR + distRLR;
@@ -752,8 +752,8 @@ public class WJPS2
 
 					if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y]))
 					{
-						float distQq = newChecker == WJPS2.WALL ? WJPS2.WALL : newChecker + dist(gridMap.gridArrayXY[cell.x + dx][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
-						float distqQ = newCheckerX == WJPS2.WALL ? WJPS2.WALL : newCheckerX + dist(gridMap.gridArrayXY[cell.x + dx][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
+						float distQq = newChecker == WALL ? WALL : newChecker + dist(gridMap.gridArrayXY[cell.x + dx][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
+						float distqQ = newCheckerX == WALL ? WALL : newCheckerX + dist(gridMap.gridArrayXY[cell.x + dx][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
 
 						if (distR < distqQ && distR < distQq)
 						{
@@ -786,7 +786,7 @@ public class WJPS2
 		}
 		else
 		{
-			return (cell1.weight + cell2.weight) * WJPS2.Sqrt2;
+			return (cell1.weight + cell2.weight) * Sqrt2;
 		}
 
 	}
@@ -799,13 +799,13 @@ public class WJPS2
 	{
         if (!IsWalkable(gridMap.gridArrayXY[x1][y1]) || !IsWalkable(gridMap.gridArrayXY[x2][y2]))
 		{
-			return WJPS2.WALL;
+			return WALL;
 		}
 		else
 		{
-			float dist1 = (gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y2].weight) * WJPS2.Sqrt2;
-			float dist2 = gridMap.gridArrayXY[x1][y2].weight == WJPS2.WALL ? WJPS2.WALL : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x1][y2].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
-			float dist3 = gridMap.gridArrayXY[x2][y1].weight == WJPS2.WALL ? WJPS2.WALL : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y1].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
+			float dist1 = (gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y2].weight) * Sqrt2;
+			float dist2 = gridMap.gridArrayXY[x1][y2].weight == WALL ? WALL : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x1][y2].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
+			float dist3 = gridMap.gridArrayXY[x2][y1].weight == WALL ? WALL : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y1].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
 
 			if (dist2 < dist1)
 			{
@@ -828,7 +828,7 @@ public class WJPS2
 
 	private static bool IsWalkable(GridCell cell)
 	{
-		if (cell.weight != WJPS2.WALL) return true;
+		if (cell.weight != WALL) return true;
 		return false;
 
 	}

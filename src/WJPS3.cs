@@ -251,8 +251,8 @@ public class WJPS3
             // Uniform area: a forced neighbour exists if a cell behind the diagonal is open but
             // the orthogonal cell next to it is blocked. Going around that corner may then need
             // this cell as a turning point.
-            if ((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != 4096 && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == 4096)
-               || gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != 4096 && gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == 4096)
+            if ((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == GridCell.MaxValue)
+               || gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == GridCell.MaxValue)
             {
                 PathUtil.uniformWatch.Stop();
                 return (neighborCell, neighborCell.weight);
@@ -301,7 +301,7 @@ public class WJPS3
         }
 
         // A blocked next diagonal cell ends the ray with no jump point.
-        if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == 4096)
+        if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == GridCell.MaxValue)
         {
             PathUtil.uniformWatch.Stop();
             PathUtil.weigtedWatch.Stop();
@@ -323,43 +323,43 @@ public class WJPS3
     /// </summary>
     private static bool AllNeighborHasSameWeight(GridCell cell)
     {
-        if (gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != cell.weight)
         {
             return false;
         }
 
 
-        if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + 1].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y - 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y - 1].weight != cell.weight)
         {
             return false;
         }
@@ -375,27 +375,27 @@ public class WJPS3
     // 6  7   8
     private static bool AllNewDiagonalNeighborHasSameWeight(GridCell cell, int dx, int dy)
     {
-        if (gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != cell.weight)
         {
             return false;
         }
@@ -411,17 +411,17 @@ public class WJPS3
     {
         if (dx != 0)
         {
-            if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight)
+            if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight)
             {
                 return false;
             }
 
-            if (gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != cell.weight)
+            if (gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != cell.weight)
             {
                 return false;
             }
 
-            if (gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != cell.weight)
+            if (gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != cell.weight)
             {
                 return false;
             }
@@ -429,17 +429,17 @@ public class WJPS3
         }
         else
         {
-            if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight)
+            if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight)
             {
                 return false;
             }
 
-            if (gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != cell.weight)
+            if (gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != cell.weight)
             {
                 return false;
             }
 
-            if (gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != cell.weight)
+            if (gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != cell.weight)
             {
                 return false;
             }
@@ -498,32 +498,32 @@ public class WJPS3
                 float f1 = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]);
                 float f2 = dist(parentCell, cell);
                 float f3 = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]);
-                float f4 = 4096;
-                float f5 = 4096;
+                float f4 = GridCell.MaxValue;
+                float f5 = GridCell.MaxValue;
 
                 // Detours that go around cell on the far side need both corner legs to be open.
-                if (q3 != 4096 && q4 != 4096)
+                if (q3 != GridCell.MaxValue && q4 != GridCell.MaxValue)
                 {
                     f5 = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + q3 + q4;
                 }
-                if (q2 != 4096 && q4 != 4096)
+                if (q2 != GridCell.MaxValue && q4 != GridCell.MaxValue)
                 {
                     f4 = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + q2 + q4;
                 }
 
-                float f7 = 4096;
-                if (q2 != 4096)
+                float f7 = GridCell.MaxValue;
+                if (q2 != GridCell.MaxValue)
                 {
                     f7 = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + q2;
                 }
 
-                float f8 = 4096;
-                if (q3 != 4096)
+                float f8 = GridCell.MaxValue;
+                if (q3 != GridCell.MaxValue)
                 {
                     f8 = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + q3;
                 }
 
-                float f9 = 4096;
+                float f9 = GridCell.MaxValue;
                 if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + dy]))
                 {
                     float f9_ = f2 + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
@@ -541,7 +541,7 @@ public class WJPS3
                     }
                 }
 
-                float f10 = 4096;
+                float f10 = GridCell.MaxValue;
                 if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y]))
                 {
                     float f10_ = f2 + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
@@ -562,8 +562,8 @@ public class WJPS3
                 if (IsWalkable(gridMap.gridArrayXY[cell.x - dx][cell.y + dy]))
                 {
                     float f11 = f2 + dist(cell, gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
-                    float f12 = f9 == 4096 ? 4096 : f9 + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
-                    float f13 = f1 == 4096 ? 4096 : f1 + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
+                    float f12 = f9 == GridCell.MaxValue ? GridCell.MaxValue : f9 + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
+                    float f13 = f1 == GridCell.MaxValue ? GridCell.MaxValue : f1 + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
 
                     if (f11 <= f13 && f11 <= f12)
                     {
@@ -574,8 +574,8 @@ public class WJPS3
                 if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]))
                 {
                     float f14 = f2 + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
-                    float f15 = f10 == 4096 ? 4096 : f10 + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
-                    float f16 = f3 == 4096 ? 4096 : f3 + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
+                    float f15 = f10 == GridCell.MaxValue ? GridCell.MaxValue : f10 + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
+                    float f16 = f3 == GridCell.MaxValue ? GridCell.MaxValue : f3 + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
                     if (f14 <= f15 && f14 <= f16)
                     {
                         result.Add(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
@@ -587,8 +587,8 @@ public class WJPS3
                 if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]))
                 {
                     float f19 = f2 + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-                    float f20 = f10 == 4096 ? 4096 : f10 + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-                    float f21 = f9 == 4096 ? 4096 : f9 + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
+                    float f20 = f10 == GridCell.MaxValue ? GridCell.MaxValue : f10 + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
+                    float f21 = f9 == GridCell.MaxValue ? GridCell.MaxValue : f9 + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
                     if (f19 <= f20 && f19 <= f21)
                     {
                         result.Add(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
@@ -611,11 +611,11 @@ public class WJPS3
 
                     float gf5 = dist(parentCell, cell);
 
-                    float gf6 = gridMap.gridArrayXY[cell.x][cell.y + dy].weight == 4096 ? 4096 : gf5 + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
+                    float gf6 = gridMap.gridArrayXY[cell.x][cell.y + dy].weight == GridCell.MaxValue ? GridCell.MaxValue : gf5 + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
 
-                    float gq6 = 4096;
-                    float gq7 = 4096;
-                    if (gq3 != 4096 && gq2 != 4096 && gq4 != 4096 && gq5 != 4096)
+                    float gq6 = GridCell.MaxValue;
+                    float gq7 = GridCell.MaxValue;
+                    if (gq3 != GridCell.MaxValue && gq2 != GridCell.MaxValue && gq4 != GridCell.MaxValue && gq5 != GridCell.MaxValue)
                     {
                         gq6 = gq3 + gq2 + gq5;
                         gq7 = gq4 + gq5 + gq2;
@@ -627,7 +627,7 @@ public class WJPS3
                         // than by the parent's direct step, the diagonal from the cell behind it,
                         // or the full detour.
                         float gg1_ = gf5 + dist(cell, gridMap.gridArrayXY[cell.x + 1][cell.y]);
-                        float gg1_1 = gridMap.gridArrayXY[cell.x + 1][cell.y - dy].weight == 4096 ? 4096 : dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x + 1][cell.y - dy], gridMap.gridArrayXY[cell.x + 1][cell.y]);
+                        float gg1_1 = gridMap.gridArrayXY[cell.x + 1][cell.y - dy].weight == GridCell.MaxValue ? GridCell.MaxValue : dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x + 1][cell.y - dy], gridMap.gridArrayXY[cell.x + 1][cell.y]);
                         float gg1_2 = dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y]);
 
                         if (gg1_ < gg1_2 && gg1_ < gg1_1 && gg1_ < gq6)
@@ -639,7 +639,7 @@ public class WJPS3
                     if (IsWalkable(gridMap.gridArrayXY[cell.x - 1][cell.y]))
                     {
                         float gg4_ = gf5 + dist(cell, gridMap.gridArrayXY[cell.x - 1][cell.y]);
-                        float gg4_1 = gridMap.gridArrayXY[cell.x - 1][cell.y - dy].weight == 4096 ? 4096 : dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x - 1][cell.y - dy], gridMap.gridArrayXY[cell.x - 1][cell.y]);
+                        float gg4_1 = gridMap.gridArrayXY[cell.x - 1][cell.y - dy].weight == GridCell.MaxValue ? GridCell.MaxValue : dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x - 1][cell.y - dy], gridMap.gridArrayXY[cell.x - 1][cell.y]);
                         float gg4_2 = dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y]);
 
                         if (gg4_ < gg4_2 && gg4_ < gg4_1 && gg4_ < gq7)
@@ -649,19 +649,19 @@ public class WJPS3
                     }
 
                     //6
-                    float gg5 = 4096;
+                    float gg5 = GridCell.MaxValue;
                     // Forward-diagonal cell: compare going through cell with going via the side
                     // cell, via the forward cell, or around the far side. The winning cost is
                     // stored for the straight-ahead check below.
                     if (IsWalkable(gridMap.gridArrayXY[cell.x + 1][cell.y + dy]))
                     {
-                        float gg5_1 = gq4 == 4096 ? 4096 : gq4 + dist(gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
+                        float gg5_1 = gq4 == GridCell.MaxValue ? GridCell.MaxValue : gq4 + dist(gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
 
                         float gg5_ = gf5 + dist(cell, gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
                         float gg4 = dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
-                        float gg5_2 = gf6 == 4096 || gg4 == 4096 ? 4096 : gf6 + gg4;
-                        float gg7 = 4096;
-                        if (gq3 != 4096 && gq2 != 4096 && gg4 != 4096)
+                        float gg5_2 = gf6 == GridCell.MaxValue || gg4 == GridCell.MaxValue ? GridCell.MaxValue : gf6 + gg4;
+                        float gg7 = GridCell.MaxValue;
+                        if (gq3 != GridCell.MaxValue && gq2 != GridCell.MaxValue && gg4 != GridCell.MaxValue)
                         {
                             gg7 = gq3 + gq2 + gg4;
                         }
@@ -679,15 +679,15 @@ public class WJPS3
                     }
 
                     //5
-                    float gg6 = 4096;
+                    float gg6 = GridCell.MaxValue;
                     if (IsWalkable(gridMap.gridArrayXY[cell.x - 1][cell.y + dy]))
                     {
-                        float gg6_1 = gq3 == 4096 ? 4096 : gq3 + dist(gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
+                        float gg6_1 = gq3 == GridCell.MaxValue ? GridCell.MaxValue : gq3 + dist(gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
                         float gg6_ = gf5 + dist(cell, gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
                         float gg6_2 = dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
-                        float gg7 = gf6 == 4096 || gg6_2 == 4096 ? 4096 : gf6 + gg6_2;
-                        float gg8 = 4096;
-                        if (gq4 != 4096 && gq5 != 4096 && gg6_2 != 4096)
+                        float gg7 = gf6 == GridCell.MaxValue || gg6_2 == GridCell.MaxValue ? GridCell.MaxValue : gf6 + gg6_2;
+                        float gg8 = GridCell.MaxValue;
+                        if (gq4 != GridCell.MaxValue && gq5 != GridCell.MaxValue && gg6_2 != GridCell.MaxValue)
                         {
                             gg8 = gq4 + gq5 + gg6_2;
                         }
@@ -707,8 +707,8 @@ public class WJPS3
                     // cheaper than coming in from either forward diagonal.
                     if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + dy]))
                     {
-                        float gg9 = gg6 == 4096 ? 4096 : gg6 + dist(gridMap.gridArrayXY[cell.x - 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
-                        float gg10 = gg5 == 4096 ? 4096 : gg5 + dist(gridMap.gridArrayXY[cell.x + 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
+                        float gg9 = gg6 == GridCell.MaxValue ? GridCell.MaxValue : gg6 + dist(gridMap.gridArrayXY[cell.x - 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
+                        float gg10 = gg5 == GridCell.MaxValue ? GridCell.MaxValue : gg5 + dist(gridMap.gridArrayXY[cell.x + 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]);
 
                         if (gf6 < gg9 && gf6 < gg10)
                         {
@@ -728,11 +728,11 @@ public class WJPS3
 
                     float f2 = dist(parentCell, cell);
 
-                    float f5 = gridMap.gridArrayXY[cell.x + dx][cell.y].weight == 4096 ? 4096 : f2 + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
+                    float f5 = gridMap.gridArrayXY[cell.x + dx][cell.y].weight == GridCell.MaxValue ? GridCell.MaxValue : f2 + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
 
-                    float q6 = 4096;
-                    float q7 = 4096;
-                    if (q3 != 4096 && q2 != 4096 && q4 != 4096 && q5 != 4096)
+                    float q6 = GridCell.MaxValue;
+                    float q7 = GridCell.MaxValue;
+                    if (q3 != GridCell.MaxValue && q2 != GridCell.MaxValue && q4 != GridCell.MaxValue && q5 != GridCell.MaxValue)
                     {
                         q6 = q3 + q4 + q5;
                         q7 = q2 + q5 + q4;
@@ -741,7 +741,7 @@ public class WJPS3
                     if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + 1]))
                     {
                         float f3_ = f2 + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + 1]);
-                        float f3_1 = gridMap.gridArrayXY[cell.x - dx][cell.y + 1].weight == 4096 ? 4096 : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y + 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1]);
+                        float f3_1 = gridMap.gridArrayXY[cell.x - dx][cell.y + 1].weight == GridCell.MaxValue ? GridCell.MaxValue : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y + 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1]);
                         float f3_2 = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y + 1]);
 
                         if (f3_ < f3_2 && f3_ < f3_1 && f3_ < q6)
@@ -753,7 +753,7 @@ public class WJPS3
                     if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y - 1]))
                     {
                         float f4_ = f2 + dist(cell, gridMap.gridArrayXY[cell.x][cell.y - 1]);
-                        float f4_1 = gridMap.gridArrayXY[cell.x - dx][cell.y - 1].weight == 4096 ? 4096 : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y - 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1]);
+                        float f4_1 = gridMap.gridArrayXY[cell.x - dx][cell.y - 1].weight == GridCell.MaxValue ? GridCell.MaxValue : dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y - 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1]);
                         float f4_2 = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - 1]);
 
                         if (f4_ < f4_2 && f4_ < f4_1 && f4_ < q7)
@@ -762,15 +762,15 @@ public class WJPS3
                         }
                     }
 
-                    float f5_ = 4096;
+                    float f5_ = GridCell.MaxValue;
                     if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y + 1]))
                     {
-                        float f5_1 = q2 == 4096 ? 4096 : q2 + dist(gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
+                        float f5_1 = q2 == GridCell.MaxValue ? GridCell.MaxValue : q2 + dist(gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
                         float f5_2 = f2 + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
                         float f5_3 = dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
-                        float f5_4 = f5 == 4096 || f5_3 == 4096 ? 4096 : f5 + f5_3;
-                        float f5_5 = 4096;
-                        if (q3 != 4096 && q4 != 4096 && f5_3 != 4096)
+                        float f5_4 = f5 == GridCell.MaxValue || f5_3 == GridCell.MaxValue ? GridCell.MaxValue : f5 + f5_3;
+                        float f5_5 = GridCell.MaxValue;
+                        if (q3 != GridCell.MaxValue && q4 != GridCell.MaxValue && f5_3 != GridCell.MaxValue)
                         {
                             f5_5 = q3 + q4 + f5_3;
                         }
@@ -788,15 +788,15 @@ public class WJPS3
 
                     }
 
-                    float f6_ = 4096;
+                    float f6_ = GridCell.MaxValue;
                     if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y - 1]))
                     {
-                        float f6_1 = q3 == 4096 ? 4096 : q3 + dist(gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
+                        float f6_1 = q3 == GridCell.MaxValue ? GridCell.MaxValue : q3 + dist(gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
                         float f6_2 = f2 + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
                         float f6_3 = dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
-                        float f6_4 = f5 == 4096 || f6_3 == 4096 ? 4096 : f5 + f6_3;
-                        float f6_5 = 4096;
-                        if (q2 != 4096 && q5 != 4096 && f6_3 != 4096)
+                        float f6_4 = f5 == GridCell.MaxValue || f6_3 == GridCell.MaxValue ? GridCell.MaxValue : f5 + f6_3;
+                        float f6_5 = GridCell.MaxValue;
+                        if (q2 != GridCell.MaxValue && q5 != GridCell.MaxValue && f6_3 != GridCell.MaxValue)
                         {
                             f6_5 = q2 + q5 + f6_3;
                         }
@@ -815,8 +815,8 @@ public class WJPS3
 
                     if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y]))
                     {
-                        float f7_ = f5_ == 4096 ? 4096 : f5_ + dist(gridMap.gridArrayXY[cell.x + dx][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
-                        float f7_2 = f6_ == 4096 ? 4096 : f6_ + dist(gridMap.gridArrayXY[cell.x + dx][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
+                        float f7_ = f5_ == GridCell.MaxValue ? GridCell.MaxValue : f5_ + dist(gridMap.gridArrayXY[cell.x + dx][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
+                        float f7_2 = f6_ == GridCell.MaxValue ? GridCell.MaxValue : f6_ + dist(gridMap.gridArrayXY[cell.x + dx][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y]);
 
                         if (f5 < f7_2 && f5 < f7_)
                         {
@@ -858,7 +858,7 @@ public class WJPS3
     {
         if (!IsWalkable(gridMap.gridArrayXY[x1][y1]) || !IsWalkable(gridMap.gridArrayXY[x2][y2]))
         {
-            return 4096;
+            return GridCell.MaxValue;
         }
 
         //y
@@ -870,9 +870,9 @@ public class WJPS3
         //AD
         float w1 = (gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y2].weight) * 1.41421f;
         //AB[+BD]
-        float w2 = gridMap.gridArrayXY[x1][y2].weight == 4096 ? 4096 : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x1][y2].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
+        float w2 = gridMap.gridArrayXY[x1][y2].weight == GridCell.MaxValue ? GridCell.MaxValue : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x1][y2].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
         //AС[+CD]
-        float w3 = gridMap.gridArrayXY[x2][y1].weight == 4096 ? 4096 : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y1].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
+        float w3 = gridMap.gridArrayXY[x2][y1].weight == GridCell.MaxValue ? GridCell.MaxValue : gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y1].weight * 2 + gridMap.gridArrayXY[x2][y2].weight;
 
         if (w2 < w1) w1 = w2;
         if (w3 < w1) w1 = w3;
@@ -887,7 +887,7 @@ public class WJPS3
     /// </summary>
     private static bool IsWalkable(GridCell cell)
     {
-        if (cell.weight != 4096)
+        if (cell.weight != GridCell.MaxValue)
         {
             return true;
         }
@@ -971,8 +971,8 @@ public class WJPS3
             if (dx != 0)
             {
                 //Если диагональные - не равны весу клетки, и при этом не перекрыта верхняя или нижняя клетка
-                if ((gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + 1].weight == 4096)
-                   || gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y - 1].weight == 4096)
+                if ((gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + 1].weight == GridCell.MaxValue)
+                   || gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y - 1].weight == GridCell.MaxValue)
                 {
                     PathUtil.uniformWatch.Stop();
                     PathUtil.StraightScanWatch.Stop();
@@ -983,8 +983,8 @@ public class WJPS3
             else
             {
                 //Если диагональные - не равны весу клетки, при этом не перекрыта левая или правая клетка
-                if ((gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y].weight == 4096)
-                   || gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y].weight == 4096)
+                if ((gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y].weight == GridCell.MaxValue)
+                   || gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y].weight == GridCell.MaxValue)
                 {
                     PathUtil.uniformWatch.Stop();
                     PathUtil.StraightScanWatch.Stop();

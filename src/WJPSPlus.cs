@@ -250,8 +250,8 @@ public class WJPSPlus
             // This is a forced neighbour in the uniform case. A diagonal cell behind the move is
             // open while the orthogonal cell beside it is blocked, so the path around that corner
             // must go through this cell.
-            if (gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != 4096 && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == 4096
-               || gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != 4096 && gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == 4096)
+            if (gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == GridCell.MaxValue
+               || gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == GridCell.MaxValue)
             {
                 PathUtil.uniformWatch.Stop();
                 return (neighborCell, neighborCell.weight);
@@ -297,7 +297,7 @@ public class WJPSPlus
 
         // The diagonal ends at a blocked cell with no jump point. Callers treat a null cell as no
         // successor.
-        if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == 4096)
+        if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == GridCell.MaxValue)
         {
             return (null, 0);
         }
@@ -314,43 +314,43 @@ public class WJPSPlus
     /// </summary>
     static bool AllNeighborHasSameWeight(GridCell cell)
     {
-        if (gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != cell.weight)
         {
             return false;
         }
 
 
-        if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x + 1][cell.y].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + 1][cell.y].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + 1].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x - 1][cell.y].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - 1][cell.y].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y - 1].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y - 1].weight != cell.weight)
         {
             return false;
         }
@@ -364,27 +364,27 @@ public class WJPSPlus
     /// </summary>
     static bool AllNewDiagonalNeighborHasSameWeight(GridCell cell, int dx, int dy)
     {
-        if (gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + dx][cell.y].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != 4096 && gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight != cell.weight)
         {
             return false;
         }
 
-        if (gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != 4096 && gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != cell.weight)
+        if (gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight != cell.weight)
         {
             return false;
         }
@@ -464,35 +464,35 @@ public class WJPSPlus
                 float t = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]);
 
                 //next path is previous path then adjacent horizontal and vertical direction
-                float leftPath = 4096;
-                float bottomPath = 4096;
+                float leftPath = GridCell.MaxValue;
+                float bottomPath = GridCell.MaxValue;
 
 
                 // The long detours exist only if both corner steps are passable. Otherwise they
                 // stay at 4096 and never beat a real route.
-                if (pathToSecond != 4096 && pathToThird != 4096)
+                if (pathToSecond != GridCell.MaxValue && pathToThird != GridCell.MaxValue)
                 {
                     bottomPath = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + pathToSecond + pathToThird;
                 }
-                if (pathToFirst != 4096 && pathToThird != 4096)
+                if (pathToFirst != GridCell.MaxValue && pathToThird != GridCell.MaxValue)
                 {
                     leftPath = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + pathToFirst + pathToThird;
                 }
 
-                float HeightenedLeftPath = 4096;
-                if (pathToFirst != 4096)
+                float HeightenedLeftPath = GridCell.MaxValue;
+                if (pathToFirst != GridCell.MaxValue)
                 {
                     HeightenedLeftPath = dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y]) + pathToFirst;
                 }
 
-                float HeightenedBotPath = 4096;
-                if (pathToSecond != 4096)
+                float HeightenedBotPath = GridCell.MaxValue;
+                if (pathToSecond != GridCell.MaxValue)
                 {
                     HeightenedBotPath = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - dy]) + pathToSecond;
                 }
 
                 //up neighbor
-                float top = 4096;
+                float top = GridCell.MaxValue;
                 if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + dy]))
                 {
                     float result = s + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
@@ -512,7 +512,7 @@ public class WJPSPlus
                 }
 
                 //right neighbor
-                float right = 4096;
+                float right = GridCell.MaxValue;
                 if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y]))
                 {
                     float result = s + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
@@ -533,8 +533,8 @@ public class WJPSPlus
                     float result = s + dist(cell, gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
                     // Reaching the back corner is compared against two detours: through the top
                     // neighbour, and through the cell behind the current one.
-                    float resul = (top == 4096) ? 4096 : (top + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]));
-                    float res = (r == 4096) ? 4096 : (r + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]));
+                    float resul = (top == GridCell.MaxValue) ? GridCell.MaxValue : (top + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]));
+                    float res = (r == GridCell.MaxValue) ? GridCell.MaxValue : (r + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]));
                     if (result <= res && result <= resul)
                     {
                         validCells.Add(gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
@@ -544,8 +544,8 @@ public class WJPSPlus
                 if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]))
                 {
                     float result = s + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
-                    float resul = (right == 4096) ? 4096 : (right + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]));
-                    float res = (t == 4096) ? 4096 : (t + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]));
+                    float resul = (right == GridCell.MaxValue) ? GridCell.MaxValue : (right + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]));
+                    float res = (t == GridCell.MaxValue) ? GridCell.MaxValue : (t + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]));
                     if (result <= resul && result <= res)
                     {
                         validCells.Add(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
@@ -558,8 +558,8 @@ public class WJPSPlus
                     // The forward diagonal is kept only if going straight through this cell is no
                     // dearer than turning through the right or top neighbour first.
                     float result = s + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-                    float resu = (right == 4096) ? 4096 : (right + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]));
-                    float re = (top == 4096) ? 4096 : (top + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]));
+                    float resu = (right == GridCell.MaxValue) ? GridCell.MaxValue : (right + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]));
+                    float re = (top == GridCell.MaxValue) ? GridCell.MaxValue : (top + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]));
                     if (result <= resu && result <= re)
                     {
                         validCells.Add(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
@@ -582,15 +582,15 @@ public class WJPSPlus
                     float r = dist(parentCell, cell);
                     // v is the cost of continuing straight ahead through this cell. It stays 4096
                     // when the cell ahead is blocked.
-                    float v = (gridMap.gridArrayXY[cell.x][cell.y + dy].weight == 4096) ? 4096 : r + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
+                    float v = (gridMap.gridArrayXY[cell.x][cell.y + dy].weight == GridCell.MaxValue) ? GridCell.MaxValue : r + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + dy]);
 
-                    float A = 4096;
-                    float B = 4096;
+                    float A = GridCell.MaxValue;
+                    float B = GridCell.MaxValue;
 
                     // The long three-step detours A and B are formed only if all four corner steps
                     // exist. One blocked corner leaves both at 4096.
-                    if (pathToFirst != 4096 && pathToFirstOpposite != 4096 
-                        && pathToSecond != 4096 && pathToSecondOpposite != 4096)
+                    if (pathToFirst != GridCell.MaxValue && pathToFirstOpposite != GridCell.MaxValue 
+                        && pathToSecond != GridCell.MaxValue && pathToSecondOpposite != GridCell.MaxValue)
                     {
                         A = pathToFirst + pathToSecond + pathToFirstOpposite;
                         B = pathToSecond + pathToSecondOpposite + pathToFirstOpposite;
@@ -600,7 +600,7 @@ public class WJPSPlus
                     if (IsWalkable(gridMap.gridArrayXY[cell.x + 1][cell.y]))
                     {
                         float result = r + dist(cell, gridMap.gridArrayXY[cell.x + 1][cell.y]);
-                        float o = (gridMap.gridArrayXY[cell.x + 1][cell.y - dy].weight == 4096) ? 4096 : (dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x + 1][cell.y - dy], gridMap.gridArrayXY[cell.x + 1][cell.y]));
+                        float o = (gridMap.gridArrayXY[cell.x + 1][cell.y - dy].weight == GridCell.MaxValue) ? GridCell.MaxValue : (dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x + 1][cell.y - dy], gridMap.gridArrayXY[cell.x + 1][cell.y]));
                         float k = dist(parentCell, gridMap.gridArrayXY[cell.x + 1][cell.y]);
                         // The sideways neighbour is kept only if going through this cell beats
                         // going to it directly from the parent, via the back corner, and via the
@@ -616,7 +616,7 @@ public class WJPSPlus
                     if (IsWalkable(gridMap.gridArrayXY[cell.x - 1][cell.y]))
                     {
                         float result = r + dist(cell, gridMap.gridArrayXY[cell.x - 1][cell.y]);
-                        float o = (gridMap.gridArrayXY[cell.x - 1][cell.y - dy].weight == 4096) ? 4096 : (dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x - 1][cell.y - dy], gridMap.gridArrayXY[cell.x - 1][cell.y]));
+                        float o = (gridMap.gridArrayXY[cell.x - 1][cell.y - dy].weight == GridCell.MaxValue) ? GridCell.MaxValue : (dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y - dy]) + dist(gridMap.gridArrayXY[cell.x - 1][cell.y - dy], gridMap.gridArrayXY[cell.x - 1][cell.y]));
                         float k = dist(parentCell, gridMap.gridArrayXY[cell.x - 1][cell.y]);
                         if (result < k
                             && result < o
@@ -628,20 +628,20 @@ public class WJPSPlus
                     
                     // c and d hold either the accepted cost of the front corners or the cheapest
                     // alternative to them. The straight-ahead check at e needs both.
-                    float c = 4096;
+                    float c = GridCell.MaxValue;
                     //c
                     if (IsWalkable(gridMap.gridArrayXY[cell.x + 1][cell.y + dy]))
                     {
-                        float p = (pathToSecondOpposite == 4096) ? 4096 : (pathToSecondOpposite + dist(gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]));
+                        float p = (pathToSecondOpposite == GridCell.MaxValue) ? GridCell.MaxValue : (pathToSecondOpposite + dist(gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]));
                         float result = r + dist(cell, gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
                         float k = dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
 
                         // D is the route that goes straight ahead first and then steps sideways
                         // into the corner.
-                        float D = (v == 4096 || k == 4096) ? 4096 : (v + k);
+                        float D = (v == GridCell.MaxValue || k == GridCell.MaxValue) ? GridCell.MaxValue : (v + k);
 
-                        float E = 4096;
-                        if (pathToFirst != 4096 && pathToSecond != 4096 && k != 4096)
+                        float E = GridCell.MaxValue;
+                        if (pathToFirst != GridCell.MaxValue && pathToSecond != GridCell.MaxValue && k != GridCell.MaxValue)
                         {
                             E = pathToFirst + pathToSecond + k;
                         }
@@ -657,16 +657,16 @@ public class WJPSPlus
                     }
 
                     //d
-                    float d = 4096;
+                    float d = GridCell.MaxValue;
                     if (IsWalkable(gridMap.gridArrayXY[cell.x - 1][cell.y + dy]))
                     {
-                        float p = (pathToFirst == 4096) ? 4096 : (pathToFirst + dist(gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]));
+                        float p = (pathToFirst == GridCell.MaxValue) ? GridCell.MaxValue : (pathToFirst + dist(gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]));
                         float result = r + dist(cell, gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
                         float k = dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
 
-                        float E = (v == 4096 || k == 4096) ? 4096 : (v + k);
-                        float D = 4096;
-                        if (pathToSecondOpposite != 4096 && pathToFirstOpposite != 4096 && k != 4096)
+                        float E = (v == GridCell.MaxValue || k == GridCell.MaxValue) ? GridCell.MaxValue : (v + k);
+                        float D = GridCell.MaxValue;
+                        if (pathToSecondOpposite != GridCell.MaxValue && pathToFirstOpposite != GridCell.MaxValue && k != GridCell.MaxValue)
                         {
                             D = pathToSecondOpposite + pathToFirstOpposite + k;
                         }
@@ -684,8 +684,8 @@ public class WJPSPlus
                     //e
                     if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + dy]))
                     {
-                        float cc = (d == 4096) ? 4096 : (d + dist(gridMap.gridArrayXY[cell.x - 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]));
-                        float dd = (c == 4096) ? 4096 : (c + dist(gridMap.gridArrayXY[cell.x + 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]));
+                        float cc = (d == GridCell.MaxValue) ? GridCell.MaxValue : (d + dist(gridMap.gridArrayXY[cell.x - 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]));
+                        float dd = (c == GridCell.MaxValue) ? GridCell.MaxValue : (c + dist(gridMap.gridArrayXY[cell.x + 1][cell.y + dy], gridMap.gridArrayXY[cell.x][cell.y + dy]));
                         // The straight-ahead cell survives only if going directly is strictly
                         // cheaper than going through either front corner.
                         if (v < cc && v < dd)
@@ -705,12 +705,12 @@ public class WJPSPlus
                     // This is the same rule set as the vertical case, with the axes swapped and dx
                     // giving the forward direction.
                     float r = dist(parentCell, cell);
-                    float v = (gridMap.gridArrayXY[cell.x + dx][cell.y].weight == 4096) ? 4096 : r + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
+                    float v = (gridMap.gridArrayXY[cell.x + dx][cell.y].weight == GridCell.MaxValue) ? GridCell.MaxValue : r + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
 
-                    float A = 4096;
-                    float B = 4096;
-                    if (pathToFirst != 4096 && pathToFirstOpposite != 4096 
-                        && pathToSecond != 4096 && pathToSecondOpposite != 4096)
+                    float A = GridCell.MaxValue;
+                    float B = GridCell.MaxValue;
+                    if (pathToFirst != GridCell.MaxValue && pathToFirstOpposite != GridCell.MaxValue 
+                        && pathToSecond != GridCell.MaxValue && pathToSecondOpposite != GridCell.MaxValue)
                     {
                         A = pathToFirst + pathToFirstOpposite + pathToSecondOpposite;
                         B = pathToSecond + pathToSecondOpposite + pathToFirstOpposite;
@@ -720,7 +720,7 @@ public class WJPSPlus
                     if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y + 1]))
                     {
                         float result = r + dist(cell, gridMap.gridArrayXY[cell.x][cell.y + 1]);
-                        float o = (gridMap.gridArrayXY[cell.x - dx][cell.y + 1].weight == 4096) ? 4096 : (dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y + 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1]));
+                        float o = (gridMap.gridArrayXY[cell.x - dx][cell.y + 1].weight == GridCell.MaxValue) ? GridCell.MaxValue : (dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y + 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1]));
                         float k = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y + 1]);
                         if (result < k
                             && result < o
@@ -734,7 +734,7 @@ public class WJPSPlus
                     if (IsWalkable(gridMap.gridArrayXY[cell.x][cell.y - 1]))
                     {
                         float result = r + dist(cell, gridMap.gridArrayXY[cell.x][cell.y - 1]);
-                        float o = (gridMap.gridArrayXY[cell.x - dx][cell.y - 1].weight == 4096) ? 4096 : (dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y - 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1]));
+                        float o = (gridMap.gridArrayXY[cell.x - dx][cell.y - 1].weight == GridCell.MaxValue) ? GridCell.MaxValue : (dist(parentCell, gridMap.gridArrayXY[cell.x - dx][cell.y - 1]) + dist(gridMap.gridArrayXY[cell.x - dx][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1]));
                         float k = dist(parentCell, gridMap.gridArrayXY[cell.x][cell.y - 1]);
                         if (result < k 
                             && result < o 
@@ -744,19 +744,19 @@ public class WJPSPlus
                         }
                     }
                     
-                    float c = 4096;
+                    float c = GridCell.MaxValue;
 
                     //c
                     if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y + 1]))
                     {
-                        float p = (pathToSecond == 4096) ? 4096 : (pathToSecond + dist(gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]));
+                        float p = (pathToSecond == GridCell.MaxValue) ? GridCell.MaxValue : (pathToSecond + dist(gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]));
                         float result = r + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
                         float k = dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
 
-                        float D = (v == 4096 || k == 4096) ? 4096 : (v + k);
+                        float D = (v == GridCell.MaxValue || k == GridCell.MaxValue) ? GridCell.MaxValue : (v + k);
 
-                        float E = 4096;
-                        if (pathToFirst != 4096 && pathToSecondOpposite != 4096 && k != 4096)
+                        float E = GridCell.MaxValue;
+                        if (pathToFirst != GridCell.MaxValue && pathToSecondOpposite != GridCell.MaxValue && k != GridCell.MaxValue)
                         {
                             E = pathToFirst + pathToSecondOpposite + k;
                         }
@@ -772,17 +772,17 @@ public class WJPSPlus
                         }
                     }
                     
-                    float d = 4096;
+                    float d = GridCell.MaxValue;
                     //d
                     if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y - 1]))
                     {
-                        float p = (pathToFirst == 4096) ? 4096 : (pathToFirst + dist(gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]));
+                        float p = (pathToFirst == GridCell.MaxValue) ? GridCell.MaxValue : (pathToFirst + dist(gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]));
                         float result = r + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
                         float k = dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
                         
-                        float D = (v == 4096 || k == 4096) ? 4096 : (v + k);
-                        float E = 4096;
-                        if (pathToSecond != 4096 && pathToFirstOpposite != 4096 && k != 4096)
+                        float D = (v == GridCell.MaxValue || k == GridCell.MaxValue) ? GridCell.MaxValue : (v + k);
+                        float E = GridCell.MaxValue;
+                        if (pathToSecond != GridCell.MaxValue && pathToFirstOpposite != GridCell.MaxValue && k != GridCell.MaxValue)
                         {
                             E = pathToSecond + pathToFirstOpposite + k;
                         }
@@ -799,8 +799,8 @@ public class WJPSPlus
                     //e
                     if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y]))
                     {
-                        float cc = (c == 4096) ? 4096 : (c + dist(gridMap.gridArrayXY[cell.x + dx][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y]));
-                        float dd = (d == 4096) ? 4096 : (d + dist(gridMap.gridArrayXY[cell.x + dx][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y]));
+                        float cc = (c == GridCell.MaxValue) ? GridCell.MaxValue : (c + dist(gridMap.gridArrayXY[cell.x + dx][cell.y + 1], gridMap.gridArrayXY[cell.x + dx][cell.y]));
+                        float dd = (d == GridCell.MaxValue) ? GridCell.MaxValue : (d + dist(gridMap.gridArrayXY[cell.x + dx][cell.y - 1], gridMap.gridArrayXY[cell.x + dx][cell.y]));
                         // The straight-ahead cell survives only if going directly is strictly
                         // cheaper than going through either side corner.
                         if (v < dd && v < cc)
@@ -841,13 +841,13 @@ public class WJPSPlus
         if (!IsWalkable(gridMap.gridArrayXY[x1][y1]) || !IsWalkable(gridMap.gridArrayXY[x2][y2]))
         {
             // is blocked not valid 
-            return 4096;
+            return GridCell.MaxValue;
         }
         float bestPath = (gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y2].weight) * 1.41421f;
         // The corner weight is doubled because it is the shared endpoint of two orthogonal edges.
         // A blocked corner gives 4096 for that route.
-        float v1Path = (gridMap.gridArrayXY[x1][y2].weight == 4096) ? 4096 : (gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x1][y2].weight * 2 + gridMap.gridArrayXY[x2][y2].weight);
-        float v2Path = (gridMap.gridArrayXY[x2][y1].weight == 4096) ? 4096 : (gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y1].weight * 2 + gridMap.gridArrayXY[x2][y2].weight);
+        float v1Path = (gridMap.gridArrayXY[x1][y2].weight == GridCell.MaxValue) ? GridCell.MaxValue : (gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x1][y2].weight * 2 + gridMap.gridArrayXY[x2][y2].weight);
+        float v2Path = (gridMap.gridArrayXY[x2][y1].weight == GridCell.MaxValue) ? GridCell.MaxValue : (gridMap.gridArrayXY[x1][y1].weight + gridMap.gridArrayXY[x2][y1].weight * 2 + gridMap.gridArrayXY[x2][y2].weight);
         if (v1Path < bestPath)
             bestPath = v1Path;
         if (v2Path < bestPath)
@@ -860,7 +860,7 @@ public class WJPSPlus
     /// </summary>
     static bool IsWalkable(GridCell cell)
     {
-        if (cell.weight != 4096)
+        if (cell.weight != GridCell.MaxValue)
         {
             return true;
         }
@@ -925,7 +925,7 @@ public class WJPSPlus
         PathUtil.StraightScanWatch.Stop();
 
         // Precomputed runs can end on a blocked cell. Ending there is reported as no jump point.
-        return (StoredNode == null || StoredNode.cell.weight == 4096) ? null : StoredNode;
+        return (StoredNode == null || StoredNode.cell.weight == GridCell.MaxValue) ? null : StoredNode;
     }
 
     /// <summary>
@@ -952,7 +952,7 @@ public class WJPSPlus
         {
             for (int x = 0; x < PathUtil.width; x++)
             {
-                if (gridMap.gridArrayXY[x][y].weight != 4096)
+                if (gridMap.gridArrayXY[x][y].weight != GridCell.MaxValue)
                 {
                     GridCell cell = gridMap.gridArrayXY[x][y];
 
@@ -990,7 +990,7 @@ public class WJPSPlus
             // Leftward pass: the same run filling in reverse order, so it needs x++ after the run.
             for (int x = PathUtil.width - 1; x >= 0; x--)
             {
-                if (gridMap.gridArrayXY[x][y].weight != 4096)
+                if (gridMap.gridArrayXY[x][y].weight != GridCell.MaxValue)
                 {
                     GridCell cell = gridMap.gridArrayXY[x][y];
 
@@ -1023,7 +1023,7 @@ public class WJPSPlus
             // index.
             for (int y = 0; y < PathUtil.height; y++)
             {
-                if (gridMap.gridArrayXY[x][y].weight != 4096)
+                if (gridMap.gridArrayXY[x][y].weight != GridCell.MaxValue)
                 {
                     GridCell cell = gridMap.gridArrayXY[x][y];
 
@@ -1051,7 +1051,7 @@ public class WJPSPlus
         {
             for (int y = PathUtil.height - 1; y >= 0; y--)
             {
-                if (gridMap.gridArrayXY[x][y].weight != 4096)
+                if (gridMap.gridArrayXY[x][y].weight != GridCell.MaxValue)
                 {
                     GridCell cell = gridMap.gridArrayXY[x][y];
 
