@@ -409,10 +409,10 @@ public class WJPS
 			float postCatesianV;
 			if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y]))
 			{
-				float distanceToVertical = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
-				if (distanceToVertical <= neighbor5 && distanceToVertical <= prunedNeighbor2)
+				float distanceToHorizontal = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y]);
+				if (distanceToHorizontal <= neighbor5 && distanceToHorizontal <= prunedNeighbor2)
 				{
-					postCatesianV = distanceToVertical;
+					postCatesianV = distanceToHorizontal;
 					ret.Add(gridMap.gridArrayXY[cell.x + dx][cell.y]);
 				}
 				else postCatesianV = Math.Min(neighbor5, prunedNeighbor2);

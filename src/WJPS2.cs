@@ -237,10 +237,9 @@ public class WJPS2
 		{
 			return (neighborCell, neighborCell.weight);
 		}
-		// A true value means the neighbourhood has uniform weight, so plain jump-point rules
-		// apply.
-		bool weighted = checkAll ? AllNeighborHasSameWeight(neighborCell) : AllNewDiagonalNeighborHasSameWeight(neighborCell, dx, dy);
-		if (weighted)
+		// A uniform neighbourhood lets the plain jump-point rules apply.
+		bool uniform = checkAll ? AllNeighborHasSameWeight(neighborCell) : AllNewDiagonalNeighborHasSameWeight(neighborCell, dx, dy);
+		if (uniform)
         {
             PathUtil.scanedNodeUniform++;
             PathUtil.weigtedWatch.Stop();
@@ -270,10 +269,9 @@ public class WJPS2
             PathUtil.uniformWatch.Stop();
             PathUtil.weigtedWatch.Start();
 
-            List<GridCell> neighborsPruned;
 			// In mixed-weight areas, any pruned neighbour sharing a row or column with currentCell
 			// means the cheapest route may turn here, so the scan stops.
-			neighborsPruned = GetPrunedNeighbor(currentCell, neighborCell, dx, dy);
+			List<GridCell> neighborsPruned = GetPrunedNeighbor(currentCell, neighborCell, dx, dy);
 			for (var i = 0; i < neighborsPruned.Count; i++)
 			{
 				if (neighborsPruned[i].x == currentCell.x || neighborsPruned[i].y == currentCell.y)
@@ -298,7 +296,7 @@ public class WJPS2
 
 		// After a mixed-weight cell the next step must re-check all eight neighbours, because the
 		// partial check assumes the previous cell was uniform.
-		var result = JumpDiagonal(neighborCell, gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy], dx, dy, !weighted);
+		var result = JumpDiagonal(neighborCell, gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy], dx, dy, !uniform);
 
 		// Each step adds the weight of the cell it leaves. The caller applies the Sqrt2 factor
 		// once at the end.
@@ -869,10 +867,10 @@ public class WJPS2
 
 		// The first call checks all eight neighbours, and later calls check only the new front
 		// row.
-		bool weighted = checkAll ? AllNeighborHasSameWeight(cell) : NewStraightNeighborHasSameWeight(cell, dx, 0);
+		bool uniform = checkAll ? AllNeighborHasSameWeight(cell) : NewStraightNeighborHasSameWeight(cell, dx, 0);
 
 
-		if (weighted)
+		if (uniform)
 		{
             PathUtil.scanedNodeUniform++;
             PathUtil.uniformWatch.Start();
@@ -925,7 +923,7 @@ public class WJPS2
 
 		// As in the diagonal scan, a mixed-weight cell makes the next step re-check all
 		// neighbours.
-		var result = JumpStraightX(cell, gridMap.gridArrayYX[cell.y][cell.x + dx], dx, !weighted);
+		var result = JumpStraightX(cell, gridMap.gridArrayYX[cell.y][cell.x + dx], dx, !uniform);
 
 		PathUtil.StraightScanWatch.Stop();
 
@@ -948,10 +946,10 @@ public class WJPS2
 			return (cell, cell.weight);
 		}
 
-		bool weighted = checkAll ? AllNeighborHasSameWeight(cell) : NewStraightNeighborHasSameWeight(cell, 0, dy);
+		bool uniform = checkAll ? AllNeighborHasSameWeight(cell) : NewStraightNeighborHasSameWeight(cell, 0, dy);
 
 
-		if (weighted)
+		if (uniform)
 		{
             PathUtil.scanedNodeUniform++;
             PathUtil.uniformWatch.Start();
@@ -1001,7 +999,7 @@ public class WJPS2
 			return (null, 0.0f);
 		}
 
-		var result = JumpStraightY(cell, gridMap.gridArrayXY[cell.x][cell.y + dy], dy, !weighted);
+		var result = JumpStraightY(cell, gridMap.gridArrayXY[cell.x][cell.y + dy], dy, !uniform);
 
 		PathUtil.StraightScanWatch.Stop();
 

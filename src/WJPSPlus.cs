@@ -95,14 +95,14 @@ public class WJPSPlus
 
             // The queue is ordered by F = G + H with the heuristic scaled by 1. A cell leaves the
             // open set as soon as it is popped.
-            GridCell perentCell = PathUtil.fScore.Dequeue(); //get the node with lowest F score
-            PathUtil.SetOpen(perentCell.x, perentCell.y, false);//close current parent sell
+            GridCell parentCell = PathUtil.fScore.Dequeue(); //get the node with lowest F score
+            PathUtil.SetOpen(parentCell.x, parentCell.y, false);//close current parent sell
 
             PathUtil.expandedNode++;
 
             // The goal test runs when the target is dequeued, not when it is first generated. That
             // way it is accepted only once it has the lowest F in the queue.
-            if (perentCell.IsEquals(targetCell))//if current parent cell is the target cell, then path is found
+            if (parentCell.IsEquals(targetCell))//if current parent cell is the target cell, then path is found
             {
                 PathUtil.totalWatch.Stop();
 
@@ -110,7 +110,7 @@ public class WJPSPlus
                 UnityEngine.Debug.Log(PathUtil.distNumberAll);
 
                 //path reconstruction
-                (float tilesweight, List<IGridCell> path) = PathUtil.ReconstructPath(perentCell, gridMap);
+                (float tilesweight, List<IGridCell> path) = PathUtil.ReconstructPath(parentCell, gridMap);
                 PathUtil.result = (true, tilesweight, path);
 
                 yield break;//return true
@@ -118,11 +118,11 @@ public class WJPSPlus
 
             // A closed cell is never re-added. IdentifySuccessor drops any jump point that is
             // already closed.
-            PathUtil.SetClose(perentCell.x, perentCell.y);//if not the target, close the cell
+            PathUtil.SetClose(parentCell.x, parentCell.y);//if not the target, close the cell
 
             PathUtil.ExpandWatch.Stop();
 
-            List<StoredJumpNode> jumpPoints = IdentifySuccessor(perentCell);//get all the neighbor node
+            List<StoredJumpNode> jumpPoints = IdentifySuccessor(parentCell);//get all the neighbor node
 
 
             PathUtil.ExpandWatch.Start();
@@ -132,13 +132,13 @@ public class WJPSPlus
                 PathUtil.expandedNeighborNode++;
                 // neighborCell.distance is the weighted cost of the whole jump, not of one step,
                 // so G grows by a full straight or diagonal run at once.
-                float tempGScore = PathUtil.GetGScore(perentCell.x, perentCell.y) + neighborCell.distance;  //G value of neighbor cells
+                float tempGScore = PathUtil.GetGScore(parentCell.x, parentCell.y) + neighborCell.distance;  //G value of neighbor cells
                                                                                                          //neighborCell.distance is the known distance between parent node and neighbor node
 
                 if (tempGScore < PathUtil.GetGScore(neighborCell.cell.x, neighborCell.cell.y))  //if the new G score is lower than the stored G score of the neighbor, this path is better
                 {
                     PathUtil.SetGScore(neighborCell.cell.x, neighborCell.cell.y, tempGScore);   //assign more detail to the neighbor
-                    PathUtil.SetParent(neighborCell.cell.x, neighborCell.cell.y, perentCell);
+                    PathUtil.SetParent(neighborCell.cell.x, neighborCell.cell.y, parentCell);
                     // A cell already in the open set keeps its single queue entry and only has its
                     // priority lowered. This avoids duplicate entries for the same cell.
                     if (!PathUtil.IsOpen(neighborCell.cell.x, neighborCell.cell.y))
@@ -194,11 +194,11 @@ public class WJPSPlus
             }
             else
             {
-                (GridCell, float) tuple = JumpDiagonal(cell, neighborNode, dx, dy, true);
+                (GridCell, float) jump = JumpDiagonal(cell, neighborNode, dx, dy, true);
                 // JumpDiagonal returns a sum of tile weights. Multiplying by 1.41421 (about √2)
                 // turns it into diagonal cost: for example, three diagonal tiles of weight 2 give
                 // 6 × 1.41421 ≈ 8.485.
-                jumpNode = new StoredJumpNode(tuple.Item1, (tuple.Item2 * 1.41421f));//diag cost * sqrRoot(2)
+                jumpNode = new StoredJumpNode(jump.Item1, jump.Item2 * 1.41421f);//diag cost * sqrRoot(2)
             }
             PathUtil.ScanWatch.Stop();
 
@@ -533,9 +533,9 @@ public class WJPSPlus
                     float result = s + dist(cell, gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
                     // Reaching the back corner is compared against two detours: through the top
                     // neighbour, and through the cell behind the current one.
-                    float resul = (top == GridCell.MaxValue) ? GridCell.MaxValue : (top + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]));
-                    float res = (r == GridCell.MaxValue) ? GridCell.MaxValue : (r + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]));
-                    if (result <= res && result <= resul)
+                    float viaTop = (top == GridCell.MaxValue) ? GridCell.MaxValue : (top + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]));
+                    float viaBehind = (r == GridCell.MaxValue) ? GridCell.MaxValue : (r + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]));
+                    if (result <= viaBehind && result <= viaTop)
                     {
                         validCells.Add(gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
                     }
@@ -544,9 +544,9 @@ public class WJPSPlus
                 if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]))
                 {
                     float result = s + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
-                    float resul = (right == GridCell.MaxValue) ? GridCell.MaxValue : (right + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]));
-                    float res = (t == GridCell.MaxValue) ? GridCell.MaxValue : (t + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]));
-                    if (result <= resul && result <= res)
+                    float viaRight = (right == GridCell.MaxValue) ? GridCell.MaxValue : (right + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]));
+                    float viaBelow = (t == GridCell.MaxValue) ? GridCell.MaxValue : (t + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]));
+                    if (result <= viaRight && result <= viaBelow)
                     {
                         validCells.Add(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
                     }
@@ -558,9 +558,9 @@ public class WJPSPlus
                     // The forward diagonal is kept only if going straight through this cell is no
                     // dearer than turning through the right or top neighbour first.
                     float result = s + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-                    float resu = (right == GridCell.MaxValue) ? GridCell.MaxValue : (right + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]));
-                    float re = (top == GridCell.MaxValue) ? GridCell.MaxValue : (top + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]));
-                    if (result <= resu && result <= re)
+                    float viaRight = (right == GridCell.MaxValue) ? GridCell.MaxValue : (right + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]));
+                    float viaTop = (top == GridCell.MaxValue) ? GridCell.MaxValue : (top + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]));
+                    if (result <= viaRight && result <= viaTop)
                     {
                         validCells.Add(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
                     }
@@ -881,7 +881,7 @@ public class WJPSPlus
         StoredJumpNode StoredNode;
         if (dx == -1)// --->
         {
-            StoredNode = jp[cell.x][cell.y][3];
+            StoredNode = jp[cell.x][cell.y][(int)Direction.W];
 
             // If the target lies on this line before the stored jump point, or no jump point was
             // stored, the target replaces it. Otherwise the table would let the scan pass over the
@@ -894,7 +894,7 @@ public class WJPSPlus
         }
         else if (dx == 1)// <---
         {
-            StoredNode = jp[cell.x][cell.y][1];
+            StoredNode = jp[cell.x][cell.y][(int)Direction.E];
 
             if (targetCell.y == cell.y && targetCell.x >= cell.x && (StoredNode == null || targetCell.x < StoredNode.cell.x))
             {
@@ -904,7 +904,7 @@ public class WJPSPlus
         }
         else if (dy == -1)//up
         {
-            StoredNode = jp[cell.x][cell.y][0];
+            StoredNode = jp[cell.x][cell.y][(int)Direction.N];
 
             if (targetCell.x == cell.x && targetCell.y <= cell.y && (StoredNode == null || targetCell.y > StoredNode.cell.y))
             {
@@ -914,7 +914,7 @@ public class WJPSPlus
         }
         else //down
         {
-            StoredNode = jp[cell.x][cell.y][2];
+            StoredNode = jp[cell.x][cell.y][(int)Direction.S];
 
             if (targetCell.x == cell.x && targetCell.y >= cell.y && (StoredNode == null || targetCell.y < StoredNode.cell.y))
             {
@@ -972,7 +972,7 @@ public class WJPSPlus
                     // weight 3 stores 7, then 6, then 4 (the jump point itself).
                     for ( ; x <= jumpPoint.Item1.x; x++)
                     {
-                        jp[x][y][1] = new StoredJumpNode(jumpPoint.Item1, weightToStoredJP);
+                        jp[x][y][(int)Direction.E] = new StoredJumpNode(jumpPoint.Item1, weightToStoredJP);
                         weightToStoredJP -= gridMap.gridArrayXY[x][y].weight;
                     }
 
@@ -1004,7 +1004,7 @@ public class WJPSPlus
                     float weightToStoredJP = jumpPoint.Item2;
                     for (; x >= jumpPoint.Item1.x; x--)
                     {
-                        jp[x][y][3] = new StoredJumpNode(jumpPoint.Item1, weightToStoredJP);
+                        jp[x][y][(int)Direction.W] = new StoredJumpNode(jumpPoint.Item1, weightToStoredJP);
 
                         weightToStoredJP -= gridMap.gridArrayXY[x][y].weight;
                     }
@@ -1037,7 +1037,7 @@ public class WJPSPlus
                     float weightToStoredJP = jumpPoint.Item2;
                     for (; y <= jumpPoint.Item1.y; y++)
                     {
-                        jp[x][y][2] = new StoredJumpNode(jumpPoint.Item1, weightToStoredJP);
+                        jp[x][y][(int)Direction.S] = new StoredJumpNode(jumpPoint.Item1, weightToStoredJP);
                         weightToStoredJP -= gridMap.gridArrayXY[x][y].weight;
                     }
 
@@ -1065,7 +1065,7 @@ public class WJPSPlus
                     float weightToStoredJP = jumpPoint.Item2;
                     for (; y >= jumpPoint.Item1.y; y--)
                     {
-                        jp[x][y][0] = new StoredJumpNode(jumpPoint.Item1, weightToStoredJP);
+                        jp[x][y][(int)Direction.N] = new StoredJumpNode(jumpPoint.Item1, weightToStoredJP);
                         weightToStoredJP -= gridMap.gridArrayXY[x][y].weight;
                     }
 
