@@ -195,8 +195,8 @@ public class FWJPSPlus
 
         // Forced neighbor: the cell behind and to the side is open, and stepping through this cell
         // costs at most half of going around the side cell.
-        if ((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != 4096f && (neighborCell.weight * 2) <= gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight)
-            || (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != 4096f && (neighborCell.weight * 2) <= gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight))
+        if ((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != GridCell.MaxValue && (neighborCell.weight * 2) <= gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight)
+            || (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != GridCell.MaxValue && (neighborCell.weight * 2) <= gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight))
         {
             return (neighborCell, neighborCell.weight);
         }
@@ -209,7 +209,7 @@ public class FWJPSPlus
             return (neighborCell, neighborCell.weight);
         }
 
-        if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == 4096f) return (null, 0f);
+        if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == GridCell.MaxValue) return (null, 0f);
 
         var val = NewJumpDiagonal(gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy], dx, dy);
         return (val.neighborCell, val.dist + neighborCell.weight);
@@ -388,7 +388,7 @@ public class FWJPSPlus
     }
     static bool IsWalkable(GridCell cell)
     {
-        if (cell.weight != 4096f) return true;
+        if (cell.weight != GridCell.MaxValue) return true;
         return false;
     }
     /// <summary>
@@ -444,7 +444,7 @@ public class FWJPSPlus
 
         // The stored scan ends on a blocked cell when it runs into a wall. That end is not a real
         // jump point.
-        if (jumpNode != null && jumpNode.cell.weight == 4096f)
+        if (jumpNode != null && jumpNode.cell.weight == GridCell.MaxValue)
         {
             return null;
         }
@@ -472,7 +472,7 @@ public class FWJPSPlus
         { 
             for (int x = 0; x < PathUtil.width; x++)
             {
-                if (gridMap.gridArrayXY[x][y].weight == 4096f) continue;
+                if (gridMap.gridArrayXY[x][y].weight == GridCell.MaxValue) continue;
                 (GridCell cell, float dist) temp = JumpStraight(gridMap.gridArrayXY[x][y], 1, 0);
                 float storeDist = temp.dist;
                 // This exits the whole row, leaving the rest of it unfilled.
@@ -494,7 +494,7 @@ public class FWJPSPlus
         {
             for (int x = PathUtil.width - 1; x >= 0; x--)
             {
-                if (gridMap.gridArrayXY[x][y].weight == 4096f) continue;
+                if (gridMap.gridArrayXY[x][y].weight == GridCell.MaxValue) continue;
                 (GridCell cell, float dist) temp = JumpStraight(gridMap.gridArrayXY[x][y], -1, 0);
                 float storeDist = temp.dist;
                 if (temp.cell == null) break;
@@ -510,7 +510,7 @@ public class FWJPSPlus
         {
             for (int y = 0; y < PathUtil.height; y++)
             {
-                if (gridMap.gridArrayXY[x][y].weight == 4096f) continue;
+                if (gridMap.gridArrayXY[x][y].weight == GridCell.MaxValue) continue;
                 (GridCell cell, float dist) temp = JumpStraight(gridMap.gridArrayXY[x][y], 0, 1);
                 float storeDist = temp.dist;
                 if (temp.cell == null) break;
@@ -526,7 +526,7 @@ public class FWJPSPlus
         {
             for (int y = PathUtil.height - 1; y >= 0; y--)
             {
-                if (gridMap.gridArrayXY[x][y].weight == 4096f) continue;
+                if (gridMap.gridArrayXY[x][y].weight == GridCell.MaxValue) continue;
                 (GridCell cell, float dist) temp = JumpStraight(gridMap.gridArrayXY[x][y], 0, -1);
                 float storeDist = temp.dist;
                 if (temp.cell == null) break;
@@ -548,16 +548,16 @@ public class FWJPSPlus
     {
         if (dx != 0)
         {
-            if ((gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != 4096f && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight)
-                || (gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != 4096f && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
+            if ((gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight)
+                || (gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
             {
                 return (cell, cell.weight);
             }
         }
         else
         {
-            if ((gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != 4096f && cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight)
-                || (gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != 4096f && cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
+            if ((gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight)
+                || (gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
             {
                 return (cell, cell.weight);
             }
@@ -565,7 +565,7 @@ public class FWJPSPlus
 
         // The blocked cell itself is returned with its own weight. GetStraightJP later discards
         // such ends.
-        if (gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight == 4096f)
+        if (gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight == GridCell.MaxValue)
             return (gridMap.gridArrayXY[cell.x + dx][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight);
 
         var val = JumpStraight(gridMap.gridArrayXY[cell.x + dx][cell.y + dy], dx, dy);

@@ -286,9 +286,9 @@ public class LBFWJPS
             // A diagonal forced neighbour exists when the cell behind one side is open and the
             // side cell costs at least twice as much as this cell, making the corner detour worth
             // taking.
-            if ((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != 4096 &&
+            if ((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != GridCell.MaxValue &&
                  neighborCell.weight * 2 <= gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight) ||
-                (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != 4096 &&
+                (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != GridCell.MaxValue &&
                  neighborCell.weight * 2 <= gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight))
             {
                 return (neighborCell, neighborCell.weight);
@@ -307,7 +307,7 @@ public class LBFWJPS
 
         // Recursion stops before stepping onto a blocked cell; there is no bounds check, so the
         // map must be bordered by blocked cells.
-        if ((gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == 4096f))
+        if ((gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == GridCell.MaxValue))
         {
             return (null, 0F);
         }
@@ -500,7 +500,7 @@ public class LBFWJPS
     //Check Node is Obstacle
     private static bool IsWalkable(GridCell cell)
     {
-        return (cell.weight == 4096f) ? false : true;
+        return (cell.weight == GridCell.MaxValue) ? false : true;
     }
 
     #region ComputeOfflineJPS
@@ -594,7 +594,7 @@ public class LBFWJPS
         PathUtil.StraightScanWatch.Stop();
 
         // A jump that ends on a blocked cell is reported as no jump point.
-        return (storedJP.cell == null || storedJP.cell.weight == 4096) ? null : returnValue;
+        return (storedJP.cell == null || storedJP.cell.weight == GridCell.MaxValue) ? null : returnValue;
     }
 
     //Search Stored Jump Nodes
@@ -710,7 +710,7 @@ public class LBFWJPS
         EstimatedStoredJumpNode newStoredNode;
         // A blocked end cell is cached with average -1, and GetStraightJP later treats it as no
         // jump.
-        if (jumpResult.jumpPoint.weight == 4096)
+        if (jumpResult.jumpPoint.weight == GridCell.MaxValue)
         {
             newStoredNode = new EstimatedStoredJumpNode(jumpResult.jumpPoint, -1, OtherSideResult.otherSide.x);
         }
@@ -777,7 +777,7 @@ public class LBFWJPS
         saveJPWatch.Start();
         //Create StoredJumpNode Object
         EstimatedStoredJumpNode newStoredNode;
-        if (jumpResult.jumpPoint.weight == 4096)
+        if (jumpResult.jumpPoint.weight == GridCell.MaxValue)
         {
             newStoredNode = new EstimatedStoredJumpNode(jumpResult.jumpPoint, -1, OtherSideResult.otherSide.x);
         }
@@ -839,7 +839,7 @@ public class LBFWJPS
         saveJPWatch.Start();
         saveJPWatchY.Start();
         EstimatedStoredJumpNode newStoredNode;
-        if (jumpResult.jumpPoint.weight == 4096)
+        if (jumpResult.jumpPoint.weight == GridCell.MaxValue)
         {
             newStoredNode = new EstimatedStoredJumpNode(jumpResult.jumpPoint, -1, OtherSideResult.otherSide.y);
         }
@@ -905,7 +905,7 @@ public class LBFWJPS
         saveJPWatchY.Start();
         saveJPWatch.Start();
         EstimatedStoredJumpNode newStoredNode;
-        if (jumpResult.jumpPoint.weight == 4096)
+        if (jumpResult.jumpPoint.weight == GridCell.MaxValue)
         {
             newStoredNode = new EstimatedStoredJumpNode(jumpResult.jumpPoint, -1, OtherSideResult.otherSide.y);
         }
@@ -957,9 +957,9 @@ public class LBFWJPS
         
         // A side is forced when the diagonal ahead is open and the side cell costs more than this
         // cell.
-        if ((gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != 4096 &&
+        if ((gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue &&
              cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight) ||
-            (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != 4096 &&
+            (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue &&
              cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
         {
 
@@ -968,7 +968,7 @@ public class LBFWJPS
 
         // When the next cell is blocked the blocked cell itself is returned, including its 4096
         // weight, marking a dead end.
-        if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight == 4096)
+        if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight == GridCell.MaxValue)
         {
 
             return (gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1].weight);
@@ -984,13 +984,13 @@ public class LBFWJPS
 
         // Hitting a blocked cell or a forced cell ends the span one cell before it, so that cell
         // is not counted in the average.
-        if (cell.weight == 4096)
+        if (cell.weight == GridCell.MaxValue)
         {
             return (gridMap.gridArrayXY[cell.x][cell.y - 1], 0);
         }
-        else if ((gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != 4096 &&
+        else if ((gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue &&
                   cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight) ||
-                 (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != 4096 &&
+                 (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue &&
                   cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
         {
             return (gridMap.gridArrayXY[cell.x][cell.y - 1], 0);
@@ -1005,13 +1005,13 @@ public class LBFWJPS
     {
         jumpSt++;
 
-        if (gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight || 
-            gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight)
+        if (gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight || 
+            gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight)
         {
             return (cell, cell.weight);
         }
 
-        if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight == 4096)
+        if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight == GridCell.MaxValue)
         {
             return (gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1].weight);
         }
@@ -1024,13 +1024,13 @@ public class LBFWJPS
     private static (GridCell, float) FindOtherSideSouth(GridCell cell)
     {
         jumpSt++;
-        if (cell.weight == 4096)
+        if (cell.weight == GridCell.MaxValue)
         {
             return (gridMap.gridArrayXY[cell.x][cell.y + 1], 0);
         }
-        else if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != 4096 &&
+        else if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue &&
                   cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight) ||
-                 (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != 4096 &&
+                 (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue &&
                   cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
         {
             return (gridMap.gridArrayXY[cell.x][cell.y + 1], 0);
@@ -1045,16 +1045,16 @@ public class LBFWJPS
     {
         jumpSt++;
 
-        if ((gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != 4096 &&
+        if ((gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue &&
              cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) ||
-            (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != 4096 &&
+            (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue &&
              cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
         {
 
             return (cell, cell.weight);
         }
 
-        if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight == 4096) 
+        if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight == GridCell.MaxValue) 
         {
             return (gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y].weight);
         }
@@ -1068,14 +1068,14 @@ public class LBFWJPS
     {
         jumpSt++;
 
-        if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) 
-            || (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
+        if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) 
+            || (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
         {
 
             return (cell, cell.weight);
         }
 
-        if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight == 4096) 
+        if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight == GridCell.MaxValue) 
         {
             return (gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y].weight);
         }
@@ -1088,13 +1088,13 @@ public class LBFWJPS
     private static (GridCell, float) FindOtherSideWest(GridCell cell)
     {
         jumpSt++;
-        if (cell.weight == 4096)
+        if (cell.weight == GridCell.MaxValue)
         {
             return (gridMap.gridArrayXY[cell.x - 1][cell.y], 0);
         }
-        else if ((gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != 4096 &&
+        else if ((gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue &&
                   cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) ||
-                 (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != 4096 &&
+                 (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue &&
                   cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
         {
             return (gridMap.gridArrayXY[cell.x - 1][cell.y], 0);
@@ -1108,13 +1108,13 @@ public class LBFWJPS
     private static (GridCell, float) FindOtherSideEsat(GridCell cell)
     {
         jumpSt++;
-        if (cell.weight == 4096)
+        if (cell.weight == GridCell.MaxValue)
         {
             return (gridMap.gridArrayXY[cell.x + 1][cell.y], 0);
         }
-        else if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != 4096 &&
+        else if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue &&
                   cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) ||
-                 (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != 4096 &&
+                 (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue &&
                   cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
         {
             return (gridMap.gridArrayXY[cell.x + 1][cell.y], 0);

@@ -279,9 +279,9 @@ public class LFWJPS
             PathUtil.scanedNodeDiagonal += 1;
             // Forced neighbour test. A side cell of at least twice this cell's weight makes
             // cutting diagonally past it worthwhile, so this cell becomes a jump point.
-            if ((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != 4096 &&
+            if ((gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != GridCell.MaxValue &&
                 neighborCell.weight * 2 <= gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight) ||
-                (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != 4096 &&
+                (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != GridCell.MaxValue &&
                 neighborCell.weight * 2 <= gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight))
             {
                 return (neighborCell, neighborCell.weight);
@@ -300,7 +300,7 @@ public class LFWJPS
 
         // Stop before stepping onto a wall. The wall itself is never returned as a diagonal
         // result.
-        if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == 4096)
+        if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == GridCell.MaxValue)
         {
             return (null, 0);
         }
@@ -464,7 +464,7 @@ public class LFWJPS
     /// </summary>
     static bool IsWalkable(GridCell cell)
     {
-        return cell.weight != 4096;
+        return cell.weight != GridCell.MaxValue;
     }
 
     /// <summary>
@@ -559,7 +559,7 @@ public class LFWJPS
         PathUtil.StraightScanWatch.Stop();
         // Rays that ran into a wall are cached with that wall cell as their target, and they are
         // turned into null here.
-        return returnVal.cell == null || returnVal.cell.weight == 4096 ? null : returnVal;
+        return returnVal.cell == null || returnVal.cell.weight == GridCell.MaxValue ? null : returnVal;
     }
 
     /// <summary>
@@ -574,7 +574,7 @@ public class LFWJPS
         (GridCell jumpCell, float distance, GridCell startCell) = JumpStraightWest(current);
         saveJPWatch.Start();
         // A ray ending in a wall is cached with distance -1, so later lookups skip the scan.
-        if (jumpCell.weight == 4096)
+        if (jumpCell.weight == GridCell.MaxValue)
         {
             for (int i = x; i >= startCell.x; i--)
             {
@@ -602,7 +602,7 @@ public class LFWJPS
         (GridCell jumpCell, float distance, GridCell startCell) = JumpStraightEsat(current);
         
         saveJPWatch.Start();
-        if (jumpCell.weight == 4096)
+        if (jumpCell.weight == GridCell.MaxValue)
         {
             for (int i = x; i <= startCell.x; i++)
             {
@@ -631,7 +631,7 @@ public class LFWJPS
         (GridCell jumpCell, float distance, GridCell startCell) = JumpStraightNorth(current);
         saveJPWatch.Start();
         saveJPWatchY.Start();
-        if (jumpCell.weight == 4096)
+        if (jumpCell.weight == GridCell.MaxValue)
         {
             for (int i = y; i >= startCell.y; i--)
             {
@@ -660,7 +660,7 @@ public class LFWJPS
         (GridCell jumpCell, float distance, GridCell startCell) = JumpStraightSouth(current);
         saveJPWatchY.Start();
         saveJPWatch.Start();
-        if (jumpCell.weight == 4096)
+        if (jumpCell.weight == GridCell.MaxValue)
         {
             for (int i = y; i <= startCell.y; i++)
             {
@@ -697,12 +697,12 @@ public class LFWJPS
         }
         // A forced neighbour exists when a diagonal ahead is open and the side cell next to us is
         // heavier than this cell.
-        if ((gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight) ||
-            (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
+        if ((gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight) ||
+            (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
         {
             return (cell, cell.weight, cell);
         }
-        if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight == 4096)
+        if (gridMap.gridArrayXY[cell.x][cell.y - 1].weight == GridCell.MaxValue)
         {
             return (gridMap.gridArrayXY[cell.x][cell.y - 1], gridMap.gridArrayXY[cell.x][cell.y - 1].weight, cell);
         }
@@ -717,12 +717,12 @@ public class LFWJPS
         {
             return (jp[cell.x][cell.y][2].cell, jp[cell.x][cell.y][2].distance, cell);
         }
-        if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight) ||
-            (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
+        if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight) ||
+            (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
         {
             return (cell, cell.weight, cell);
         }
-        if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight == 4096)
+        if (gridMap.gridArrayXY[cell.x][cell.y + 1].weight == GridCell.MaxValue)
         {
             return (gridMap.gridArrayXY[cell.x][cell.y + 1], gridMap.gridArrayXY[cell.x][cell.y + 1].weight, cell);
         }
@@ -737,12 +737,12 @@ public class LFWJPS
         {
             return (jp[cell.x][cell.y][3].cell, jp[cell.x][cell.y][3].distance, cell);
         }
-        if ((gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) ||
-            (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
+        if ((gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) ||
+            (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
         {
             return (cell, cell.weight, cell);
         }
-        if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight == 4096)
+        if (gridMap.gridArrayXY[cell.x - 1][cell.y].weight == GridCell.MaxValue)
         {
             return (gridMap.gridArrayXY[cell.x - 1][cell.y], gridMap.gridArrayXY[cell.x - 1][cell.y].weight, cell);
         }
@@ -757,12 +757,12 @@ public class LFWJPS
         {
             return (jp[cell.x][cell.y][1].cell, jp[cell.x][cell.y][1].distance, cell);
         }
-        if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) ||
-            (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != 4096 && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
+        if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) ||
+            (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
         {
             return (cell, cell.weight, cell);
         }
-        if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight == 4096)
+        if (gridMap.gridArrayXY[cell.x + 1][cell.y].weight == GridCell.MaxValue)
         {
             return (gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y].weight, cell);
         }
