@@ -161,10 +161,10 @@ public class FWJPSPlus
             }
             else
             {
-                var val = NewJumpDiagonal(neighborCell, dx1, dy1);
+                var jump = NewJumpDiagonal(neighborCell, dx1, dy1);
                 // The diagonal cost is the summed cell weights times about √2. Weights 1, 1 and 2
                 // give 4 × 1.41421 ≈ 5.66.
-                jumpNode = new StoredJumpNode(val.neighborCell, val.dist * 1.41421f);
+                jumpNode = new StoredJumpNode(jump.neighborCell, jump.dist * 1.41421f);
             }
             PathUtil.ScanWatch.Stop();
 
@@ -211,8 +211,8 @@ public class FWJPSPlus
 
         if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == GridCell.MaxValue) return (null, 0f);
 
-        var val = NewJumpDiagonal(gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy], dx, dy);
-        return (val.neighborCell, val.dist + neighborCell.weight);
+        var jump = NewJumpDiagonal(gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy], dx, dy);
+        return (jump.neighborCell, jump.dist + neighborCell.weight);
     }
     /// <summary>
     /// Returns the neighbors worth exploring given the travel direction. Every cell probed at ±1
@@ -473,16 +473,16 @@ public class FWJPSPlus
             for (int x = 0; x < PathUtil.width; x++)
             {
                 if (gridMap.gridArrayXY[x][y].weight == GridCell.MaxValue) continue;
-                (GridCell cell, float dist) temp = JumpStraight(gridMap.gridArrayXY[x][y], 1, 0);
-                float storeDist = temp.dist;
+                (GridCell cell, float dist) jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], 1, 0);
+                float storeDist = jumpPoint.dist;
                 // This exits the whole row, leaving the rest of it unfilled.
-                if (temp.cell == null) break;
+                if (jumpPoint.cell == null) break;
                 // Every cell on the run shares the same jump point, and the distance shrinks by
                 // each passed cell's weight. For weights 1, 2 and 3 ending on the third cell, the
                 // stored distances are 6, 5 and 3.
-                for (; x <= temp.cell.x; x++)
+                for (; x <= jumpPoint.cell.x; x++)
                 {
-                    jp[x][y][(int)Direction.E] = new StoredJumpNode(temp.cell, storeDist);
+                    jp[x][y][(int)Direction.E] = new StoredJumpNode(jumpPoint.cell, storeDist);
                     storeDist -= gridMap.gridArrayXY[x][y].weight;
                 }
                 // The run loop has already moved past the jump point. Stepping back lets the outer
@@ -495,12 +495,12 @@ public class FWJPSPlus
             for (int x = PathUtil.width - 1; x >= 0; x--)
             {
                 if (gridMap.gridArrayXY[x][y].weight == GridCell.MaxValue) continue;
-                (GridCell cell, float dist) temp = JumpStraight(gridMap.gridArrayXY[x][y], -1, 0);
-                float storeDist = temp.dist;
-                if (temp.cell == null) break;
-                for (; x >= temp.cell.x; x--)
+                (GridCell cell, float dist) jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], -1, 0);
+                float storeDist = jumpPoint.dist;
+                if (jumpPoint.cell == null) break;
+                for (; x >= jumpPoint.cell.x; x--)
                 {
-                    jp[x][y][(int)Direction.W] = new StoredJumpNode(temp.cell, storeDist);
+                    jp[x][y][(int)Direction.W] = new StoredJumpNode(jumpPoint.cell, storeDist);
                     storeDist -= gridMap.gridArrayXY[x][y].weight;
                 }
                 x++;
@@ -511,12 +511,12 @@ public class FWJPSPlus
             for (int y = 0; y < PathUtil.height; y++)
             {
                 if (gridMap.gridArrayXY[x][y].weight == GridCell.MaxValue) continue;
-                (GridCell cell, float dist) temp = JumpStraight(gridMap.gridArrayXY[x][y], 0, 1);
-                float storeDist = temp.dist;
-                if (temp.cell == null) break;
-                for (; y <= temp.cell.y; y++)
+                (GridCell cell, float dist) jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], 0, 1);
+                float storeDist = jumpPoint.dist;
+                if (jumpPoint.cell == null) break;
+                for (; y <= jumpPoint.cell.y; y++)
                 {
-                    jp[x][y][(int)Direction.S] = new StoredJumpNode(temp.cell, storeDist);
+                    jp[x][y][(int)Direction.S] = new StoredJumpNode(jumpPoint.cell, storeDist);
                     storeDist -= gridMap.gridArrayXY[x][y].weight;
                 }
                 y--;
@@ -527,12 +527,12 @@ public class FWJPSPlus
             for (int y = PathUtil.height - 1; y >= 0; y--)
             {
                 if (gridMap.gridArrayXY[x][y].weight == GridCell.MaxValue) continue;
-                (GridCell cell, float dist) temp = JumpStraight(gridMap.gridArrayXY[x][y], 0, -1);
-                float storeDist = temp.dist;
-                if (temp.cell == null) break;
-                for (; y >= temp.cell.y; y--)
+                (GridCell cell, float dist) jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], 0, -1);
+                float storeDist = jumpPoint.dist;
+                if (jumpPoint.cell == null) break;
+                for (; y >= jumpPoint.cell.y; y--)
                 {
-                    jp[x][y][(int)Direction.N] = new StoredJumpNode(temp.cell, storeDist);
+                    jp[x][y][(int)Direction.N] = new StoredJumpNode(jumpPoint.cell, storeDist);
                     storeDist -= gridMap.gridArrayXY[x][y].weight;
                 }
                 y++;

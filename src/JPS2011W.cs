@@ -297,12 +297,12 @@ public class JPS2011W
                             return null;
                         return cell;
                     }
-                    GridCell ex = gridMap.gridArrayXY[cell.x + dx][cell.y];
+                    GridCell nextCell = gridMap.gridArrayXY[cell.x + dx][cell.y];
                     for (int i = 0; i < neighbor.Count; i++)
                     {
                         // One kept neighbour that is not the cell straight ahead is a turn, so
                         // this cell becomes a jump point.
-                        if (neighbor[i] != ex)
+                        if (neighbor[i] != nextCell)
                         {
                             PathUtil.weigtedWatch.Stop();
                             return cell;
@@ -318,10 +318,10 @@ public class JPS2011W
                             return null;
                         return cell;
                     }
-                    GridCell ex = gridMap.gridArrayXY[cell.x][cell.y + dy];
+                    GridCell nextCell = gridMap.gridArrayXY[cell.x][cell.y + dy];
                     for (int i = 0; i < neighbor.Count; i++)
                     {
-                        if (neighbor[i] != ex)
+                        if (neighbor[i] != nextCell)
                         {
                             PathUtil.weigtedWatch.Stop();
                             return cell;

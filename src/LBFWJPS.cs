@@ -763,12 +763,12 @@ public class LBFWJPS
     {
         //find real jump point
         realJumpWatch.Start();
-        (GridCell jumpPoint, float dist) jumpResult = JumpStraightEsat(current);
+        (GridCell jumpPoint, float dist) jumpResult = JumpStraightEast(current);
         realJumpWatch.Stop();
 
         otherSideJumpWatch.Start();
         //find other side of jump point
-        (GridCell otherSide, float dist) OtherSideResult = FindOtherSideEsat(gridMap.gridArrayXY[current.x - 1][current.y]);
+        (GridCell otherSide, float dist) OtherSideResult = FindOtherSideEast(gridMap.gridArrayXY[current.x - 1][current.y]);
         otherSideJumpWatch.Stop();
 
         //Find average weight of this jump point
@@ -1063,8 +1063,8 @@ public class LBFWJPS
         return (recursiveResult.Item1, recursiveResult.Item2 + cell.weight);
     }
 
-    //This Function Find Jump Node Horizontal(Esat)
-    private static (GridCell, float) JumpStraightEsat(GridCell cell)
+    //This Function Find Jump Node Horizontal(East)
+    private static (GridCell, float) JumpStraightEast(GridCell cell)
     {
         jumpSt++;
 
@@ -1080,7 +1080,7 @@ public class LBFWJPS
             return (gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y].weight);
         }
 
-        var recursiveResult = JumpStraightEsat(gridMap.gridArrayXY[cell.x + 1][cell.y]);
+        var recursiveResult = JumpStraightEast(gridMap.gridArrayXY[cell.x + 1][cell.y]);
         return (recursiveResult.Item1, recursiveResult.Item2 + cell.weight);
     }
 
@@ -1104,8 +1104,8 @@ public class LBFWJPS
         return (recursiveResult.Item1, recursiveResult.Item2 + cell.weight);
     }
 
-    //This Function Find Other Side Of Jump Node Horizontal(Esat)
-    private static (GridCell, float) FindOtherSideEsat(GridCell cell)
+    //This Function Find Other Side Of Jump Node Horizontal(East)
+    private static (GridCell, float) FindOtherSideEast(GridCell cell)
     {
         jumpSt++;
         if (cell.weight == GridCell.MaxValue)
@@ -1120,7 +1120,7 @@ public class LBFWJPS
             return (gridMap.gridArrayXY[cell.x + 1][cell.y], 0);
         }
 
-        var recursiveResult = FindOtherSideEsat(gridMap.gridArrayXY[cell.x - 1][cell.y]);
+        var recursiveResult = FindOtherSideEast(gridMap.gridArrayXY[cell.x - 1][cell.y]);
         return (recursiveResult.Item1, recursiveResult.Item2 + cell.weight);
     }
     #endregion

@@ -478,9 +478,9 @@ public class LFWJPS
         StoredJumpNode returnVal;
         if (dx == -1)
         {
-            if (jp[cell.x][cell.y][3] != null)
+            if (jp[cell.x][cell.y][(int)Direction.W] != null)
             {
-                returnVal = jp[cell.x][cell.y][3];
+                returnVal = jp[cell.x][cell.y][(int)Direction.W];
             }
             else
             {
@@ -498,9 +498,9 @@ public class LFWJPS
         }
         else if (dx == 1)
         {
-            if (jp[cell.x][cell.y][1] != null)
+            if (jp[cell.x][cell.y][(int)Direction.E] != null)
             {
-                returnVal = jp[cell.x][cell.y][1];
+                returnVal = jp[cell.x][cell.y][(int)Direction.E];
             }
             else
             {
@@ -518,9 +518,9 @@ public class LFWJPS
         }
         else if (dy == -1)
         {
-            if (jp[cell.x][cell.y][0] != null)
+            if (jp[cell.x][cell.y][(int)Direction.N] != null)
             {
-                returnVal = jp[cell.x][cell.y][0];
+                returnVal = jp[cell.x][cell.y][(int)Direction.N];
             }
             else
             {
@@ -538,9 +538,9 @@ public class LFWJPS
         }
         else
         {
-            if (jp[cell.x][cell.y][2] != null)
+            if (jp[cell.x][cell.y][(int)Direction.S] != null)
             {
-                returnVal = jp[cell.x][cell.y][2];
+                returnVal = jp[cell.x][cell.y][(int)Direction.S];
             }
             else
             {
@@ -579,7 +579,7 @@ public class LFWJPS
             for (int i = x; i >= startCell.x; i--)
             {
                 savedJPNull += 1;
-                jp[i][y][3] = new StoredJumpNode(jumpCell, -1);
+                jp[i][y][(int)Direction.W] = new StoredJumpNode(jumpCell, -1);
             }
         }
         else
@@ -588,18 +588,18 @@ public class LFWJPS
             for (int i = x; i >= startCell.x; i--)
             {
                 savedJPBlock += 1;
-                jp[i][y][3] = new StoredJumpNode(jumpCell, d);
+                jp[i][y][(int)Direction.W] = new StoredJumpNode(jumpCell, d);
                 d -= gridMap.gridArrayXY[i][y].weight;
             }
         }
         saveJPWatch.Stop();
-        return jp[current.x][current.y][3];
+        return jp[current.x][current.y][(int)Direction.W];
     }
     private static StoredJumpNode FindJPEast(GridCell current)
     {
         int x = current.x;
         int y = current.y;
-        (GridCell jumpCell, float distance, GridCell startCell) = JumpStraightEsat(current);
+        (GridCell jumpCell, float distance, GridCell startCell) = JumpStraightEast(current);
         
         saveJPWatch.Start();
         if (jumpCell.weight == GridCell.MaxValue)
@@ -607,7 +607,7 @@ public class LFWJPS
             for (int i = x; i <= startCell.x; i++)
             {
                 savedJPNull += 1;
-                jp[i][y][1] = new StoredJumpNode(jumpCell, -1);
+                jp[i][y][(int)Direction.E] = new StoredJumpNode(jumpCell, -1);
             }
         }
         else
@@ -616,12 +616,12 @@ public class LFWJPS
             for (int i = x; i <= startCell.x; i++)
             {
                 savedJPBlock += 1;
-                jp[i][y][1] = new StoredJumpNode(jumpCell, d);
+                jp[i][y][(int)Direction.E] = new StoredJumpNode(jumpCell, d);
                 d -= gridMap.gridArrayXY[i][y].weight;
             }
         }
         saveJPWatch.Stop();
-        return jp[current.x][current.y][1];
+        return jp[current.x][current.y][(int)Direction.E];
     }
 
     private static StoredJumpNode FindJPNorth(GridCell current)
@@ -636,7 +636,7 @@ public class LFWJPS
             for (int i = y; i >= startCell.y; i--)
             {
                 savedJPNull += 1;
-                jp[x][i][0] = new StoredJumpNode(jumpCell, -1);
+                jp[x][i][(int)Direction.N] = new StoredJumpNode(jumpCell, -1);
             }
         }
         else
@@ -645,13 +645,13 @@ public class LFWJPS
             for (int i = y; i >= startCell.y; i--)
             {
                 savedJPBlock += 1;
-                jp[x][i][0] = new StoredJumpNode(jumpCell, d);
+                jp[x][i][(int)Direction.N] = new StoredJumpNode(jumpCell, d);
                 d -= gridMap.gridArrayXY[x][i].weight;
             }
         }
         saveJPWatchY.Stop();
         saveJPWatch.Stop();
-        return jp[current.x][current.y][0];
+        return jp[current.x][current.y][(int)Direction.N];
     }
     private static StoredJumpNode FindJPSouth(GridCell current)
     {
@@ -665,7 +665,7 @@ public class LFWJPS
             for (int i = y; i <= startCell.y; i++)
             {
                 savedJPNull += 1;
-                jp[x][i][2] = new StoredJumpNode(jumpCell, -1);
+                jp[x][i][(int)Direction.S] = new StoredJumpNode(jumpCell, -1);
             }
         }
         else
@@ -674,13 +674,13 @@ public class LFWJPS
             for (int i = y; i <= startCell.y; i++)
             {
                 savedJPBlock += 1;
-                jp[x][i][2] = new StoredJumpNode(jumpCell, d);
+                jp[x][i][(int)Direction.S] = new StoredJumpNode(jumpCell, d);
                 d -= gridMap.gridArrayXY[x][i].weight;
             }
         }
         saveJPWatchY.Stop();
         saveJPWatch.Stop();
-        return jp[current.x][current.y][2];
+        return jp[current.x][current.y][(int)Direction.S];
     }
     /// <summary>
     /// The north/south/east/west scanners share one pattern. They stop at a cached entry, at a cell
@@ -691,9 +691,9 @@ public class LFWJPS
     private static (GridCell cell, float distance, GridCell startCell) JumpStraightNorth(GridCell cell)
     {
         jumpSt += 1;
-        if (jp[cell.x][cell.y][0] != null)
+        if (jp[cell.x][cell.y][(int)Direction.N] != null)
         {
-            return (jp[cell.x][cell.y][0].cell, jp[cell.x][cell.y][0].distance, cell);
+            return (jp[cell.x][cell.y][(int)Direction.N].cell, jp[cell.x][cell.y][(int)Direction.N].distance, cell);
         }
         // A forced neighbour exists when a diagonal ahead is open and the side cell next to us is
         // heavier than this cell.
@@ -713,9 +713,9 @@ public class LFWJPS
     private static (GridCell cell, float distance, GridCell startCell) JumpStraightSouth(GridCell cell)
     {
         jumpSt += 1;
-        if (jp[cell.x][cell.y][2] != null)
+        if (jp[cell.x][cell.y][(int)Direction.S] != null)
         {
-            return (jp[cell.x][cell.y][2].cell, jp[cell.x][cell.y][2].distance, cell);
+            return (jp[cell.x][cell.y][(int)Direction.S].cell, jp[cell.x][cell.y][(int)Direction.S].distance, cell);
         }
         if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x + 1][cell.y].weight) ||
             (gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x - 1][cell.y].weight))
@@ -733,9 +733,9 @@ public class LFWJPS
     private static (GridCell cell, float distance, GridCell startCell) JumpStraightWest(GridCell cell)
     {
         jumpSt += 1;
-        if (jp[cell.x][cell.y][3] != null)
+        if (jp[cell.x][cell.y][(int)Direction.W] != null)
         {
-            return (jp[cell.x][cell.y][3].cell, jp[cell.x][cell.y][3].distance, cell);
+            return (jp[cell.x][cell.y][(int)Direction.W].cell, jp[cell.x][cell.y][(int)Direction.W].distance, cell);
         }
         if ((gridMap.gridArrayXY[cell.x - 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) ||
             (gridMap.gridArrayXY[cell.x - 1][cell.y - 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
@@ -750,12 +750,12 @@ public class LFWJPS
         return (result.Item1, result.Item2 + cell.weight, result.Item3);
     }
 
-    private static (GridCell cell, float distance, GridCell startCell) JumpStraightEsat(GridCell cell)
+    private static (GridCell cell, float distance, GridCell startCell) JumpStraightEast(GridCell cell)
     {
         jumpSt += 1;
-        if (jp[cell.x][cell.y][1] != null)
+        if (jp[cell.x][cell.y][(int)Direction.E] != null)
         {
-            return (jp[cell.x][cell.y][1].cell, jp[cell.x][cell.y][1].distance, cell);
+            return (jp[cell.x][cell.y][(int)Direction.E].cell, jp[cell.x][cell.y][(int)Direction.E].distance, cell);
         }
         if ((gridMap.gridArrayXY[cell.x + 1][cell.y + 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y + 1].weight) ||
             (gridMap.gridArrayXY[cell.x + 1][cell.y - 1].weight != GridCell.MaxValue && cell.weight < gridMap.gridArrayXY[cell.x][cell.y - 1].weight))
@@ -766,7 +766,7 @@ public class LFWJPS
         {
             return (gridMap.gridArrayXY[cell.x + 1][cell.y], gridMap.gridArrayXY[cell.x + 1][cell.y].weight, cell);
         }
-        (GridCell, float, GridCell) result = JumpStraightEsat(gridMap.gridArrayXY[cell.x + 1][cell.y]);
+        (GridCell, float, GridCell) result = JumpStraightEast(gridMap.gridArrayXY[cell.x + 1][cell.y]);
         return (result.Item1, result.Item2 + cell.weight, result.Item3);
     }
 

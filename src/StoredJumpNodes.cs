@@ -45,10 +45,10 @@ public class EstimatedStoredJumpNode
 	/// </summary>
 	public float averageWeight;
 
-	public EstimatedStoredJumpNode(GridCell jumpCell, float weight, float otherSideY) 
+	public EstimatedStoredJumpNode(GridCell jumpCell, float weight, float otherSideValue)
 	{
 		this.cell = jumpCell;
 		this.averageWeight = weight;
-		this.otherSideValue = otherSideY;
+		this.otherSideValue = otherSideValue;
 	}
 }
