@@ -7,7 +7,7 @@ using UnityEngine;
 /// </summary>
 public class AlnonexAlgorithm
 {
-    private const float maxWeight = 4096f;
+    private const float maxWeight = GridCell.MaxValue;
 
     /// <summary>
     /// Shared static state, so only one search can run at a time. FindPath resets maxDepth and

@@ -272,7 +272,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
                 return next;
             }
 
-            if (next.weight == 4096f)
+            if (next.weight == GridCell.MaxValue)
             {
                 return next;
             }
@@ -285,7 +285,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
 
             for (int i = parentCell.x; i != next.x; i += dx)
             {
-                if (gridMap.gridArrayXY[i][next.y].weight == 4096f || gridMap.gridArrayXY[i][next.y].weight != next.weight)
+                if (gridMap.gridArrayXY[i][next.y].weight == GridCell.MaxValue || gridMap.gridArrayXY[i][next.y].weight != next.weight)
                 {
                     return next;
                 }
@@ -293,7 +293,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
 
             for (int i = parentCell.y; i != next.y; i += dy)
             {
-                if (gridMap.gridArrayXY[next.x][i].weight == 4096f || gridMap.gridArrayXY[next.x][i].weight != next.weight)
+                if (gridMap.gridArrayXY[next.x][i].weight == GridCell.MaxValue || gridMap.gridArrayXY[next.x][i].weight != next.weight)
                 {
                     return next;
                 }
@@ -314,7 +314,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
 
         for (int i = parentCell.x; i != currentCell.x; i += dx)
         {
-            if (gridMap.gridArrayXY[i][currentCell.y].weight != 4096f)
+            if (gridMap.gridArrayXY[i][currentCell.y].weight != GridCell.MaxValue)
             {
                 successors.Add(gridMap.gridArrayXY[i][currentCell.y]);
             }
@@ -322,7 +322,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
 
         for (int i = parentCell.y; i != currentCell.y; i += dy)
         {
-            if (gridMap.gridArrayXY[currentCell.x][i].weight != 4096f)
+            if (gridMap.gridArrayXY[currentCell.x][i].weight != GridCell.MaxValue)
             {
                 successors.Add(gridMap.gridArrayXY[currentCell.x][i]);
             }
@@ -338,7 +338,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
             AddNode2OpenList(successors[i], realPC);
         }
 
-        if (currentCell.weight != 4096f)
+        if (currentCell.weight != GridCell.MaxValue)
         {
             SetCameFrom(parentCell, currentCell);
 
@@ -427,47 +427,47 @@ public class ArrowSearch : Singleton<ArrowSearch>
         bool e0 = false, e1 = false, e2 = false, e3 = false;
         if (parentCell == null)
         {
-            e0 = IsInsideMap((cell.x + dx), (cell.y + dy)) && !(gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight == 4096f);
+            e0 = IsInsideMap((cell.x + dx), (cell.y + dy)) && !(gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight == GridCell.MaxValue);
             if (e0)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
             }
 
-            e1 = IsInsideMap((cell.x - dx), (cell.y - dy)) && !(gridMap.gridArrayXY[cell.x - dx][cell.y - dy].weight == 4096f);
+            e1 = IsInsideMap((cell.x - dx), (cell.y - dy)) && !(gridMap.gridArrayXY[cell.x - dx][cell.y - dy].weight == GridCell.MaxValue);
             if (e1)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x - dx][cell.y - dy]);
             }
 
-            e2 = IsInsideMap((cell.x - dx), (cell.y + dy)) && !(gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight == 4096f);
+            e2 = IsInsideMap((cell.x - dx), (cell.y + dy)) && !(gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight == GridCell.MaxValue);
             if (e2)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
             }
 
-            e3 = IsInsideMap((cell.x + dx), (cell.y - dy)) && !(gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight == 4096f);
+            e3 = IsInsideMap((cell.x + dx), (cell.y - dy)) && !(gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight == GridCell.MaxValue);
             if (e3)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
             }
 
             // A straight neighbour is added only when both diagonals next to it were not added.
-            if (!e0 && !e3 && IsInsideMap(cell.x + dx, cell.y) && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != 4096f)
+            if (!e0 && !e3 && IsInsideMap(cell.x + dx, cell.y) && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != GridCell.MaxValue)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y]);
             }
 
-            if (!e0 && !e2 && IsInsideMap(cell.x, cell.y + dy) && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != 4096f)
+            if (!e0 && !e2 && IsInsideMap(cell.x, cell.y + dy) && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != GridCell.MaxValue)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x][cell.y + dy]);
             }
 
-            if (!e1 && !e2 && IsInsideMap(cell.x - dx, cell.y) && gridMap.gridArrayXY[cell.x - dx][cell.y].weight != 4096f)
+            if (!e1 && !e2 && IsInsideMap(cell.x - dx, cell.y) && gridMap.gridArrayXY[cell.x - dx][cell.y].weight != GridCell.MaxValue)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x - dx][cell.y]);
             }
 
-            if (!e1 && !e3 && IsInsideMap(cell.x, cell.y - dy) && gridMap.gridArrayXY[cell.x][cell.y - dy].weight != 4096f)
+            if (!e1 && !e3 && IsInsideMap(cell.x, cell.y - dy) && gridMap.gridArrayXY[cell.x][cell.y - dy].weight != GridCell.MaxValue)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x][cell.y - dy]);
             }
@@ -475,7 +475,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
 
         else if (dx != 0 && dy != 0)               // move diagonally
         {
-            e0 = IsInsideMap((cell.x + dx), (cell.y + dy)) && !(gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight == 4096f);
+            e0 = IsInsideMap((cell.x + dx), (cell.y + dy)) && !(gridMap.gridArrayXY[cell.x + dx][cell.y + dy].weight == GridCell.MaxValue);
             if (e0)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
@@ -483,7 +483,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
 
             if (gridMap.gridArrayXY[cell.x - dx][cell.y].weight > g * 2)
             {
-                e2 = IsInsideMap((cell.x - dx), (cell.y + dy)) && !(gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight == 4096f);
+                e2 = IsInsideMap((cell.x - dx), (cell.y + dy)) && !(gridMap.gridArrayXY[cell.x - dx][cell.y + dy].weight == GridCell.MaxValue);
                 if (e2)
                 {
                     neighbors.Add(gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
@@ -492,19 +492,19 @@ public class ArrowSearch : Singleton<ArrowSearch>
 
             if (gridMap.gridArrayXY[cell.x][cell.y - dy].weight > g * 2)
             {
-                e3 = IsInsideMap((cell.x + dx), (cell.y - dy)) && !(gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight == 4096f);
+                e3 = IsInsideMap((cell.x + dx), (cell.y - dy)) && !(gridMap.gridArrayXY[cell.x + dx][cell.y - dy].weight == GridCell.MaxValue);
                 if (e3)
                 {
                     neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
                 }
             }
 
-            if (!e0 && !e3 && IsInsideMap(cell.x + dx, cell.y) && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != 4096f)
+            if (!e0 && !e3 && IsInsideMap(cell.x + dx, cell.y) && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != GridCell.MaxValue)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y]);
             }
 
-            if (!e0 && !e2 && IsInsideMap(cell.x, cell.y + dy) && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != 4096f)
+            if (!e0 && !e2 && IsInsideMap(cell.x, cell.y + dy) && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != GridCell.MaxValue)
             {
                 neighbors.Add(gridMap.gridArrayXY[cell.x][cell.y + dy]);
             }
@@ -513,7 +513,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
         {
             if (dx != 0)
             {
-                if (IsInsideMap((cell.x + dx), cell.y) && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != 4096f)
+                if (IsInsideMap((cell.x + dx), cell.y) && gridMap.gridArrayXY[cell.x + dx][cell.y].weight != GridCell.MaxValue)
                 {
                     neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y]);
                 }
@@ -521,7 +521,7 @@ public class ArrowSearch : Singleton<ArrowSearch>
                 if ((IsInsideMap(cell.x, (cell == null) ? 0 : cell.y - 1))
                     && (g < gridMap.gridArrayXY[cell.x][(cell == null) ? 0 : cell.y - 1].weight)
                     && (IsInsideMap(cell.x + dx, (cell == null) ? 0 : cell.y - 1))
-                    && gridMap.gridArrayXY[cell.x + dx][(cell == null) ? 0 : cell.y - 1].weight != 4096f)
+                    && gridMap.gridArrayXY[cell.x + dx][(cell == null) ? 0 : cell.y - 1].weight != GridCell.MaxValue)
                 {
                     neighbors.Add(gridMap.gridArrayXY[cell.x + dx][(cell == null) ? 0 : cell.y - 1]);
                 }
@@ -529,28 +529,28 @@ public class ArrowSearch : Singleton<ArrowSearch>
                 if ((IsInsideMap(cell.x, cell.y + 1))
                     && (g < gridMap.gridArrayXY[cell.x][cell.y + 1].weight)
                     && (IsInsideMap(cell.x + dx, cell.y + 1))
-                    && gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != 4096f)
+                    && gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != GridCell.MaxValue)
                 {
                     neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y + 1]);
                 }
             }
             else
             {
-                if ((IsInsideMap(cell.x, cell.y + dy)) && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != 4096f)
+                if ((IsInsideMap(cell.x, cell.y + dy)) && gridMap.gridArrayXY[cell.x][cell.y + dy].weight != GridCell.MaxValue)
                 {
                     neighbors.Add(gridMap.gridArrayXY[cell.x][cell.y + dy]);
                 }
                 if ((IsInsideMap((cell == null) ? 0 : cell.x - 1, cell.y))
                     && (g < gridMap.gridArrayXY[(cell == null) ? 0 : cell.x - 1][cell.y].weight)
                     && (IsInsideMap((cell == null) ? 0 : cell.x - 1, cell.y + dy))
-                    && gridMap.gridArrayXY[(cell == null) ? 0 : cell.x - 1][cell.y + dy].weight != 4096f)
+                    && gridMap.gridArrayXY[(cell == null) ? 0 : cell.x - 1][cell.y + dy].weight != GridCell.MaxValue)
                 {
                     neighbors.Add(gridMap.gridArrayXY[(cell == null) ? 0 : cell.x - 1][cell.y + dy]);
                 }
                 if ((IsInsideMap(cell.x + 1, cell.y))
                     && (g < gridMap.gridArrayXY[cell.x + 1][cell.y].weight)
                     && (IsInsideMap(cell.x + 1, cell.y + dy))
-                    && gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != 4096f)
+                    && gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != GridCell.MaxValue)
                 {
                     neighbors.Add(gridMap.gridArrayXY[cell.x + 1][cell.y + dy]);
                 }

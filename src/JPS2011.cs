@@ -219,11 +219,11 @@ public class JPS2011
             PathUtil.scanedNodeDiagonal++;
             // check forced neighbour
             if ((IsInsideMap(neighborCell.x - dx, neighborCell.y + dy)
-                 && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != 4096f
-                 && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == 4096f)
+                 && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != GridCell.MaxValue
+                 && gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == GridCell.MaxValue)
                 || (IsInsideMap(neighborCell.x + dx, neighborCell.y - dy)
-                    && gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != 4096f
-                    && gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == 4096f))
+                    && gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != GridCell.MaxValue
+                    && gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == GridCell.MaxValue))
             {
                 return neighborCell;
             }
@@ -248,14 +248,14 @@ public class JPS2011
             {
                 if ((IsInsideMap(neighborCell.x + dx, neighborCell.y + 1)
                      && gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + 1].weight !=
-                     4096f
+                     GridCell.MaxValue
                      && gridMap.gridArrayXY[neighborCell.x][neighborCell.y + 1].weight ==
-                     4096f)
+                     GridCell.MaxValue)
                     || (IsInsideMap(neighborCell.x + dx, neighborCell.y - 1)
                         && gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - 1].weight !=
-                        4096f
+                        GridCell.MaxValue
                         && gridMap.gridArrayXY[neighborCell.x][neighborCell.y - 1].weight ==
-                        4096f))
+                        GridCell.MaxValue))
                 {
                     return neighborCell;
                 }
@@ -264,14 +264,14 @@ public class JPS2011
             {
                 if ((IsInsideMap(neighborCell.x + 1, neighborCell.y + dy)
                      && gridMap.gridArrayXY[neighborCell.x + 1][neighborCell.y + dy].weight !=
-                     4096f
+                     GridCell.MaxValue
                      && gridMap.gridArrayXY[neighborCell.x + 1][neighborCell.y].weight ==
-                     4096f)
+                     GridCell.MaxValue)
                     || (IsInsideMap(neighborCell.x - 1, neighborCell.y + dy)
                         && gridMap.gridArrayXY[neighborCell.x - 1][neighborCell.y + dy].weight !=
-                        4096f
+                        GridCell.MaxValue
                         && gridMap.gridArrayXY[neighborCell.x - 1][neighborCell.y].weight ==
-                        4096f))
+                        GridCell.MaxValue))
                 {
                     return neighborCell;
                 }
@@ -280,7 +280,7 @@ public class JPS2011
 
         // check diagonal
         if (IsInsideMap(neighborCell.x + dx, neighborCell.y + dy) &&
-            gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight != 4096f)
+            gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight != GridCell.MaxValue)
         {
             return Jump(gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy], dx, dy);
         }
@@ -306,7 +306,7 @@ public class JPS2011
 
     static bool IsWalkable(GridCell cell)
     {
-        if (cell.weight != 4096f)
+        if (cell.weight != GridCell.MaxValue)
         {
             return true;
         }

@@ -231,8 +231,8 @@ public class JPS2014 {
 
         // A forced neighbour exists when the cell behind on one axis is blocked but the cell
         // beyond it is open. That makes this cell a jump point.
-        if ((IsInsideMap(currentNeighbor.x- dx,currentNeighbor.y+dy) && gridMap.gridArrayXY[currentNeighbor.x - dx][currentNeighbor.y + dy].weight != 4096f && gridMap.gridArrayXY[currentNeighbor.x-dx][currentNeighbor.y].weight == 4096f)
-            || (IsInsideMap(currentNeighbor.x + dx, currentNeighbor.y - dy) && gridMap.gridArrayXY[currentNeighbor.x + dx][currentNeighbor.y - dy].weight != 4096f && gridMap.gridArrayXY[currentNeighbor.x][currentNeighbor.y - dy].weight == 4096f))
+        if ((IsInsideMap(currentNeighbor.x- dx,currentNeighbor.y+dy) && gridMap.gridArrayXY[currentNeighbor.x - dx][currentNeighbor.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[currentNeighbor.x-dx][currentNeighbor.y].weight == GridCell.MaxValue)
+            || (IsInsideMap(currentNeighbor.x + dx, currentNeighbor.y - dy) && gridMap.gridArrayXY[currentNeighbor.x + dx][currentNeighbor.y - dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[currentNeighbor.x][currentNeighbor.y - dy].weight == GridCell.MaxValue))
         {
             return (currentNeighbor, null);
         }
@@ -294,8 +294,8 @@ public class JPS2014 {
         {
             // Moving along x, a cell is a jump point if a side cell is blocked while the cell
             // diagonally ahead on that side is open.
-            if ((IsInsideMap(currentNeighbor.x + dx, currentNeighbor.y + 1) && gridMap.gridArrayXY[currentNeighbor.x + dx][currentNeighbor.y +1].weight != 4096f && gridMap.gridArrayXY[currentNeighbor.x][currentNeighbor.y + 1].weight == 4096f)
-                || (IsInsideMap(currentNeighbor.x + dx,currentNeighbor.y - 1) && gridMap.gridArrayXY[currentNeighbor.x + dx][currentNeighbor.y - 1].weight != 4096f && gridMap.gridArrayXY[currentNeighbor.x][currentNeighbor.y - 1].weight == 4096f) ) 
+            if ((IsInsideMap(currentNeighbor.x + dx, currentNeighbor.y + 1) && gridMap.gridArrayXY[currentNeighbor.x + dx][currentNeighbor.y +1].weight != GridCell.MaxValue && gridMap.gridArrayXY[currentNeighbor.x][currentNeighbor.y + 1].weight == GridCell.MaxValue)
+                || (IsInsideMap(currentNeighbor.x + dx,currentNeighbor.y - 1) && gridMap.gridArrayXY[currentNeighbor.x + dx][currentNeighbor.y - 1].weight != GridCell.MaxValue && gridMap.gridArrayXY[currentNeighbor.x][currentNeighbor.y - 1].weight == GridCell.MaxValue) ) 
             {
                 return currentNeighbor;
             }
@@ -303,8 +303,8 @@ public class JPS2014 {
         else
         {
             // Moving along y, the same test is applied to the left and right sides.
-            if ((IsInsideMap(currentNeighbor.x + 1, currentNeighbor.y + dy) && gridMap.gridArrayXY[currentNeighbor.x + 1][currentNeighbor.y +dy].weight != 4096f && gridMap.gridArrayXY[currentNeighbor.x + 1][currentNeighbor.y].weight == 4096f)
-                || (IsInsideMap(currentNeighbor.x - 1, currentNeighbor.y + dy) && gridMap.gridArrayXY[currentNeighbor.x - 1][currentNeighbor.y + dy].weight != 4096f && gridMap.gridArrayXY[currentNeighbor.x - 1][currentNeighbor.y].weight == 4096f))
+            if ((IsInsideMap(currentNeighbor.x + 1, currentNeighbor.y + dy) && gridMap.gridArrayXY[currentNeighbor.x + 1][currentNeighbor.y +dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[currentNeighbor.x + 1][currentNeighbor.y].weight == GridCell.MaxValue)
+                || (IsInsideMap(currentNeighbor.x - 1, currentNeighbor.y + dy) && gridMap.gridArrayXY[currentNeighbor.x - 1][currentNeighbor.y + dy].weight != GridCell.MaxValue && gridMap.gridArrayXY[currentNeighbor.x - 1][currentNeighbor.y].weight == GridCell.MaxValue))
             {
                 return currentNeighbor;
             }
@@ -451,7 +451,7 @@ public class JPS2014 {
     static bool IsWalkable(GridCell cell)
     {
         // A weight of 4096 marks a blocked cell. Every other weight counts as walkable.
-        if (cell.weight == 4096f)
+        if (cell.weight == GridCell.MaxValue)
             return false;
         return true;
     }

@@ -238,10 +238,10 @@ public class JPS2014Plus
 
         // Forced-neighbour test. A blocked orthogonal side cell with an open cell diagonally past
         // it means paths can bend here, so this cell becomes a jump point.
-        if ((gridMap.gridArrayXY[currentNeighbor.x - dx][currentNeighbor.y + dy].weight != 4096f &&
-            gridMap.gridArrayXY[currentNeighbor.x - dx][currentNeighbor.y].weight == 4096f) ||
-            (gridMap.gridArrayXY[currentNeighbor.x + dx][currentNeighbor.y - dy].weight != 4096f &&
-            gridMap.gridArrayXY[currentNeighbor.x][currentNeighbor.y - dy].weight == 4096f))
+        if ((gridMap.gridArrayXY[currentNeighbor.x - dx][currentNeighbor.y + dy].weight != GridCell.MaxValue &&
+            gridMap.gridArrayXY[currentNeighbor.x - dx][currentNeighbor.y].weight == GridCell.MaxValue) ||
+            (gridMap.gridArrayXY[currentNeighbor.x + dx][currentNeighbor.y - dy].weight != GridCell.MaxValue &&
+            gridMap.gridArrayXY[currentNeighbor.x][currentNeighbor.y - dy].weight == GridCell.MaxValue))
             return (currentNeighbor, null);
 
         List<(GridCell, GridCell)> ret = new List<(GridCell, GridCell)>();
@@ -365,7 +365,7 @@ public class JPS2014Plus
     static bool IsWalkable(GridCell cell)
     {
         // A weight of 4096 marks a blocked cell everywhere in this class.
-        if (cell.weight != 4096f)
+        if (cell.weight != GridCell.MaxValue)
             return true;
         else
             return false;
@@ -395,7 +395,7 @@ public class JPS2014Plus
         {
             for (int x = 0; x < PathUtil.width; x++)
             {
-                if (gridMap.gridArrayXY[x][y].weight != 4096f)
+                if (gridMap.gridArrayXY[x][y].weight != GridCell.MaxValue)
                 {
                     GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], 1, 0);
                     if (jumpPoint == null)
@@ -419,7 +419,7 @@ public class JPS2014Plus
         {
             for (int x = PathUtil.width - 1; x >= 0; x--)
             {
-                if (gridMap.gridArrayXY[x][y].weight != 4096f)
+                if (gridMap.gridArrayXY[x][y].weight != GridCell.MaxValue)
                 {
                     GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], -1, 0);
                     if (jumpPoint == null)
@@ -438,7 +438,7 @@ public class JPS2014Plus
         {
             for (int y = 0; y < PathUtil.height; y++)
             {
-                if (gridMap.gridArrayXY[x][y].weight != 4096f)
+                if (gridMap.gridArrayXY[x][y].weight != GridCell.MaxValue)
                 {
                     GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], 0, 1);
                     if (jumpPoint == null)
@@ -457,7 +457,7 @@ public class JPS2014Plus
         {
             for (int y = PathUtil.height - 1; y >= 0; y--)
             {
-                if (gridMap.gridArrayXY[x][y].weight != 4096f)
+                if (gridMap.gridArrayXY[x][y].weight != GridCell.MaxValue)
                 {
                     GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], 0, -1);
                     if (jumpPoint == null)
@@ -481,18 +481,18 @@ public class JPS2014Plus
     {
         if (dx != 0)
         {   // moving horizontally
-            if ((gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != 4096f &&
-                gridMap.gridArrayXY[cell.x][cell.y + 1].weight == 4096f) ||
-                (gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != 4096f &&
-                gridMap.gridArrayXY[cell.x][cell.y - 1].weight == 4096f))
+            if ((gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != GridCell.MaxValue &&
+                gridMap.gridArrayXY[cell.x][cell.y + 1].weight == GridCell.MaxValue) ||
+                (gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != GridCell.MaxValue &&
+                gridMap.gridArrayXY[cell.x][cell.y - 1].weight == GridCell.MaxValue))
                 return cell;
         }
         else
         {
-            if ((gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != 4096f &&
-                gridMap.gridArrayXY[cell.x + 1][cell.y].weight == 4096f) ||
-                (gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != 4096f &&
-                gridMap.gridArrayXY[cell.x - 1][cell.y].weight == 4096f))
+            if ((gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != GridCell.MaxValue &&
+                gridMap.gridArrayXY[cell.x + 1][cell.y].weight == GridCell.MaxValue) ||
+                (gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != GridCell.MaxValue &&
+                gridMap.gridArrayXY[cell.x - 1][cell.y].weight == GridCell.MaxValue))
                 return cell;
         }
 
@@ -542,7 +542,7 @@ public class JPS2014Plus
         PathUtil.StraightScanWatch.Stop();
 
         // A blocked stored cell means the run ends in a wall with no jump point.
-        if (retJ != null && retJ.weight == 4096f)
+        if (retJ != null && retJ.weight == GridCell.MaxValue)
             return null;
 
         return retJ;

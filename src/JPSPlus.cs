@@ -215,10 +215,10 @@ public class JPSPlus
 
 		// A forced neighbour exists when the cell diagonally behind-left is open but the side cell
 		// between is blocked. RPRCore checks the mirror case.
-		bool LPRCore = gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != 4096
-					&& gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == 4096;
-		bool RPRCore = gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != 4096
-					&& gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == 4096;
+		bool LPRCore = gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y + dy].weight != GridCell.MaxValue
+					&& gridMap.gridArrayXY[neighborCell.x - dx][neighborCell.y].weight == GridCell.MaxValue;
+		bool RPRCore = gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y - dy].weight != GridCell.MaxValue
+					&& gridMap.gridArrayXY[neighborCell.x][neighborCell.y - dy].weight == GridCell.MaxValue;
 
 		if (LPRCore || RPRCore)
 			return neighborCell;
@@ -231,7 +231,7 @@ public class JPSPlus
 		if (horizontalScanSuccess || verticalScanSuccess)
 			return neighborCell;
 
-		if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == 4096)
+		if (gridMap.gridArrayXY[neighborCell.x + dx][neighborCell.y + dy].weight == GridCell.MaxValue)
 			return null;
 
 		// Recursion depth grows with the diagonal run length, so a long open diagonal means a deep
@@ -241,7 +241,7 @@ public class JPSPlus
 
 	private static bool IsWalkable(GridCell cell)
 	{
-		if (cell.weight != 4096)
+		if (cell.weight != GridCell.MaxValue)
 			return true;
 
 		return false;
@@ -387,7 +387,7 @@ public class JPSPlus
 
 		// A blocked cell is stored when the scan ran into a wall. That means no jump point, so
 		// null is returned.
-		if (storedCell != null && storedCell.weight == 4096)
+		if (storedCell != null && storedCell.weight == GridCell.MaxValue)
 			return null;
 
 		return storedCell;
@@ -416,7 +416,7 @@ public class JPSPlus
 		{
 			for (int j = 0; j < PathUtil.width; j++)
 			{
-				if (gridMap.gridArrayXY[j][i].weight != 4096)
+				if (gridMap.gridArrayXY[j][i].weight != GridCell.MaxValue)
 				{
 					GridCell jumpp = JumpStraight(gridMap.gridArrayXY[j][i], 1, 0);
 					// A null would stop the rest of the row. On a blocked border JumpStraight
@@ -439,7 +439,7 @@ public class JPSPlus
 		{
 			for (int j = PathUtil.width - 1; j >= 0; j--)
 			{
-				if (gridMap.gridArrayXY[j][i].weight != 4096)
+				if (gridMap.gridArrayXY[j][i].weight != GridCell.MaxValue)
 				{
 					GridCell jumpp = JumpStraight(gridMap.gridArrayXY[j][i], -1, 0);
 					if (jumpp == null) break;
@@ -459,7 +459,7 @@ public class JPSPlus
 		{
 			for (int j = 0; j < PathUtil.height; j++)
 			{
-				if (gridMap.gridArrayXY[i][j].weight != 4096)
+				if (gridMap.gridArrayXY[i][j].weight != GridCell.MaxValue)
 				{
 					GridCell jumpp = JumpStraight(gridMap.gridArrayXY[i][j], 0, 1);
 					if (jumpp == null) break;
@@ -478,7 +478,7 @@ public class JPSPlus
 		{
 			for (int j = PathUtil.height - 1; j >= 0; j--)
 			{
-				if (gridMap.gridArrayXY[i][j].weight != 4096)
+				if (gridMap.gridArrayXY[i][j].weight != GridCell.MaxValue)
 				{
 					GridCell jumpp = JumpStraight(gridMap.gridArrayXY[i][j], 0, -1);
 					if (jumpp == null) break;
@@ -501,21 +501,21 @@ public class JPSPlus
 	{
 		if (dx != 0)
 		{
-			bool UPRCore = gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != 4096
-							&& gridMap.gridArrayXY[cell.x][cell.y + 1].weight == 4096;
-			bool BPRCore = gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != 4096
-							&& gridMap.gridArrayXY[cell.x][cell.y - 1].weight == 4096;
+			bool UPRCore = gridMap.gridArrayXY[cell.x + dx][cell.y + 1].weight != GridCell.MaxValue
+							&& gridMap.gridArrayXY[cell.x][cell.y + 1].weight == GridCell.MaxValue;
+			bool BPRCore = gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != GridCell.MaxValue
+							&& gridMap.gridArrayXY[cell.x][cell.y - 1].weight == GridCell.MaxValue;
 
 			if (UPRCore || BPRCore)
 				return cell;
 		}
 		else
 		{
-			bool RPRCore = gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != 4096
-				&& gridMap.gridArrayXY[cell.x + 1][cell.y].weight == 4096;
+			bool RPRCore = gridMap.gridArrayXY[cell.x + 1][cell.y + dy].weight != GridCell.MaxValue
+				&& gridMap.gridArrayXY[cell.x + 1][cell.y].weight == GridCell.MaxValue;
 
-			bool LPRCore = gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != 4096
-				&& gridMap.gridArrayXY[cell.x - 1][cell.y].weight == 4096;
+			bool LPRCore = gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != GridCell.MaxValue
+				&& gridMap.gridArrayXY[cell.x - 1][cell.y].weight == GridCell.MaxValue;
 
 			if (RPRCore || LPRCore)
 				return cell;

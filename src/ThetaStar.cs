@@ -12,7 +12,7 @@ public class ThetaStar
     /// <summary>
     /// Weight that marks a cell as impassable for this search.
     /// </summary>
-    private const float infinityWeight = 4096f;
+    private const float infinityWeight = GridCell.MaxValue;
 
     private static Dictionary<GridCell, float> gScore;
     private static Dictionary<GridCell, GridCell> cameFrom;
