@@ -268,7 +268,7 @@ public class AlnonexAlgorithm
         {
             angle = AngleBetweenVector2(new Vector2(nextCell.x, nextCell.y), new Vector2(targetCell.x, targetCell.y));
             nextCell = FindNextNeighbor(nextCell, angle, diagonalAllowd);
-        } while (nextCell != null && !nextCell.IsEquals(targetCell) && nextCell.weight != maxWeight && nextCell.weight != maxWeight);
+        } while (nextCell != null && !nextCell.IsEquals(targetCell) && nextCell.weight != maxWeight);
 
         return nextCell;
     }

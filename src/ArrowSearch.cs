@@ -330,12 +330,12 @@ public class ArrowSearch : Singleton<ArrowSearch>
 
         for (int i = 0; i < successors.Count; i++)
         {
-            GridCell realPC = findRealParent(parentCell, currentCell, successors[i]);
-            if (realPC != parentCell)
+            GridCell realParent = findRealParent(parentCell, currentCell, successors[i]);
+            if (realParent != parentCell)
             {
-                SetCameFrom(parentCell, realPC);
+                SetCameFrom(parentCell, realParent);
             }
-            AddNode2OpenList(successors[i], realPC);
+            AddNode2OpenList(successors[i], realParent);
         }
 
         if (currentCell.weight != GridCell.MaxValue)
@@ -406,12 +406,12 @@ public class ArrowSearch : Singleton<ArrowSearch>
                 dx = cell.x - parentCell.x;
                 if (dx != 0)
                 {
-                    dx /= System.Math.Abs(dx);
+                    dx /= Math.Abs(dx);
                 }
                 dy = cell.y - parentCell.y;
                 if (dy != 0)
                 {
-                    dy /= System.Math.Abs(dy);
+                    dy /= Math.Abs(dy);
                 }
             }
             catch (Exception e)
@@ -518,12 +518,12 @@ public class ArrowSearch : Singleton<ArrowSearch>
                     neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y]);
                 }
 
-                if ((IsInsideMap(cell.x, (cell == null) ? 0 : cell.y - 1))
-                    && (g < gridMap.gridArrayXY[cell.x][(cell == null) ? 0 : cell.y - 1].weight)
-                    && (IsInsideMap(cell.x + dx, (cell == null) ? 0 : cell.y - 1))
-                    && gridMap.gridArrayXY[cell.x + dx][(cell == null) ? 0 : cell.y - 1].weight != GridCell.MaxValue)
+                if ((IsInsideMap(cell.x, cell.y - 1))
+                    && (g < gridMap.gridArrayXY[cell.x][cell.y - 1].weight)
+                    && (IsInsideMap(cell.x + dx, cell.y - 1))
+                    && gridMap.gridArrayXY[cell.x + dx][cell.y - 1].weight != GridCell.MaxValue)
                 {
-                    neighbors.Add(gridMap.gridArrayXY[cell.x + dx][(cell == null) ? 0 : cell.y - 1]);
+                    neighbors.Add(gridMap.gridArrayXY[cell.x + dx][cell.y - 1]);
                 }
 
                 if ((IsInsideMap(cell.x, cell.y + 1))
@@ -540,12 +540,12 @@ public class ArrowSearch : Singleton<ArrowSearch>
                 {
                     neighbors.Add(gridMap.gridArrayXY[cell.x][cell.y + dy]);
                 }
-                if ((IsInsideMap((cell == null) ? 0 : cell.x - 1, cell.y))
-                    && (g < gridMap.gridArrayXY[(cell == null) ? 0 : cell.x - 1][cell.y].weight)
-                    && (IsInsideMap((cell == null) ? 0 : cell.x - 1, cell.y + dy))
-                    && gridMap.gridArrayXY[(cell == null) ? 0 : cell.x - 1][cell.y + dy].weight != GridCell.MaxValue)
+                if ((IsInsideMap(cell.x - 1, cell.y))
+                    && (g < gridMap.gridArrayXY[cell.x - 1][cell.y].weight)
+                    && (IsInsideMap(cell.x - 1, cell.y + dy))
+                    && gridMap.gridArrayXY[cell.x - 1][cell.y + dy].weight != GridCell.MaxValue)
                 {
-                    neighbors.Add(gridMap.gridArrayXY[(cell == null) ? 0 : cell.x - 1][cell.y + dy]);
+                    neighbors.Add(gridMap.gridArrayXY[cell.x - 1][cell.y + dy]);
                 }
                 if ((IsInsideMap(cell.x + 1, cell.y))
                     && (g < gridMap.gridArrayXY[cell.x + 1][cell.y].weight)

@@ -106,10 +106,10 @@ public class JPS2011
             {
                 PathUtil.expandedNeighborNode++;
                 // distance to this successor from current node
-                var dstToGrand =
+                var dstToSuccessor =
                     Mathf.Sqrt(Mathf.Pow(succNode.x - currentGridCell.x, 2f) + Mathf.Pow(succNode.y - currentGridCell.y, 2f));
                 // distance calculated cost from start to this successor
-                var newGScore = PathUtil.GetGScore(currentGridCell.x, currentGridCell.y) + dstToGrand;
+                var newGScore = PathUtil.GetGScore(currentGridCell.x, currentGridCell.y) + dstToSuccessor;
 
                 // check is this successor is better.
                 if (newGScore < PathUtil.GetGScore(succNode.x, succNode.y))

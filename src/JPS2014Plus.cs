@@ -103,8 +103,8 @@ public class JPS2014Plus
 
                 // Steps are along one axis or a pure diagonal, so this distance equals the move
                 // cost for that leg.
-                float numSteps = Mathf.Sqrt(Mathf.Pow(n.Item1.x - n.Item2.x, 2) + Mathf.Pow(n.Item1.y - n.Item2.y, 2));
-                newNeighborG = PathUtil.GetGScore(n.Item2.x, n.Item2.y) + numSteps;
+                float legLength = Mathf.Sqrt(Mathf.Pow(n.Item1.x - n.Item2.x, 2) + Mathf.Pow(n.Item1.y - n.Item2.y, 2));
+                newNeighborG = PathUtil.GetGScore(n.Item2.x, n.Item2.y) + legLength;
                 if (newNeighborG < PathUtil.GetGScore(n.Item1.x, n.Item1.y))
                 {
                     PathUtil.SetGScore(n.Item1.x, n.Item1.y, newNeighborG);
@@ -403,9 +403,9 @@ public class JPS2014Plus
                     // Every cell from the scan start up to and including jumpPoint shares the same
                     // answer, so one JumpStraight call fills the whole run. Example: open cells at
                     // x=1..4 and a wall at x=5 give jp[1..5][y][1] = cell 5.
-                    for (x = x; x <= jumpPoint.x; x++)
+                    for (; x <= jumpPoint.x; x++)
                     {
-                        jp[x][y][1] = jumpPoint;
+                        jp[x][y][(int)Direction.E] = jumpPoint;
                     }
                     // The inner loop leaves x one past jumpPoint. Stepping back lets the outer x++
                     // resume right after jumpPoint instead of skipping a cell.
@@ -424,9 +424,9 @@ public class JPS2014Plus
                     GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], -1, 0);
                     if (jumpPoint == null)
                         break;
-                    for (x = x; x >= jumpPoint.x; x--)
+                    for (; x >= jumpPoint.x; x--)
                     {
-                        jp[x][y][3] = jumpPoint;
+                        jp[x][y][(int)Direction.W] = jumpPoint;
                     }
                     x++;
                 }
@@ -443,9 +443,9 @@ public class JPS2014Plus
                     GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], 0, 1);
                     if (jumpPoint == null)
                         break;
-                    for (y = y; y <= jumpPoint.y; y++)
+                    for (; y <= jumpPoint.y; y++)
                     {
-                        jp[x][y][2] = jumpPoint;
+                        jp[x][y][(int)Direction.S] = jumpPoint;
                     }
                     y--;
                 }
@@ -462,9 +462,9 @@ public class JPS2014Plus
                     GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[x][y], 0, -1);
                     if (jumpPoint == null)
                         break;
-                    for (y = y; y >= jumpPoint.y; y--)
+                    for (; y >= jumpPoint.y; y--)
                     {
-                        jp[x][y][0] = jumpPoint;
+                        jp[x][y][(int)Direction.N] = jumpPoint;
                     }
                     y++;
                 }
@@ -514,28 +514,28 @@ public class JPS2014Plus
         GridCell retJ;
         if (dx == -1)
         {
-            retJ = jp[cell.x][cell.y][3];
+            retJ = jp[cell.x][cell.y][(int)Direction.W];
 
             if (targetCell.y == cell.y && targetCell.x <= cell.x && (retJ == null || targetCell.x > retJ.x))
                 retJ = targetCell;
         }
         else if (dx == 1)
         {
-            retJ = jp[cell.x][cell.y][1];
+            retJ = jp[cell.x][cell.y][(int)Direction.E];
 
             if (targetCell.y == cell.y && targetCell.x >= cell.x && (retJ == null || targetCell.x < retJ.x))
                 retJ = targetCell;
         }
         else if (dy == -1)
         {
-            retJ = jp[cell.x][cell.y][0];
+            retJ = jp[cell.x][cell.y][(int)Direction.N];
 
             if (targetCell.x == cell.x && targetCell.y <= cell.y && (retJ == null || targetCell.y > retJ.y))
                 retJ = targetCell;
         }
         else
         {
-            retJ = jp[cell.x][cell.y][2];
+            retJ = jp[cell.x][cell.y][(int)Direction.S];
             if (targetCell.x == cell.x && targetCell.y >= cell.y && (retJ == null || targetCell.y < retJ.y))
                 retJ = targetCell;
         }

@@ -345,7 +345,7 @@ public class JPSPlus
 
 		if (dx == -1) // go left
 		{
-			storedCell = jp[cell.x][cell.y][3];
+			storedCell = jp[cell.x][cell.y][(int)Direction.W];
 			// The target is not in the table, so it is checked here. If it lies on the same row
 			// before the stored jump point, or there is none, it becomes the result.
 			if (targetCell.y == cell.y && targetCell.x <= cell.x)
@@ -357,7 +357,7 @@ public class JPSPlus
 		}
 		else if (dx == 1) // go right
 		{
-			storedCell = jp[cell.x][cell.y][1];
+			storedCell = jp[cell.x][cell.y][(int)Direction.E];
 			if (targetCell.y == cell.y && targetCell.x >= cell.x)
 			{
 				if (storedCell == null || targetCell.x < storedCell.x)
@@ -366,7 +366,7 @@ public class JPSPlus
 		}
 		else if (dy == -1) // go down
 		{
-			storedCell = jp[cell.x][cell.y][0];
+			storedCell = jp[cell.x][cell.y][(int)Direction.N];
 			if (targetCell.x == cell.x && targetCell.y <= cell.y)
 			{
 				if (storedCell == null || targetCell.y > storedCell.y)
@@ -375,7 +375,7 @@ public class JPSPlus
 		}
 		else // go up
 		{
-			storedCell = jp[cell.x][cell.y][2];
+			storedCell = jp[cell.x][cell.y][(int)Direction.S];
 			if (targetCell.x == cell.x && targetCell.y >= cell.y)
 			{
 				if (storedCell == null || targetCell.y < storedCell.y)
@@ -418,13 +418,13 @@ public class JPSPlus
 			{
 				if (gridMap.gridArrayXY[j][i].weight != GridCell.MaxValue)
 				{
-					GridCell jumpp = JumpStraight(gridMap.gridArrayXY[j][i], 1, 0);
+					GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[j][i], 1, 0);
 					// A null would stop the rest of the row. On a blocked border JumpStraight
 					// always returns a cell instead.
-					if (jumpp == null) break;
-					for (; j <= jumpp.x; j++)
+					if (jumpPoint == null) break;
+					for (; j <= jumpPoint.x; j++)
 					{
-						jp[j][i][1] = jumpp;
+						jp[j][i][(int)Direction.E] = jumpPoint;
 					}
 					// Step back one because the outer loop's j++ would otherwise skip the cell
 					// just after the run.
@@ -441,11 +441,11 @@ public class JPSPlus
 			{
 				if (gridMap.gridArrayXY[j][i].weight != GridCell.MaxValue)
 				{
-					GridCell jumpp = JumpStraight(gridMap.gridArrayXY[j][i], -1, 0);
-					if (jumpp == null) break;
-					for (; j >= jumpp.x; j--)
+					GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[j][i], -1, 0);
+					if (jumpPoint == null) break;
+					for (; j >= jumpPoint.x; j--)
 					{
-						jp[j][i][3] = jumpp;
+						jp[j][i][(int)Direction.W] = jumpPoint;
 					}
 
 					j++;
@@ -461,11 +461,11 @@ public class JPSPlus
 			{
 				if (gridMap.gridArrayXY[i][j].weight != GridCell.MaxValue)
 				{
-					GridCell jumpp = JumpStraight(gridMap.gridArrayXY[i][j], 0, 1);
-					if (jumpp == null) break;
-					for (; j <= jumpp.y; j++)
+					GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[i][j], 0, 1);
+					if (jumpPoint == null) break;
+					for (; j <= jumpPoint.y; j++)
 					{
-						jp[i][j][2] = jumpp;
+						jp[i][j][(int)Direction.S] = jumpPoint;
 					}
 					j--;
 				}
@@ -480,11 +480,11 @@ public class JPSPlus
 			{
 				if (gridMap.gridArrayXY[i][j].weight != GridCell.MaxValue)
 				{
-					GridCell jumpp = JumpStraight(gridMap.gridArrayXY[i][j], 0, -1);
-					if (jumpp == null) break;
-					for (; j >= jumpp.y; j--)
+					GridCell jumpPoint = JumpStraight(gridMap.gridArrayXY[i][j], 0, -1);
+					if (jumpPoint == null) break;
+					for (; j >= jumpPoint.y; j--)
 					{
-						jp[i][j][0] = jumpp;
+						jp[i][j][(int)Direction.N] = jumpPoint;
 					}
 
 					j++;

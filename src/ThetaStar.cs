@@ -38,8 +38,8 @@ public class ThetaStar
         diagonalAlowed = diagonalMoveAlowed;
 
         // gridArrayXY is indexed by x first and then y.
-        ref GridCell startCell = ref gridMap.gridArrayXY[start.x][start.y];
-        ref GridCell targetCell = ref gridMap.gridArrayXY[target.x][target.y];
+        GridCell startCell = gridMap.gridArrayXY[start.x][start.y];
+        GridCell targetCell = gridMap.gridArrayXY[target.x][target.y];
 
         gScore = new Dictionary<GridCell, float>();
         cameFrom = new Dictionary<GridCell, GridCell>();

@@ -53,14 +53,14 @@ public class WAStar
             if (PathUtil.StepDelay != 0)
             {
                 PathUtil.StepDone();
-                if ((PathUtil.StepDelay == -1))
+                if (PathUtil.StepDelay == -1)
                 {
                     while (!PathUtil.Go2NextStep)
                     {
                         yield return PathUtil.manualDelayChecker;
                     }
                     // Checked again because StepDelay may change while the search waits.
-                    if ((PathUtil.StepDelay == -1))
+                    if (PathUtil.StepDelay == -1)
                     {
                         PathUtil.Go2NextStep = false;
                     }
