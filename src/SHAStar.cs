@@ -14,7 +14,7 @@ public class SHAStar : MonoBehaviour
     /// Cell weight that marks a cell as impassable; a route through any such cell is never taken,
     /// and a route left at this value means none was found.
     /// </summary>
-    private const float infinityWeight = 4096f;
+    private const float infinityWeight = GridCell.MaxValue;
 
     private static GridMap gridMap;
     private static AbstractMap[] mapLayers;

@@ -14,7 +14,7 @@ public class SHAStar4Way
     /// A weight equal to this value marks a cell as blocked. Every check compares against this
     /// exact value, so blocked cells must carry exactly 4096.
     /// </summary>
-    private const float maxWeight = 4096f;
+    private const float maxWeight = GridCell.MaxValue;
 
     private static GridMap gridMap;
     private static AbstractMap4Way[] mapLayers;
