@@ -822,7 +822,7 @@ public class WJPS2
     /// Blocked-cell weight, also used as "infinity" in cost comparisons. Real path sums must stay
     /// below it, or they become indistinguishable from a blocked route.
     /// </summary>
-    const float WALL = 4096f;
+    const float WALL = GridCell.MaxValue;
 
 	private static bool IsWalkable(GridCell cell)
 	{
