@@ -10,7 +10,7 @@ public class JPS2011W
     /// Wall marker. A cell whose weight equals this is not walkable, and every cost below uses the
     /// same value to mean "no route", so costs are guarded against adding to it.
     /// </summary>
-    private const float INFINITY = 4096f;
+    private const float INFINITY = GridCell.MaxValue;
     private const float SQRT2 = 1.41421f;
     /// <summary>
     /// Search state is static, so only one search can run at a time and each FindPath call
