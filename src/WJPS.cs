@@ -87,27 +87,27 @@ public class WJPS
 			var successors = IdentifySuccessor(node);
 			PathUtil.ExpandWatch.Start();
 
-			foreach (var successornodeWithWeight in successors){
+			foreach (var successor in successors){
 				PathUtil.expandedNeighborNode++;
-				float tentativeGScore = PathUtil.GetGScore(node.x, node.y) + successornodeWithWeight.distance;
+				float tentativeGScore = PathUtil.GetGScore(node.x, node.y) + successor.distance;
 				// A successor is only updated when the new g-score is strictly lower, so
 				// equal-cost routes keep the first parent found.
-				if (tentativeGScore < PathUtil.GetGScore(successornodeWithWeight.cell.x, successornodeWithWeight.cell.y))
+				if (tentativeGScore < PathUtil.GetGScore(successor.cell.x, successor.cell.y))
 				{
-					PathUtil.SetGScore(successornodeWithWeight.cell.x, successornodeWithWeight.cell.y, tentativeGScore);
-					PathUtil.SetParent(successornodeWithWeight.cell.x, successornodeWithWeight.cell.y, node);
+					PathUtil.SetGScore(successor.cell.x, successor.cell.y, tentativeGScore);
+					PathUtil.SetParent(successor.cell.x, successor.cell.y, node);
 					// Nodes already open get their priority lowered in place rather than being
 					// queued twice; the open flag must stay in sync with queue membership for this
 					// to work.
-					if (!PathUtil.IsOpen(successornodeWithWeight.cell.x, successornodeWithWeight.cell.y))
+					if (!PathUtil.IsOpen(successor.cell.x, successor.cell.y))
 					{
-						PathUtil.fScore.Enqueue(successornodeWithWeight.cell, tentativeGScore + PathUtil.HursticDistance(successornodeWithWeight.cell, targetCell, w));
-						PathUtil.SetOpen(successornodeWithWeight.cell.x, successornodeWithWeight.cell.y, true);
+						PathUtil.fScore.Enqueue(successor.cell, tentativeGScore + PathUtil.HursticDistance(successor.cell, targetCell, w));
+						PathUtil.SetOpen(successor.cell.x, successor.cell.y, true);
 
 					}
 					else
 					{
-						PathUtil.fScore.UpdatePriority(successornodeWithWeight.cell, tentativeGScore + PathUtil.HursticDistance(successornodeWithWeight.cell, targetCell, w));
+						PathUtil.fScore.UpdatePriority(successor.cell, tentativeGScore + PathUtil.HursticDistance(successor.cell, targetCell, w));
 					}
 				}
 
@@ -424,9 +424,9 @@ public class WJPS
 			{
 				var distanceToDiagonal = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
 				//cause of float shenanigans sometimes +4096 can make number negative or same
-				var iMeanDistanceToDiagonal = preCatesianV == GridCell.MaxValue ? GridCell.MaxValue : preCatesianV + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
-				var businessDistanceToDiagonal = parentPreDistance == GridCell.MaxValue ? GridCell.MaxValue : parentPreDistance + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
-				if (distanceToDiagonal <= businessDistanceToDiagonal && distanceToDiagonal <= iMeanDistanceToDiagonal)
+				var viaVerticalDistanceToDiagonal = preCatesianV == GridCell.MaxValue ? GridCell.MaxValue : preCatesianV + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
+				var viaPreDistanceToDiagonal = parentPreDistance == GridCell.MaxValue ? GridCell.MaxValue : parentPreDistance + dist(gridMap.gridArrayXY[cell.x - dx][cell.y], gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
+				if (distanceToDiagonal <= viaPreDistanceToDiagonal && distanceToDiagonal <= viaVerticalDistanceToDiagonal)
 					ret.Add(gridMap.gridArrayXY[cell.x - dx][cell.y + dy]);
 			}
 
@@ -434,19 +434,19 @@ public class WJPS
 			{
 				var distanceToDiagonal = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
 				//cause of float shenanigans sometimes +4096 can make number negative or same
-				var iMeanDistanceToDiagonal = postCatesianV == GridCell.MaxValue ? GridCell.MaxValue : postCatesianV + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
-				var businessDistanceToDiagonal = parentPostDistance == GridCell.MaxValue ? GridCell.MaxValue : parentPostDistance + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
+				var viaHorizontalDistanceToDiagonal = postCatesianV == GridCell.MaxValue ? GridCell.MaxValue : postCatesianV + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
+				var viaPostDistanceToDiagonal = parentPostDistance == GridCell.MaxValue ? GridCell.MaxValue : parentPostDistance + dist(gridMap.gridArrayXY[cell.x][cell.y - dy], gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
 
-				if (distanceToDiagonal <= iMeanDistanceToDiagonal && distanceToDiagonal <= businessDistanceToDiagonal)
+				if (distanceToDiagonal <= viaHorizontalDistanceToDiagonal && distanceToDiagonal <= viaPostDistanceToDiagonal)
 					ret.Add(gridMap.gridArrayXY[cell.x + dx][cell.y - dy]);
 			}
 
 			if (IsWalkable(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]))
 			{
 				var distanceToDiagonal = parentDistance + dist(cell, gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-				var iMeanDistanceToDiagonal = postCatesianV == GridCell.MaxValue ? GridCell.MaxValue : postCatesianV + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-				var businessDistanceToDiagonal = preCatesianV == GridCell.MaxValue ? GridCell.MaxValue : preCatesianV + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
-				if (distanceToDiagonal <= iMeanDistanceToDiagonal && distanceToDiagonal <= businessDistanceToDiagonal)
+				var viaHorizontalDistanceToDiagonal = postCatesianV == GridCell.MaxValue ? GridCell.MaxValue : postCatesianV + dist(gridMap.gridArrayXY[cell.x + dx][cell.y], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
+				var viaVerticalDistanceToDiagonal = preCatesianV == GridCell.MaxValue ? GridCell.MaxValue : preCatesianV + dist(gridMap.gridArrayXY[cell.x][cell.y + dy], gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
+				if (distanceToDiagonal <= viaHorizontalDistanceToDiagonal && distanceToDiagonal <= viaVerticalDistanceToDiagonal)
 					ret.Add(gridMap.gridArrayXY[cell.x + dx][cell.y + dy]);
 			}
 			myWatch.Stop();
