@@ -722,7 +722,7 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 searchRoutine = StartCoroutine(JPS2011.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), w));
                 break;
             case SearchMethod.WAStar:
-                searchRoutine = StartCoroutine(WAStar.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
+                searchRoutine = StartCoroutine(WAStar.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
                 break;
             case SearchMethod.AlnonexAlgorithm:
                 // Alnonex and Theta* return their result at once instead of running as coroutines.
@@ -732,34 +732,34 @@ public class GridWorldManager : Singleton<GridWorldManager>
                 PathUtil.result = ThetaStar.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true);
                 break;
             case SearchMethod.JPS2014:
-                searchRoutine = StartCoroutine(JPS2014.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true));
+                searchRoutine = StartCoroutine(JPS2014.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true));
                 break;
             case SearchMethod.JPS2011W:
-                searchRoutine = StartCoroutine(JPS2011W.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
+                searchRoutine = StartCoroutine(JPS2011W.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
                 break;
             case SearchMethod.WJPS:
-                searchRoutine = StartCoroutine(WJPS.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
+                searchRoutine = StartCoroutine(WJPS.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
                 break;
             case SearchMethod.JPSPlus:
-                searchRoutine = StartCoroutine(JPSPlus.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), w));
+                searchRoutine = StartCoroutine(JPSPlus.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), w));
                 break;
             case SearchMethod.WJPSPlus:
-                searchRoutine = StartCoroutine(WJPSPlus.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
+                searchRoutine = StartCoroutine(WJPSPlus.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
                 break;
             case SearchMethod.FWJPSPlus:
-                searchRoutine = StartCoroutine(FWJPSPlus.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
+                searchRoutine = StartCoroutine(FWJPSPlus.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
                 break;
             case SearchMethod.JPS2014Plus:
-                searchRoutine = StartCoroutine(JPS2014Plus.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), false));
+                searchRoutine = StartCoroutine(JPS2014Plus.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), false));
                 break;
             case SearchMethod.LWJPS:
-                searchRoutine = StartCoroutine(LWJPS.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
+                searchRoutine = StartCoroutine(LWJPS.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
                 break;
             case SearchMethod.LFWJPS:
-                searchRoutine = StartCoroutine(LFWJPS.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
+                searchRoutine = StartCoroutine(LFWJPS.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
                 break;
             case SearchMethod.LBFWJPS:
-                searchRoutine = StartCoroutine(LBFWJPS.FindPath(gridMap, ((startPosition.Item1 + 1, startPosition.Item2 + 1)), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
+                searchRoutine = StartCoroutine(LBFWJPS.FindPath(gridMap, (startPosition.Item1 + 1, startPosition.Item2 + 1), (targetPosition.Item1 + 1, targetPosition.Item2 + 1), true, w));
                 break;
         }
     }
